@@ -1,0 +1,194 @@
+using System;
+
+namespace Sydavex.Models
+{
+    /// <summary>
+    /// Vital-sign reading. Type ids 1 to 6 select units, labels and icons below.
+    /// </summary>
+    public class Measurement
+    {
+        public string EhrTypeName { get; set; }
+
+        public long? EhrVitalSignId { get; set; }
+
+        public DateTime VitalSignDateTime { get; set; }
+
+        public byte? VitalSignTypeId { get; set; }
+
+        public string VitalSignTypeName { get; set; }
+
+        public decimal? VitalSignValue1 { get; set; }
+
+        public decimal? VitalSignValue2 { get; set; }
+
+        public long? EhrId { get; set; }
+
+        public string Comments { get; set; }
+
+        public Guid? PersonId { get; set; }
+
+        public bool? UserInd { get; set; }
+
+        /// <summary>
+        /// ToShortDateString follows the current culture's date format.
+        /// </summary>
+        public string SourceText { get { return "Date: " + this.VitalSignDateTime.ToShortDateString(); } }
+
+        public string Source { get { return string.IsNullOrEmpty(this.EhrTypeName) ? "--" : this.EhrTypeName; } }
+
+        public string VitalSignValue1Text
+        {
+            get
+            {
+                if (!VitalSignValue1.HasValue)
+                    return string.Empty;
+
+                // Keeps up to two decimals and drops trailing zeros, e.g. 72.50 gives "72.5" and
+                // 72.00 gives "72".
+                return VitalSignValue1.Value.ToString("0.##");
+            }
+        }
+
+        public string VitalSignValue2Text
+        {
+            get
+            {
+                if (!VitalSignValue2.HasValue)
+                    return string.Empty;
+                return VitalSignValue2.Value.ToString("0.##");
+            }
+        }
+
+        public string IconImage {
+            get {
+                // Throws when VitalSignTypeId is null. Unknown ids give an empty icon name.
+                switch (this.VitalSignTypeId.Value)
+            {
+                case 1://Weight
+                    return "weight_icon.png";
+                case 2:
+                    return "height_icon.png";
+                case 3:
+                    return "blood_pressure_icon.png";
+                case 4:
+                    return "blood_sugar_icon.png";
+                case 5:
+                    return "biometrics_icon.png";
+                case 6:
+                    return "cholesterol_icon.png";
+                default:
+                    return "";
+                    }
+                }
+            }
+
+        /// <summary>
+        /// Convert.ToInt32 rounds to the nearest even integer, so 150.5 becomes "150 lbs" and 151.5
+        /// becomes "152 lbs". A null value becomes 0.
+        /// </summary>
+        public string ValueText
+        {
+            get
+            {
+                switch (this.VitalSignTypeId.Value)
+                {
+                    case 1://Weight
+                        return Convert.ToInt32(VitalSignValue1).ToString() + " lbs";
+                    case 2:
+                        return Convert.ToInt32(VitalSignValue1).ToString() + " inches";//Height
+                    case 3://Blood pressure
+                        // Both values are needed here; for example 120 and 80 give "Systolic: 120
+                        // | Diastolic: 80".
+                        return "Systolic: " + Convert.ToInt32(VitalSignValue1).ToString() + " | Diastolic: " + Convert.ToInt32(VitalSignValue2).ToString();
+                    case 4://Blood Sugar
+                        return Convert.ToInt32(VitalSignValue1).ToString() + " mg/dl";
+                    case 5:
+                        return Convert.ToInt32(VitalSignValue1).ToString() + " bpm";
+                    case 6://Cholesterol
+                        return "mg: " + Convert.ToInt32(VitalSignValue1).ToString() + " | dl: " + Convert.ToInt32(VitalSignValue2).ToString();
+                    default:
+                        return "";
+                }
+            }
+        }
+
+        public string Value1Label
+        {
+            get
+            {
+                switch (this.VitalSignTypeId.Value)
+                {
+                    case 1://Weight
+                        return "Weight (lbs)";
+                    case 2://Height
+                        return "Height (inches)";
+                    case 3://Blood pressure
+                        return "Systolic";
+                    case 4://Blood Sugar
+                        return "Blood Sugar/Glucose";
+                    case 5:
+                        return "Pulse (bpm)";
+                    case 6://Cholesterol
+                        return "Mg";
+                    default:
+                        return "";
+                }
+            }
+        }
+
+        public string Value2Label
+        {
+            get
+            {
+                switch (this.VitalSignTypeId.Value)
+                {
+                    case 3://Blood pressure
+                        return "Diastolic";
+                    case 6://Cholesterol
+                        return "Dl";
+                    default:
+                        // Types without a second value show "--" as the label.
+                        return "--";
+                }
+            }
+        }
+
+        /// <summary>
+        /// A second value is shown only for blood pressure (3) and cholesterol (6).
+        /// </summary>
+        public bool IsValue2Hidden
+        {
+            get
+            {
+                switch (this.VitalSignTypeId.Value)
+                {
+                    case 3://Blood pressure
+                    case 6://Cholesterol
+                        return false;
+                    default:
+                        return true;
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Add payload for a vital sign. Value1 is required; Value2 applies only to types 3 and 6.
+    /// </summary>
+    public class MeasurementRequestModel
+    {
+        public long? EhrId { get; set; }
+
+        public Guid PersonId { get; set; }
+
+        public string Comments { get; set; }
+
+        public DateTimeOffset VitalSignDateTime { get; set; }
+
+        public byte VitalSignTypeId { get; set; }
+
+        public decimal VitalSignValue1 { get; set; }
+
+        public decimal? VitalSignValue2 { get; set; }       
+    }
+}
