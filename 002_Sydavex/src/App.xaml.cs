@@ -88,7 +88,7 @@ namespace Sydavex
             {
                 // The auth client uses the host root, while SydavexApi uses the versioned api
                 // path.
-                return _sydavexAuthApi ?? (_sydavexAuthApi = RestService.For<ISydavexAuthApi>("https://api.clinic-app.example/"));
+                return _sydavexAuthApi ?? (_sydavexAuthApi = RestService.For<ISydavexAuthApi>(AppConstants.BaseAPILoginUrl));
             }
         }
 
@@ -96,7 +96,7 @@ namespace Sydavex
         {
             get
             {
-                return _sydavexApi ?? (_sydavexApi = RestService.For<ISydavexApi>("https://api.clinic-app.example/api/v2.2/"));
+                return _sydavexApi ?? (_sydavexApi = RestService.For<ISydavexApi>(AppConstants.BaseAPIUrl));
             }
         }
 
@@ -152,8 +152,8 @@ namespace Sydavex
                 UnsubscribeAndLogout();
 
                 // Kept equal to the SydavexApi base address.
-                Settings.ApiUrl = "https://api.clinic-app.example/api/v2.2/";
-                Settings.WebURL = "https://patients.clinic-app.example/";
+                Settings.ApiUrl = AppConstants.BaseAPIUrl;
+                Settings.WebURL = AppConstants.BaseWebUrl;
 
                 var app = (App)Current;
 
@@ -373,7 +373,9 @@ namespace Sydavex
             MessagingCenter.Unsubscribe<App>(this, "UnsubscribeAndLogout");
             MessagingCenter.Unsubscribe<App>(this, "RenderHome");
             MessagingCenter.Unsubscribe<App>(this, "RefreshHomeScreen");
-            MessagingCenter.Unsubscribe<App>(this, "OpenNotification");
+            MessagingCenter.Unsubscribe<App, string>(this, "OpenNotification");
+            MessagingCenter.Unsubscribe<App>(this, "UpdateBadge");
+            MessagingCenter.Unsubscribe<App, string>(this, "MessageBadgeCount");
 
             MessagingCenter.Unsubscribe<App>(this, "RefreshHealthPlanListScreen");
             MessagingCenter.Unsubscribe<App>(this, "RefreshProceduresScreen");
@@ -391,13 +393,13 @@ namespace Sydavex
             MessagingCenter.Unsubscribe<App>(this, "ForceLogout");
             MessagingCenter.Unsubscribe<App>(this, "StopAutoLogOutTimer");
 
-            MessagingCenter.Unsubscribe<App>(this, "DeviceToken");
-            MessagingCenter.Unsubscribe<App>(this, "LogException");
+            MessagingCenter.Unsubscribe<App, string>(this, "DeviceToken");
+            MessagingCenter.Unsubscribe<App, Exception>(this, "LogException");
             MessagingCenter.Unsubscribe<App>(this, "RedirectToLogin");
-            MessagingCenter.Unsubscribe<App>(this, "UnsubscribeDeviceToken");
+            MessagingCenter.Unsubscribe<App, string[]>(this, "UnsubscribeDeviceToken");
 
             MessagingCenter.Unsubscribe<App>(this, "UnreadNotificationCount");
-            MessagingCenter.Unsubscribe<App>(this, "MarkNotificationAsRead");
+            MessagingCenter.Unsubscribe<App, long>(this, "MarkNotificationAsRead");
 
             MessagingCenter.Unsubscribe<App>(this, "RefreshArchiveMessageScreen");
             MessagingCenter.Unsubscribe<App>(this, "RenderLabResults");
@@ -415,7 +417,9 @@ namespace Sydavex
             MessagingCenter.Unsubscribe<App>(this, "ShowPushNotificationPopup");
             MessagingCenter.Unsubscribe<App>(this, "RenderHome");
             MessagingCenter.Unsubscribe<App>(this, "RefreshHomeScreen");
-            MessagingCenter.Unsubscribe<App>(this, "OpenNotification");
+            MessagingCenter.Unsubscribe<App, string>(this, "OpenNotification");
+            MessagingCenter.Unsubscribe<App>(this, "UpdateBadge");
+            MessagingCenter.Unsubscribe<App, string>(this, "MessageBadgeCount");
 
             MessagingCenter.Unsubscribe<App>(this, "RefreshHealthPlanListScreen");
             MessagingCenter.Unsubscribe<App>(this, "RefreshProceduresScreen");

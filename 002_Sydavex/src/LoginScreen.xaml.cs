@@ -17,6 +17,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Xaml;
 using XLabs.Forms.Controls;
+using CheckBox = XLabs.Forms.Controls.CheckBox;
 
 namespace Sydavex
 {
@@ -132,8 +133,8 @@ namespace Sydavex
                     // Getting API Url
                     if (string.IsNullOrEmpty(Settings.ApiUrl))
                     {
-                        Settings.ApiUrl = "https://api.portal.example/api/v2.2/";
-                        Settings.WebURL = "https://patients.portal.example/";
+                        Settings.ApiUrl = Helpers.AppConstants.BaseAPIUrl;
+                        Settings.WebURL = Helpers.AppConstants.BaseWebUrl;
                     }
 
                     // Show Loading

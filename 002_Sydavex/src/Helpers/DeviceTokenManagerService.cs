@@ -35,13 +35,13 @@ namespace Sydavex.Helpers
                     switch (Device.RuntimePlatform)
                     {
                         case Device.iOS:
-                            deviceTypeId = (short)DeviceType.iOS;
+                            deviceTypeId = (short)DeviceType.IOS;
                             break;
                         case Device.Android:
                             deviceTypeId = (short)DeviceType.Android;
                             break;
                         case Device.UWP:
-                            deviceTypeId = (short)DeviceType.WindowsPhone;
+                            deviceTypeId = (short)DeviceType.UWP;
                             break;
                         default:
                             deviceTypeId = (short)DeviceType.Android;
@@ -110,13 +110,13 @@ namespace Sydavex.Helpers
                     switch (Device.RuntimePlatform)
                     {
                         case Device.iOS:
-                            deviceTypeId = (short)DeviceType.iOS;
+                            deviceTypeId = (short)DeviceType.IOS;
                             break;
                         case Device.Android:
                             deviceTypeId = (short)DeviceType.Android;
                             break;
                         case Device.UWP:
-                            deviceTypeId = (short)DeviceType.WindowsPhone;
+                            deviceTypeId = (short)DeviceType.UWP;
                             break;
                         default:
                             deviceTypeId = (short)DeviceType.Android;

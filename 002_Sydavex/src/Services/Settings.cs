@@ -18,10 +18,10 @@ namespace Sydavex.services
         private static readonly double SearchBarHeightDefault = -1d;
 
         private const string ApiUrlKey = "ApiUrl";
-        private static readonly string ApiUrlDefault = "https://api.telehealth.example/api/v2.2/";
+        private static readonly string ApiUrlDefault = Sydavex.Helpers.AppConstants.BaseAPIUrl;
 
         private const string WebUrlKey = "WebURL";
-        private static readonly string WebURLDefault = "https://patients.telehealth.example/";
+        private static readonly string WebURLDefault = Sydavex.Helpers.AppConstants.BaseWebUrl;
 
         private const string UserNameKey = "UserName";
         private static readonly string UserNameDefault = string.Empty;

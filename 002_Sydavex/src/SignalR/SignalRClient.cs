@@ -25,7 +25,7 @@ namespace Sydavex.SignalR
                 { "type", "2" },
                 { "accesstoken",  WebUtility.UrlEncode(emrAccessToken) }
             };
-            hubConnection = new HubConnection("https://patients.telehealth.example/", queryString);
+            hubConnection = new HubConnection(Sydavex.Helpers.AppConstants.BaseWebUrl, queryString);
             videoHubProxy = hubConnection.CreateHubProxy("VideoHub");
             videoHubProxy.On<string, string, string>("startVideo", (message, username, sessionId) =>
             {

@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight.Messaging;
 using Sydavex.Interfaces;
 using Sydavex.Models;
 using Sydavex.services;
-using Sydavex.Telemedicine;
 using Sydavex.Services;
 using Newtonsoft.Json;
 using System;

@@ -1,6 +1,5 @@
 using Sydavex.Models;
 using Sydavex.services;
-using Sydavex.Telemedicine;
 using Sydavex.Services;
 using System;
 using System.Collections.ObjectModel;

@@ -2,7 +2,7 @@ using GalaSoft.MvvmLight.Messaging;
 using Sydavex.Interfaces;
 using Sydavex.Models;
 using Sydavex.services;
-using Sydavex.Telemedicine;
+using SydaVex.Telemedicine;
 using Newtonsoft.Json;
 using System;
 using System.Collections.ObjectModel;

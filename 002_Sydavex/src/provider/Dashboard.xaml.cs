@@ -65,7 +65,7 @@ namespace Sydavex.provider
             }
 
             //subscriber
-            MessagingCenter.Subscribe<App>(this, "RefreshHomeScreen", async (sender) =>
+            MessagingCenter.Subscribe<App>(((App)Application.Current), "RefreshHomeScreen", async (sender) =>
             {
                 try
                 {
@@ -94,7 +94,7 @@ namespace Sydavex.provider
                             {
                                 switch (notificationDetail.notificationTypeId)
                                 {
-                                    case (int)NotificationType.VideoCall:
+                                    case (int)NotificationTypes.TelemedicineCall:
                                         await App.SignalRClient.StartConnection();
                                         App.SignalRClient.NotificationClick(notificationDetail.calleeUsername, notificationDetail.message);
                                         break;
@@ -122,7 +122,7 @@ namespace Sydavex.provider
                                     DependencyService.Get<IProgressService>().Hide();
                                     if (ehr.HasAccess)
                                     {
-                                        await Navigation.PushAsync(new Sydavex.MedicalRecordDetail(Convert.ToInt64(notificationDetail.EhrId), ehr.EhrName));
+                                        await Navigation.PushAsync(new Sydavex.provider.MedicalRecordDetail(Convert.ToInt64(notificationDetail.EhrId), ehr.EhrName));
                                     }
                                     else
                                     {
@@ -195,7 +195,7 @@ namespace Sydavex.provider
                 }
             });
 
-            MessagingCenter.Subscribe<App, string>(this, "MessageBadgeCount", async (sender, value) =>
+            MessagingCenter.Subscribe<App, string>(((App)Application.Current), "MessageBadgeCount", async (sender, value) =>
             {
                 try
                 {

@@ -8,6 +8,11 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using iOSSpecific = Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using CardView;
+using Newtonsoft.Json;
+using Plugin.Permissions.Abstractions;
+using Xamarin.Essentials;
 
 namespace Sydavex.provider
 {
@@ -664,6 +669,648 @@ namespace Sydavex.provider
         public void loadLabTypeFilter(object sender, EventArgs e)
         {
             itemsPicker.Focus();
+        }
+
+        private Button btnTabPendingP;
+        private Button btnTabReviewedP;
+        private Button btnTabPendingR;
+        private Button btnTabReviewedR;
+        private ExtendedSearchBar searchPatientName;
+        private Picker itemsPicker;
+        private ListView PendingLabResultView;
+        private ListView ReviewedLabResultView;
+
+        private void InitializeComponent()
+        {
+            Resources = new ResourceDictionary();
+            Resources.Add("IsVisibleConverter", new IsVisibleConverter());
+
+            SetBinding(TitleProperty, new Binding("PageTitle", BindingMode.OneWay));
+            NavigationPage.SetBackButtonTitle(this, "Back");
+            BindingContext = new EhrLabResultViewModel();
+
+            var filterItem = new ToolbarItem
+            {
+                Text = "Filter",
+                Icon = "Filter",
+                Order = ToolbarItemOrder.Primary
+            };
+            filterItem.Clicked += loadLabTypeFilter;
+            ToolbarItems.Add(filterItem);
+
+            var rootLayout = new StackLayout { Spacing = 0 };
+
+            // Tab bar: one pair of buttons per selected tab
+            var tabGrid = new Grid { RowSpacing = 0, ColumnSpacing = 0 };
+            tabGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            tabGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            tabGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+
+            btnTabPendingP = CreateTabButton("Pending", 0, "button_topTabBarSelected", "IsPendingTabVisible");
+            btnTabPendingP.Clicked += BtnTabPending_Clicked;
+            tabGrid.Children.Add(btnTabPendingP);
+
+            btnTabReviewedP = CreateTabButton("Reviewed", 1, "button_topTabBarUnselected", "IsPendingTabVisible");
+            btnTabReviewedP.Clicked += BtnTabReviewed_Clicked;
+            tabGrid.Children.Add(btnTabReviewedP);
+
+            btnTabPendingR = CreateTabButton("Pending", 0, "button_topTabBarUnselected", "IsReviewedTabVisible");
+            btnTabPendingR.Clicked += BtnTabPending_Clicked;
+            tabGrid.Children.Add(btnTabPendingR);
+
+            btnTabReviewedR = CreateTabButton("Reviewed", 1, "button_topTabBarSelected", "IsReviewedTabVisible");
+            btnTabReviewedR.Clicked += BtnTabReviewed_Clicked;
+            tabGrid.Children.Add(btnTabReviewedR);
+
+            rootLayout.Children.Add(tabGrid);
+
+            // Patient search
+            var searchLayout = new StackLayout { Spacing = 0 };
+            searchLayout.SetBinding(IsVisibleProperty, new Binding("IsPendingResultsSearchBarVisible"));
+
+            searchPatientName = new ExtendedSearchBar
+            {
+                Placeholder = "Enter Patient's name",
+                TextColor = Color.FromRgb(142, 142, 147),
+                Margin = Device.RuntimePlatform == Device.Android ? new Thickness(10) : default(Thickness)
+            };
+            searchPatientName.SetBinding(SearchBar.TextProperty, new Binding("SearchedPatientName", BindingMode.TwoWay));
+            searchPatientName.TextChanged += OnSearchBarTextChanged;
+            searchPatientName.SearchButtonPressed += SearchPatientName_SearchButtonPressed;
+            searchPatientName.SetBinding(SearchBar.SearchCommandParameterProperty, new Binding("Text"));
+            searchLayout.Children.Add(searchPatientName);
+            rootLayout.Children.Add(searchLayout);
+
+            // Order type picker
+            itemsPicker = new Picker
+            {
+                IsVisible = false,
+                Title = "Select Order Type",
+                ItemDisplayBinding = new Binding("OrdersTypeName"),
+                Margin = new Thickness(0)
+            };
+            itemsPicker.SetBinding(Picker.ItemsSourceProperty, new Binding("OrderTypes", BindingMode.TwoWay));
+            itemsPicker.SelectedIndexChanged += OnPickerSelectedIndexChanged;
+            itemsPicker.SetValue(iOSSpecific.Picker.UpdateModeProperty, iOSSpecific.UpdateMode.WhenFinished);
+            rootLayout.Children.Add(itemsPicker);
+
+            // Pending results
+            var pendingContainer = CreateTabContainer("IsPendingTabVisible");
+            PendingLabResultView = CreateLabResultsList("PendingLabResults", "RefeshPendingLabResults", "IsPendingResultRefreshing", "PendingItemsListHeight", "PendingItemsFilteredText");
+            PendingLabResultView.ItemAppearing += OnPendingItemAppearing;
+            PendingLabResultView.ItemTapped += OnPendingListItemTabbed;
+
+            var pendingTemplate = new DataTemplate();
+            var pendingTemplateLoader = new PendingLabResultTemplate
+            {
+                parentValues = new object[] { pendingTemplate, PendingLabResultView, pendingContainer, rootLayout, this },
+                root = this
+            };
+            ((Xamarin.Forms.Internals.IDataTemplate)pendingTemplate).LoadTemplate = pendingTemplateLoader.LoadDataTemplate;
+            PendingLabResultView.ItemTemplate = pendingTemplate;
+
+            pendingContainer.Children.Add(PendingLabResultView);
+            rootLayout.Children.Add(pendingContainer);
+            rootLayout.Children.Add(CreateEmptyState("IsPendingTabVisible", "NoPendingLabRecord"));
+
+            // Reviewed results
+            var reviewedContainer = CreateTabContainer("IsReviewedTabVisible");
+            ReviewedLabResultView = CreateLabResultsList("ReviewedLabResults", "RefeshReviewedLabResults", "IsReviewedResultRefreshing", "ReviewedItemsListHeight", "ReviewedItemsFilteredText");
+            ReviewedLabResultView.ItemAppearing += OnReviewedItemAppearing;
+            ReviewedLabResultView.ItemTapped += OnReviewedListItemTabbed;
+
+            var reviewedTemplate = new DataTemplate();
+            var reviewedTemplateLoader = new ReviewedLabResultTemplate
+            {
+                parentValues = new object[] { reviewedTemplate, ReviewedLabResultView, reviewedContainer, rootLayout, this },
+                root = this
+            };
+            ((Xamarin.Forms.Internals.IDataTemplate)reviewedTemplate).LoadTemplate = reviewedTemplateLoader.LoadDataTemplate;
+            ReviewedLabResultView.ItemTemplate = reviewedTemplate;
+
+            reviewedContainer.Children.Add(ReviewedLabResultView);
+            rootLayout.Children.Add(reviewedContainer);
+            rootLayout.Children.Add(CreateEmptyState("IsReviewedTabVisible", "NoReviewedLabRecord"));
+
+            Content = rootLayout;
+        }
+
+        /// <summary>
+        /// Looks in the page's own dictionary first, then in the application's. A key missing from
+        /// both makes the application indexer throw, so every style or color key used below must
+        /// exist in one of them.
+        /// </summary>
+        private object StaticResource(string key)
+        {
+            object value;
+            if (Resources != null && Resources.TryGetValue(key, out value))
+                return value;
+            return Application.Current.Resources[key];
+        }
+
+        /// <summary>
+        /// Each tab gets two buttons sharing the same cells, one pair per visibility flag. The
+        /// selected look comes from which pair is showing, not from restyling a button, so both
+        /// pairs must bind opposite flags.
+        /// </summary>
+        private Button CreateTabButton(string text, int column, string styleKey, string visibilityPath)
+        {
+            var button = new Button
+            {
+                Padding = new Thickness(0, 12, 0, 11),
+                VerticalOptions = LayoutOptions.Center,
+                Text = text,
+                CornerRadius = 0,
+                BorderRadius = 0,
+                Style = (Style)StaticResource(styleKey),
+                HorizontalOptions = LayoutOptions.FillAndExpand
+            };
+            Grid.SetRow(button, 0);
+            Grid.SetColumn(button, column);
+            // TwoWay means the visibility flag on the view model can also be written from the view
+            // side.
+            button.SetBinding(IsVisibleProperty, new Binding(visibilityPath, BindingMode.TwoWay));
+            return button;
+        }
+
+        /// <summary>
+        /// Used for both the list and the empty state of a tab, so each tab's parts show and hide
+        /// together on the same flag.
+        /// </summary>
+        private StackLayout CreateTabContainer(string visibilityPath)
+        {
+            // The cast throws if the key holds something other than a Color.
+            var container = new StackLayout
+            {
+                Spacing = 0,
+                BackgroundColor = (Color)StaticResource("pageBackgroundColor")
+            };
+            container.SetBinding(IsVisibleProperty, new Binding(visibilityPath, BindingMode.TwoWay));
+            return container;
+        }
+
+        private ListView CreateLabResultsList(string itemsPath, string refreshCommandPath, string refreshingPath, string heightPath, string filteredTextPath)
+        {
+            // RecycleElement reuses cells while scrolling, so row templates must take all their
+            // state from the binding context. HasUnevenRows lets those rows differ in height.
+            var listView = new ListView(ListViewCachingStrategy.RecycleElement)
+            {
+                Footer = "",
+                IsPullToRefreshEnabled = true,
+                HasUnevenRows = true,
+                SeparatorColor = Color.LightGray,
+                BackgroundColor = (Color)StaticResource("pageBackgroundColor")
+            };
+            listView.SetBinding(ListView.ItemsSourceProperty, new Binding(itemsPath, BindingMode.TwoWay));
+            listView.SetBinding(ListView.RefreshCommandProperty, new Binding(refreshCommandPath));
+            listView.SetBinding(ListView.IsRefreshingProperty, new Binding(refreshingPath));
+            // The list height is driven by the view model, so the list does not size itself to its
+            // rows.
+            listView.SetBinding(HeightRequestProperty, new Binding(heightPath, BindingMode.TwoWay));
+            listView.SetValue(iOSSpecific.ListView.SeparatorStyleProperty, iOSSpecific.SeparatorStyle.FullWidth);
+
+            var header = new StackLayout
+            {
+                BackgroundColor = (Color)StaticResource("cardViewBackgroundColor"),
+                Spacing = 0
+            };
+
+            var headerLabel = new Label
+            {
+                HorizontalOptions = LayoutOptions.CenterAndExpand,
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                HorizontalTextAlignment = TextAlignment.Center,
+                VerticalTextAlignment = TextAlignment.Center,
+                Style = (Style)StaticResource("label_font18_sf_medium_secondary")
+            };
+            // The header shows the current filter text for this tab, above a 0.5-unit divider
+            // line.
+            headerLabel.SetBinding(Label.TextProperty, new Binding(filteredTextPath));
+
+            var headerTextLayout = new StackLayout
+            {
+                Padding = new Thickness(0, 5, 0, 4),
+                Spacing = 0
+            };
+            headerTextLayout.Children.Add(headerLabel);
+            header.Children.Add(headerTextLayout);
+
+            header.Children.Add(new BoxView
+            {
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                HeightRequest = 0.5,
+                Color = Color.LightGray
+            });
+
+            listView.Header = header;
+            return listView;
+        }
+
+        private StackLayout CreateEmptyState(string tabVisibilityPath, string noRecordPath)
+        {
+            var container = CreateTabContainer(tabVisibilityPath);
+            // FillAndExpand lets the empty state take the remaining height, so the centered
+            // message sits in the middle of the free space.
+            container.VerticalOptions = LayoutOptions.FillAndExpand;
+
+            var message = new StackLayout
+            {
+                Padding = new Thickness(5),
+                Opacity = 0.5,
+                VerticalOptions = LayoutOptions.CenterAndExpand
+            };
+            // Within a visible tab, the message shows only while the view model reports no
+            // records.
+            message.SetBinding(IsVisibleProperty, new Binding(noRecordPath));
+
+            message.Children.Add(new Image
+            {
+                Source = "Labs.png",
+                WidthRequest = 50,
+                HeightRequest = 50,
+                HorizontalOptions = LayoutOptions.CenterAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand
+            });
+
+            message.Children.Add(new Label
+            {
+                Text = "You have no information to show",
+                HorizontalOptions = LayoutOptions.CenterAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Style = (Style)StaticResource("label_font18_sf_regular_info")
+            });
+
+            container.Children.Add(message);
+            return container;
+        }
+
+        /// <summary>
+        /// Loaders of the two lists' item templates, in the shape XamlC gives a compiled
+        /// DataTemplate: each call builds the card of one row.
+        /// </summary>
+        private sealed class PendingLabResultTemplate
+        {
+            internal object[] parentValues;
+            internal LabResults root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.LoadPendingDataTemplate();
+            }
+        }
+
+        private sealed class ReviewedLabResultTemplate
+        {
+            internal object[] parentValues;
+            internal LabResults root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.LoadReviewedDataTemplate();
+            }
+        }
+
+        private ViewCell LoadPendingDataTemplate()
+        {
+
+            // The factory runs once for each cell the list creates, so every card gets its own
+            // views. Bindings resolve against that cell's item.
+            {
+                //Disclosure Cell
+                var listDisclosure = new ViewCell
+                {
+                    StyleId = "disclosure"
+                };
+
+                //Card View Parent (Only 1. Rest all in 1)
+                var cView = new Grid
+                {
+                    Padding = new Thickness(15, 15, 15, 15),
+                    RowSpacing = Device.RuntimePlatform == Device.iOS ? 5 : 0,
+                    ColumnSpacing = 15,
+                    RowDefinitions = { new RowDefinition { Height = GridLength.Auto },
+                                       new RowDefinition { Height = GridLength.Auto },
+                                       new RowDefinition { Height = GridLength.Auto },
+                                       new RowDefinition { Height = GridLength.Auto },
+                                       new RowDefinition { Height = GridLength.Auto },
+                                       new RowDefinition { Height = GridLength.Auto },
+                                       new RowDefinition { Height = GridLength.Auto },
+                                       new RowDefinition { Height = GridLength.Auto },
+                                       new RowDefinition { Height = GridLength.Auto },
+                                       new RowDefinition { Height = GridLength.Auto },
+                                       new RowDefinition { Height = GridLength.Auto },
+                                       new RowDefinition { Height = GridLength.Auto }
+                    },
+                    ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) },
+                                          new ColumnDefinition { Width = new GridLength(4, GridUnitType.Star) },
+                                          new ColumnDefinition { Width = new GridLength(4, GridUnitType.Star) },
+                                          new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) }
+                    },
+                    BackgroundColor = GetResource<Color>("cardViewBackgroundColor")
+                };
+
+                var i = new StackLayout
+                {
+                    WidthRequest = 40,
+                    VerticalOptions = LayoutOptions.CenterAndExpand,
+                    HorizontalOptions = LayoutOptions.CenterAndExpand,
+                    Children =
+                    {
+                        new Image
+                        {
+                            Source = ImageSource.FromFile("Labs.png"),
+                            Style = GetResource<Style>("placeholderImageStyle")
+                        }
+                    }
+                };
+                // The icon covers rows 0 through 9, so it is centred on the upper ten rows and not
+                // on the Doctor rows.
+                Grid.SetRowSpan(i, 10);
+                Grid.SetColumn(i, 0);
+                cView.Children.Add(i);
+
+                //patient name
+                cView.Children.Add(CreateCaption("Patient:", 0, 1));
+                // A span of 2 lets the value run across both field columns when no second field
+                // shares the line.
+                cView.Children.Add(CreateValue("PatientName", "label_font20_sf_semibold_secondary", 1, 1, 2, true));
+
+                cView.Children.Add(CreateCaption("DOB:", 2, 1));
+                cView.Children.Add(CreateValue("PatientDobText", "label_font18_sf_regular_secondary", 3, 1, 1, true));
+
+                // Status shares the DOB rows in column 2, so DOB must keep a span of 1.
+                cView.Children.Add(CreateCaption("Status:", 2, 2));
+                cView.Children.Add(CreateValue("StatusName", "label_font18_sf_regular_secondary", 3, 2, 1, false));
+
+                cView.Children.Add(CreateCaption("Test:", 4, 1));
+                cView.Children.Add(CreateValue("TestName", "label_font18_sf_regular_secondary", 5, 1, 2, true));
+
+                cView.Children.Add(CreateCaption("Type:", 6, 1));
+                cView.Children.Add(CreateValue("OrdersTypeName", "label_font18_sf_regular_secondary", 7, 1, 1, true));
+
+                cView.Children.Add(CreateCaption("Date of Service:", 6, 2));
+                cView.Children.Add(CreateValue("ObrDateText", "label_font18_sf_regular_secondary", 7, 2, 1, true));
+
+                cView.Children.Add(CreateCaption("Facility:", 8, 1));
+                cView.Children.Add(CreateValue("FacilityName", "label_font18_sf_regular_secondary", 9, 1, 2, false));
+
+                cView.Children.Add(CreateCaption("Doctor:", 10, 1));
+                cView.Children.Add(CreateValue("DoctorNameText", "label_font18_sf_regular_secondary", 11, 1, 2, false));
+
+                var arrow = new Image
+                {
+                    HorizontalOptions = Device.RuntimePlatform == Device.iOS || Device.RuntimePlatform == Device.Android
+                        ? LayoutOptions.EndAndExpand
+                        : default(LayoutOptions),
+                    VerticalOptions = LayoutOptions.CenterAndExpand,
+                    WidthRequest = 20,
+                    HeightRequest = 20,
+                    Source = ImageSource.FromFile("rightarrow")
+                };
+                // This spans all twelve rows, so the arrow is centred on the whole card.
+                Grid.SetRowSpan(arrow, 12);
+                Grid.SetColumn(arrow, 3);
+                cView.Children.Add(arrow);
+
+                listDisclosure.View = cView;
+                return listDisclosure;
+            }
+        }
+
+        /// <summary>
+        /// Captions are plain text with no binding and take a single grid cell.
+        /// </summary>
+        private Label CreateCaption(string text, int row, int column)
+        {
+            var label = new Label
+            {
+                Text = text,
+                Style = GetResource<Style>("label_font12_sf_regular_info")
+            };
+            Grid.SetRow(label, row);
+            Grid.SetColumn(label, column);
+            return label;
+        }
+
+        /// <summary>
+        /// The path is a binding path on the list item, not display text.
+        /// </summary>
+        private Label CreateValue(string path, string styleKey, int row, int column, int columnSpan, bool bottomMargin)
+        {
+            var label = new Label
+            {
+                LineBreakMode = LineBreakMode.TailTruncation,
+                Style = GetResource<Style>(styleKey)
+            };
+            // The 5-unit bottom gap separates a value from the caption below it. Values that pass
+            // false get no gap.
+            if (bottomMargin)
+                label.Margin = new Thickness(0, 0, 0, 5);
+            label.SetBinding(Label.TextProperty, path);
+            Grid.SetRow(label, row);
+            Grid.SetColumn(label, column);
+            Grid.SetColumnSpan(label, columnSpan);
+            return label;
+        }
+
+        /// <summary>
+        /// Looks in the page's own resources first and falls back to the application's. The cast
+        /// throws if the stored value is not a T. The fallback indexer throws if the key is in
+        /// neither dictionary.
+        /// </summary>
+        private T GetResource<T>(string key)
+        {
+            if (Resources != null && Resources.TryGetValue(key, out var value))
+                return (T)value;
+            return (T)Application.Current.Resources[key];
+        }
+
+        private ViewCell LoadReviewedDataTemplate()
+        {
+            // The factory runs once per realised cell, so every card gets its own views. The
+            // binding paths below resolve against that row's item, and a misspelled path shows
+            // blank text rather than throwing.
+            {
+                // Each card is a 10-row by 4-column grid. Columns split 1:4:4:1 after padding and
+                // spacing: on a 375-wide cell, 375 - 30 padding - 45 spacing = 300, giving 30,
+                // 120, 120 and 30. Every row is Auto, so an empty row collapses to its spacing.
+                var layout = new Grid
+                {
+                    Padding = new Thickness(15, 15, 15, 15),
+                    RowSpacing = new OnPlatform<double> { Android = 0, iOS = 5 },
+                    ColumnSpacing = 15,
+                    BackgroundColor = (Color)Application.Current.Resources["cardViewBackgroundColor"],
+                    RowDefinitions = { new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto }, new RowDefinition { Height = GridLength.Auto } },
+                    ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength(4, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength(4, GridUnitType.Star) }, new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) }, }
+                };
+
+                // The four-number Add overload is (left, right, top, bottom) with exclusive ends,
+                // so 0, 1, 0, 10 puts the icon in column 0 across all ten rows.
+                layout.Children.Add(
+                    new StackLayout
+                    {
+                        WidthRequest = 40,
+                        VerticalOptions = LayoutOptions.CenterAndExpand,
+                        HorizontalOptions = LayoutOptions.CenterAndExpand,
+                        Children = { 
+                        new Image {
+                            Style = (Style)Application.Current.Resources["placeholderImageStyle"],
+                            Source = ImageSource.FromFile("Labs.png")}
+                        }
+                    }, 0, 1, 0, 10
+                );
+
+                #region Patient more...
+
+                layout.Children.Add(new Label
+                    {
+                        Text = "Patient:",
+                        Style = (Xamarin.Forms.Style)Application.Current.Resources["label_font12_sf_regular_info"]
+                    }, 1, 0
+                );
+
+                var patientNameLabel = new Label
+                {
+                    LineBreakMode = LineBreakMode.TailTruncation,
+                    Style = (Xamarin.Forms.Style)Application.Current.Resources["label_font20_sf_semibold_secondary"],
+                    Margin = new Thickness(0, 0, 0, 5)
+                };
+                patientNameLabel.SetBinding(Label.TextProperty, "PatientName");
+                // 1, 3, 1, 2 spans columns 1 and 2 on row 1, so a long name gets both text columns
+                // before it truncates.
+                layout.Children.Add(patientNameLabel, 1, 3, 1, 2);
+
+
+
+                layout.Children.Add(new Label
+                    {
+                        Text = "DOB:",
+                        Style = (Xamarin.Forms.Style)Application.Current.Resources["label_font12_sf_regular_info"]
+                    }, 1, 2
+                );
+
+                var patientDobLabel = new Label
+                {
+                    LineBreakMode = LineBreakMode.TailTruncation,
+                    Style = (Xamarin.Forms.Style)Application.Current.Resources["label_font18_sf_regular_secondary"],
+                    Margin = new Thickness(0, 0, 0, 5)
+                };
+                patientDobLabel.SetBinding(Label.TextProperty, "PatientDobText");
+                // The two-number overload is (column, row). DOB sits at row 3, column 1, beside
+                // the status at row 3, column 2.
+                layout.Children.Add(patientDobLabel, 1, 3);
+                #endregion
+
+
+                layout.Children.Add(new Label
+                    {
+                        Text = "Status:",
+                        Style = (Xamarin.Forms.Style)Application.Current.Resources["label_font12_sf_regular_info"]
+                    }, 2, 2
+                );
+
+                var statusLabel = new Label
+                {
+                    LineBreakMode = LineBreakMode.TailTruncation,
+                    Style = (Xamarin.Forms.Style)Application.Current.Resources["label_font18_sf_regular_secondary"]
+                };
+                statusLabel.SetBinding(Label.TextProperty, "StatusName");
+                layout.Children.Add(statusLabel, 2, 3);
+                #region Test more...
+
+                layout.Children.Add(new Label
+                    {
+                        Text = "Test:",
+                        Style = (Xamarin.Forms.Style)Application.Current.Resources["label_font12_sf_regular_info"]
+                    }, 1, 4
+                );
+                
+
+                var testNameLabel = new Label
+                {
+                    LineBreakMode = LineBreakMode.TailTruncation,
+                    Style = (Xamarin.Forms.Style)Application.Current.Resources["label_font18_sf_regular_secondary"],
+                    Margin = new Thickness(0, 0, 0, 5)
+                };
+                testNameLabel.SetBinding(Label.TextProperty, "TestName");
+                // The test name also spans both text columns on row 5, so nothing may be placed at
+                // column 2, rows 4 and 5, without overlapping it.
+                layout.Children.Add(testNameLabel, 1, 3, 5, 6);
+
+
+
+                layout.Children.Add(new Label
+                    {
+                        Text = "Type:",
+                        Style = (Xamarin.Forms.Style)Application.Current.Resources["label_font12_sf_regular_info"]
+                    }, 1, 6
+                );
+
+                var ordersTypeLabel = new Label
+                {
+                    LineBreakMode = LineBreakMode.TailTruncation,
+                    Style = (Xamarin.Forms.Style)Application.Current.Resources["label_font18_sf_regular_secondary"],
+                    Margin = new Thickness(0, 0, 0, 5)
+                };
+                ordersTypeLabel.SetBinding(Label.TextProperty, "OrdersTypeName");
+                layout.Children.Add(ordersTypeLabel, 1, 7);
+
+                #endregion
+
+                layout.Children.Add(new Label
+                    {
+                        Text = "Date of Service:",
+                        Style = (Xamarin.Forms.Style)Application.Current.Resources["label_font12_sf_regular_info"]
+                    }, 2, 6
+                );
+
+                var obrDateLabel = new Label
+                {
+                    LineBreakMode = LineBreakMode.TailTruncation,
+                    Style = (Xamarin.Forms.Style)Application.Current.Resources["label_font18_sf_regular_secondary"],
+                    Margin = new Thickness(0, 0, 0, 5)
+                };
+                obrDateLabel.SetBinding(Label.TextProperty, "ObrDateText");
+                layout.Children.Add(obrDateLabel, 2, 7);
+
+                layout.Children.Add(new Label
+                    {
+                        Text = "Facility:",
+                        Style = (Xamarin.Forms.Style)Application.Current.Resources["label_font12_sf_regular_info"]
+                    }, 1, 8
+                );
+
+
+                var facilityLabel = new Label
+                {
+                    LineBreakMode = LineBreakMode.TailTruncation,
+                    Style = (Xamarin.Forms.Style)Application.Current.Resources["label_font18_sf_regular_secondary"]
+                };
+                facilityLabel.SetBinding(Label.TextProperty, "FacilityName");
+                // The facility spans both text columns on row 9, the last row.
+                layout.Children.Add(facilityLabel, 1, 3, 9, 10);
+
+                // Column 3 across rows 0 to 9 keeps the arrow vertically centred on the whole
+                // card, whatever the row heights.
+                layout.Children.Add(
+                    new Image
+                    {
+                        
+                        Source = ImageSource.FromFile("rightarrow"),
+                        VerticalOptions = LayoutOptions.CenterAndExpand,
+                        WidthRequest = 20, 
+						HeightRequest = 20,
+                        HorizontalOptions = new OnPlatform<LayoutOptions> { Android = LayoutOptions.EndAndExpand, iOS = LayoutOptions.EndAndExpand },
+                    }, 3, 4, 0, 10
+                );
+
+
+
+                var viewCell = new ViewCell { StyleId = "disclosure", View = layout };
+                // Gives each cell its own name scope instead of sharing the page's.
+                Xamarin.Forms.Internals.NameScope.SetNameScope(viewCell, new Xamarin.Forms.Internals.NameScope());
+                return viewCell;
+            }
         }
     }
 }

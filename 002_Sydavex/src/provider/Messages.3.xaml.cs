@@ -4,6 +4,10 @@ using Xamarin.Forms;
 namespace Sydavex.provider {
     public partial class Messages : BasePage {
         private sealed partial class kx {
+            // The field half of the compiled template: the page's resources and the page itself.
+            internal object[] parentValues;
+            internal Messages root;
+
             internal object LoadDataTemplate() {
                 ViewCell cell = new ViewCell();
                 cell.StyleId = "disclosure";

@@ -1,6 +1,5 @@
 using System;
 using Sydavex.ViewModels;
-using SydaVex.Telemedicine.Responses;
 using Rg.Plugins.Popup.Extensions;
 using Sydavex.Models;
 using System.Linq;
@@ -9,69 +8,11 @@ using Xamarin.Forms.Xaml;
 
 namespace Sydavex.provider
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Messages : BasePage
     {
-        MessagesViewModel viewModel;
-        public Messages()
-        {
-            // This runs before InitializeComponent so the theme is already set when the XAML
-            // loads. Any theme name containing "Dark" counts as dark, and every other name falls
-            // back to the empty theme.
-            if (GlobalSetting.Instance.Theme.Contains("Dark"))
-            {
-                SetAppTheme("Dark");
-            }
-            else
-            {
-                SetAppTheme("");
-            }
-
-            InitializeComponent();
-            viewModel = new MessagesViewModel();
-            BindingContext = viewModel;
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-
-            // Messages load only while the list is empty, so coming back from the popup does not
-            // fetch them again. If a load returns nothing, each later appearance tries again.
-            if (!viewModel.MessagesAll.Any())
-            {
-                viewModel.LoadMessagesCommand.Execute(null);
-            }
-        }
-
-        private void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
-        {
-            // Clearing SelectedItem below raises this event again with null, and this return keeps
-            // that second call from opening a popup.
-            if (e.SelectedItem == null)
-            {
-                return;
-            }
-            // The popup is not awaited, and the selection is cleared at once so the same row can
-            // be tapped again. If the item is not a Response, the popup gets null.
-            Navigation.PushPopupAsync(new MessageDetai(e.SelectedItem as Response));
-            ((ListView)sender).SelectedItem = null;
-        }
-
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-        }
-
-        public void UnArchiveButton_Clicked(object sender, EventArgs e)
-        {
-            var menuItem = (MenuItem)sender;
-            // CommandParameter is bound to MessageId, and this unboxing cast throws if it is null
-            // or not an int.
-            var messageid = (int)menuItem.CommandParameter;
-            // The task is discarded, so the handler returns without waiting for the restore to
-            // finish.
-            _ = viewModel.UnArchivesMessageCommand.ExecuteAsync(messageid);
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ using Sydavex.Models;
 using Sydavex.services;
 using Sydavex.ViewModels;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace Sydavex.provider
 {
@@ -344,6 +345,27 @@ namespace Sydavex.provider
                 var item = e.Item as Message;
                 ListView lv = (ListView)sender;
                 lv.SelectedItem = null;
+                if (item != null)
+                {
+                    // A missing read flag is treated as unread.
+                    await Navigation.PushAsync(new MessageView(Convert.ToInt64(item.MessageId), _vm.SelectedTab, (item.ReadFlag.HasValue ? item.ReadFlag.Value : false)));
+                }
+            }
+            catch (Exception ex)
+            {
+                await HandleAsyncException(ex, "messages section", "item tabbed event");
+            }
+        }
+
+        /// <summary>
+        /// The card's tap recognizer takes the tap from the row, so it opens the message as the
+        /// row tap does; the card's BindingContext is the row's Message.
+        /// </summary>
+        async void TapGestureRecognizer_Tapped(object sender, EventArgs e)
+        {
+            try
+            {
+                var item = ((BindableObject)sender).BindingContext as Message;
                 if (item != null)
                 {
                     // A missing read flag is treated as unread.

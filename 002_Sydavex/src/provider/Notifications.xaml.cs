@@ -5,7 +5,6 @@ using Sydavex.Helpers;
 using Sydavex.Models;
 using Sydavex.services;
 using Sydavex.ViewModels;
-using Sydavex.views;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Refit;

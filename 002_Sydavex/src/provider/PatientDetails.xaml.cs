@@ -93,7 +93,7 @@ namespace Sydavex.provider
                 _vm.Zip = response.Address != null ? response.Address.Zip : string.Empty;
                 _vm.State = response.Address != null ? response.Address.State : string.Empty;
                 _vm.Phone = response.Phone != null ? formatPhoneNumber(response.Phone.Phone1) : string.Empty;
-                _vm.EXT = response.Phone != null ? formatPhoneNumber(response.Phone.PhoneExt) : string.Empty;
+                _vm.EXT = response.Phone != null ? response.Phone.PhoneExt : string.Empty;
 
 
                 // City, state and zip are joined with the separators kept only for the parts

@@ -1,5 +1,4 @@
 using Sydavex.services;
-using Sydavex.viewcells;
 using Sydavex.ViewModels;
 using Plugin.DownloadManager;
 using Plugin.DownloadManager.Abstractions;

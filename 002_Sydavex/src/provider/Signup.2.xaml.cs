@@ -13,16 +13,11 @@ using Xamarin.Essentials;
 using Plugin.Connectivity;
 using Refit;
 using Microsoft.AppCenter.Crashes;
-using Sydavex.Utilities;
-using Sydavex.Provider.Helper;
 
 namespace Sydavex.provider
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class Signup : ResizeKeyboardPage
+    public partial class Signup
     {
-        private SignUpViewModel _vm;
-
         /// <summary>
         /// Shows each field's validation message in the label named after that field, and hides the
         /// label when the field has no error. Only the first error per target is shown.

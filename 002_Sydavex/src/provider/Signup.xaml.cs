@@ -1,8 +1,6 @@
 using GalaSoft.MvvmLight.Ioc;
 using Sydavex.CustomRendrer;
-using Sydavex.Interface;
 using Sydavex.Models;
-using Sydavex.Properties;
 using Sydavex.provider;
 using Sydavex.services;
 using Sydavex.ViewModels;

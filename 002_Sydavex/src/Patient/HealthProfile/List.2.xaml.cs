@@ -10,7 +10,6 @@ using Xamarin.Forms.Xaml;
 namespace Sydavex.Patient.HealthProfile
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    [XamlFilePath ("Provider\\Patient\\HealthProfile\\Conditions\\List.xaml")]
     public partial class ConditionList : BasePage
     {
         private ConditionListViewModel _vm;
@@ -28,7 +27,7 @@ namespace Sydavex.Patient.HealthProfile
         {            
             try
             {
-                var item = e.Item as Condition;
+                var item = e.Item as Models.Condition;
                 ((ListView)sender).SelectedItem = null;
 
                 // Comparing to true turns a missing UserInd into false.

@@ -3,7 +3,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Sydavex.ViewModels;
-using Sydavex.Communication;
 using Sydavex.Helpers;
 
 namespace Sydavex.provider.Telemedicine

@@ -1,0 +1,213 @@
+using System.Net.Http.Headers;
+using System.Text.Json.Nodes;
+using Sydavex.Tests.Harness;
+using Xunit;
+
+namespace Sydavex.Tests;
+
+/// <summary>Lab results: the list, its filters and the detail (seed: Seed/labs.json, main provider Dr. Alice Morgan).</summary>
+[Collection("server")]
+public class LabsTests(ServerFixture server)
+{
+    const string Maria = "10000000-0000-0000-0000-000000000011";
+    static readonly HttpClient Http = new();
+
+    /// <summary>Signs in as the main provider and opens LabResults as its caller does.</summary>
+    Device Labs(string open = "LabResults PendingReview", string setup = null)
+    {
+        var device = new Device(server);
+        device.Do("type txtemail alice.morgan@example.com");
+        device.Do("type txtpassword Provider#1");
+        device.Do("tap Sign In");
+        device.WaitFor("stack: BaseMasterDetailPage");
+        if (setup != null)
+            device.Do(setup);
+        device.Do("open " + open);
+        device.WaitFor(" rows");
+        return device;
+    }
+
+    static List<string> Tests(Screen screen) =>
+        screen.Rows.Select(r => r.Split(" | ").SkipWhile(t => t != "Test:").ElementAtOrDefault(1)).ToList();
+
+    async Task<JsonNode> Api(string path, HttpMethod method = null, string token = null)
+    {
+        if (token == null)
+        {
+            var login = await Http.PostAsync(server.Root + "login", new StringContent("grant_type=password&username=alice.morgan@example.com&password=Provider%231"));
+            token = JsonNode.Parse(await login.Content.ReadAsStringAsync())["access_token"].ToString();
+        }
+        var request = new HttpRequestMessage(method ?? HttpMethod.Get, server.Root + "api/v2.2" + path);
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        var response = await Http.SendAsync(request);
+        return response.IsSuccessStatusCode ? JsonNode.Parse(await response.Content.ReadAsStringAsync()) : (int)response.StatusCode;
+    }
+
+    async Task<List<long>> Ids(string query) =>
+        (await Api("/provider/labresults?" + query))["Results"].AsArray().Select(r => (long)r["EhrLabId"]).ToList();
+
+    [Fact]
+    public void PendingList_ShowsTheProvidersPendingResultsNewestFirst()
+    {
+        using var device = Labs();
+        var screen = device.WaitFor("Chest X-Ray");
+        Assert.Equal("title=Lab and Reports", screen.Lines[0].Split(" | ")[1]);
+        Assert.Equal(new[] { "Chest X-Ray", "Urinalysis", "Complete Blood Count", "Lipid Panel", "Basic Metabolic Panel", "Hemoglobin A1c" }, Tests(screen));
+        Assert.Equal("Patient: | Maria Garcia | DOB: | 04/12/1985 | Status: | Final | Test: | Chest X-Ray | Type: | Imaging | Date of Service: | 03/10/2024 | Facility: | Phoenix Imaging Center | Doctor: | Dr. Alice Morgan", screen.Rows[0]);
+    }
+
+    [Fact]
+    public void ReviewedTab_ShowsReviewedResults()
+    {
+        using var device = Labs();
+        device.Do("tap btnTabReviewedP");
+        Assert.Equal(new[] { "Urine Culture", "Thyroid Panel" }, Tests(device.WaitFor("ReviewedLabResultView: 2 rows")));
+    }
+
+    [Fact]
+    public void Paging_LastRowLoadsTheNextPage()
+    {
+        using var device = Labs(setup: "setting PageSize 4");
+        device.WaitFor("PendingLabResultView: 4 rows");
+        device.Do("scroll PendingLabResultView");
+        device.WaitFor("PendingLabResultView: 6 rows");
+    }
+
+    [Fact]
+    public void FilterByLabType_ReloadsBothTabsAndAllClearsIt()
+    {
+        using var device = Labs();
+        var screen = device.Do("tap Filter");
+        Assert.True(screen.Has("items=All;Blood;Urine;Imaging"), screen.ToString());
+        device.Do("pick itemsPicker Urine");
+        Assert.Equal(new[] { "Urinalysis" }, Tests(device.WaitFor("PendingLabResultView: 1 rows")));
+        device.Do("tap btnTabReviewedP");
+        Assert.Equal(new[] { "Urine Culture" }, Tests(device.WaitFor("Urine Culture")));
+        device.Do("tap Filter");
+        device.Do("pick itemsPicker All");
+        device.WaitFor("ReviewedLabResultView: 2 rows");
+    }
+
+    [Fact]
+    public void SearchByPatient_FiltersAndClearingShowsAll()
+    {
+        using var device = Labs();
+        device.Do("type searchPatientName garcia");
+        device.Do("enter searchPatientName");
+        Assert.Equal(new[] { "Chest X-Ray", "Complete Blood Count" }, Tests(device.WaitFor("PendingLabResultView: 2 rows")));
+        device.Do("type searchPatientName");
+        device.WaitFor("PendingLabResultView: 6 rows");
+    }
+
+    [Fact]
+    public async Task PullToRefresh_ReloadsTheTab()
+    {
+        using var device = Labs();
+        device.WaitFor("PendingLabResultView: 6 rows");
+        await Api("/provider/labresult/105/review", HttpMethod.Put);
+        try
+        {
+            device.Do("refresh PendingLabResultView");
+            Assert.DoesNotContain("Hemoglobin A1c", Tests(device.WaitFor("PendingLabResultView: 5 rows")));
+        }
+        finally
+        {
+            await Api("/provider/labresult/105/open", HttpMethod.Put);
+        }
+    }
+
+    [Fact]
+    public void OpenResult_LoadsTheLabReportWithAWebToken()
+    {
+        using var device = Labs();
+        device.Do("row Chest X-Ray");
+        var screen = device.WaitFor("title=Chest X-Ray - Maria Garcia");
+        Assert.Equal("LabResultDetail", screen.Page);
+        Assert.True(screen.Has("app/labs?webtoken="), screen.ToString());
+        Assert.True(screen.Has("Button#btnMarkReviewed: Mark as Reviewed"), screen.ToString());
+    }
+
+    [Fact]
+    public void MarkReviewedThenOpenResult_MoveTheResultBetweenTabs()
+    {
+        using var device = Labs();
+        device.Do("row Lipid Panel");
+        device.WaitFor("title=Lipid Panel - Linda Johnson");
+        device.Do("tap Mark as Reviewed");
+        Assert.DoesNotContain("Lipid Panel", Tests(device.WaitFor("PendingLabResultView: 5 rows")));
+        device.Do("tap btnTabReviewedP");
+        device.Do("row Lipid Panel");
+        device.WaitFor("title=Lipid Panel - Linda Johnson");
+        device.Do("tap Open Result");
+        Assert.DoesNotContain("Lipid Panel", Tests(device.WaitFor("ReviewedLabResultView: 2 rows")));
+        device.Do("tap btnTabPendingR");
+        Assert.Contains("Lipid Panel", Tests(device.WaitFor("PendingLabResultView: 6 rows")));
+    }
+
+    [Fact]
+    public void PatientLabs_ShowOnlyThatPatientsOutpatientResults()
+    {
+        using var device = Labs("LabResults " + Maria + " 2");
+        var screen = device.WaitFor("Complete Blood Count");
+        Assert.Contains("title=Outpatient Lab and Reports", screen.Lines[0]);
+        Assert.Equal(new[] { "Complete Blood Count" }, Tests(screen));
+        Assert.Null(screen.Value("searchPatientName"));
+    }
+
+    [Fact]
+    public void ReportLink_IsDownloadedAsThePageTitleAndOpened()
+    {
+        using var device = Labs();
+        device.Do("row Urinalysis");
+        device.WaitFor("title=Urinalysis - James Wilson");
+        device.Do("tap Download Report");
+        var screen = device.WaitFor("opened: ");
+        var file = Path.Combine(device.DataDir, "Downloads", "Urinalysis - James Wilson.pdf");
+        Assert.True(screen.Has(file), screen.ToString());
+        Assert.StartsWith("%PDF", File.ReadAllText(file));
+    }
+
+    [Fact]
+    public void WrongToken_GoesToTheLoginScreen()
+    {
+        using var device = new Device(server);
+        device.Do("type txtemail alice.morgan@example.com");
+        device.Do("type txtpassword Provider#1");
+        device.Do("tap Sign In");
+        device.WaitFor("stack: BaseMasterDetailPage");
+        device.Do("setting Token Bearer expired");
+        device.Do("open LabResults PendingReview");
+        Assert.Equal("LoginScreen", device.WaitFor("page: LoginScreen").Page);
+    }
+
+    [Theory]
+    [InlineData("groupId=1", new long[] { 104, 102, 101, 103, 106, 105 })]
+    [InlineData("groupId=2", new long[] { 108, 107 })]
+    [InlineData("groupId=1&keyword=GARCIA", new long[] { 104, 101 })]
+    [InlineData("groupId=1&ordersTypeId=1", new long[] { 101, 103, 106, 105 })]
+    [InlineData("groupId=2&personId=" + Maria + "&inpatientStatus=1", new long[] { 108 })]
+    [InlineData("groupId=1&personId=" + Maria + "&inpatientStatus=2", new long[] { 101 })]
+    [InlineData("groupId=1&page=2&pageSize=4", new long[] { 106, 105 })]
+    public async Task LabResults_FilterAndPageTheProvidersResults(string query, long[] ids)
+    {
+        Assert.Equal(ids, await Ids(query));
+    }
+
+    [Fact]
+    public async Task ReviewAndOpen_MoveAResultBetweenGroupsOnce()
+    {
+        Assert.True((bool)(await Api("/provider/labresult/106/review", HttpMethod.Put))["IsSuccess"]);
+        Assert.Contains(106L, await Ids("groupId=2"));
+        Assert.True((bool)(await Api("/provider/labresult/106")) ["IsReviewed"]);
+        Assert.False((bool)(await Api("/provider/labresult/106/review", HttpMethod.Put))["IsSuccess"]);
+        Assert.True((bool)(await Api("/provider/labresult/106/open", HttpMethod.Put))["IsSuccess"]);
+        Assert.Contains(106L, await Ids("groupId=1"));
+    }
+
+    [Fact]
+    public async Task LabResults_AnotherProvidersResultOrNoTokenIsRefused()
+    {
+        Assert.Equal(404, (int)await Api("/provider/labresult/109"));
+        Assert.Equal(401, (int)await Api("/provider/labresults", token: "expired"));
+    }
+}
