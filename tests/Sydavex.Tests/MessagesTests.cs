@@ -80,13 +80,14 @@ public class MessagesTests(ServerFixture server)
     [Fact]
     public void Inbox_PagesOnScroll()
     {
-        var dir = Directory.CreateTempSubdirectory("sydavex-msg-").FullName;
-        File.WriteAllText(Path.Combine(dir, "settings.json"), "{\"PageSize\":2}");
-        using var device = Open(Alice, dir);
+        using var device = Open(Alice);
+        device.WaitFor("row 2:");
 
-        Assert.Equal(2, device.WaitFor("row 1:").Rows.Count);
+        device.Do("setting PageSize 2");
+        device.Do("refresh lstInboxMessages");
+        device.WaitFor("lstInboxMessages: 2 rows");
         device.Do("scroll lstInboxMessages");
-        Assert.True(device.WaitFor("row 2:").Rows.Count > 2);
+        device.WaitFor("row 2:");
     }
 
     [Fact]

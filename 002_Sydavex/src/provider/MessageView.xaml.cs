@@ -19,6 +19,10 @@ namespace Sydavex.provider
         long _messageId;
         MessageByIdModel _conversation;
 
+        /// <summary>
+        /// The list passes its tab and the row's read flag, a notification the Inbox tab; the page
+        /// needs only the id, as loading the conversation marks it read.
+        /// </summary>
         public MessageView(long messageId, MessagesType selectedTab, bool isRead = false)
         {
             InitializeComponent();

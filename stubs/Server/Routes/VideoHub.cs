@@ -72,7 +72,6 @@ public static class VideoHub
         {
             var me = c.Email;
             var method = name?.ToLowerInvariant();
-            string Arg(int i) => (i < a.Length ? a[i] : "")?.ToLowerInvariant() ?? "";
             if (method == "connect")
             {
                 var user = db.UserFor("emr", c.AccessToken);
@@ -92,7 +91,7 @@ public static class VideoHub
                 Push(c, "showUnAuthorizedError", []);
                 return new JsonObject();
             }
-            var other = Arg(0);
+            var other = a.FirstOrDefault()?.ToLowerInvariant() ?? "";
             switch (method)
             {
                 case "calluser":
@@ -100,7 +99,7 @@ public static class VideoHub
                     var calleeName = Name(other);
                     if (calleeName == null || other == me || !Online(other))
                     {
-                        Send(me, "showMessage", (calleeName ?? a[0]) + " is not available for a video call right now. Please try again later.", a[0]);
+                        Send(me, "showMessage", (calleeName ?? other) + " is not available for a video call right now. Please try again later.", other);
                         break;
                     }
                     Send(me, "openCallerWindow", "Calling " + calleeName + "...", other, calleeName);
