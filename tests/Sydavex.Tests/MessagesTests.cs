@@ -25,9 +25,9 @@ public class MessagesTests(ServerFixture server)
     };
 
     /// <summary>Signs in on the device and opens Messages as the Dashboard does.</summary>
-    Device Open(string email, string dataDir = null)
+    Device Open(string email)
     {
-        var device = new Device(server, dataDir);
+        var device = new Device(server);
         device.Do("type txtemail " + email);
         device.Do("type txtpassword " + Passwords[email]);
         device.Do("tap Sign In");

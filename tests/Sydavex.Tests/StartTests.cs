@@ -5,7 +5,13 @@ using Xunit;
 namespace Sydavex.Tests;
 
 /// <summary>The start, sign in and the account screens (issue "Build, CI and start").</summary>
-[Collection("server")]
+/// <summary>A server of their own, since sign-up and password reset change accounts other tests use.</summary>
+[CollectionDefinition("account")]
+public sealed class AccountCollection : ICollectionFixture<ServerFixture>
+{
+}
+
+[Collection("account")]
 public class StartTests(ServerFixture server)
 {
     static Screen SignIn(Device device, string email, string password)

@@ -2,7 +2,6 @@ using Android.Content;
 using Android.Graphics.Drawables;
 using Android.Text;
 using Android.Views;
-using Sydavex.Common;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 

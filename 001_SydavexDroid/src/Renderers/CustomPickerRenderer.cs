@@ -3,7 +3,6 @@ using Android.Graphics.Drawables;
 using Android.Text;
 using Android.Util;
 using Android.Views;
-using Sydavex.Common;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;

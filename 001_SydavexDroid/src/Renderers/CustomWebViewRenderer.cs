@@ -1,7 +1,6 @@
 using Android.Content;
 using Android.Graphics;
 using Android.Webkit;
-using Sydavex.Common;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;

@@ -1,4 +1,3 @@
-using Sydavex.Localization;
 using Sydavex.Models;
 using Sydavex.ViewModels;
 using System;

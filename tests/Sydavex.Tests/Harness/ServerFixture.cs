@@ -3,6 +3,9 @@ using System.Diagnostics;
 using System.Reflection;
 using Xunit;
 
+// Each collection starts its own server and devices; one collection at a time keeps the two cores free for them.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Sydavex.Tests.Harness;
 
 /// <summary>The stand-in server (stubs/Server) on a free port of 127.0.0.1, shared by the tests of a collection.</summary>

@@ -1,4 +1,3 @@
-using Sydavex.Telemedicine.Enums;
 using Sydavex.ViewModels;
 using Refit;
 using System;

@@ -1,6 +1,5 @@
 using Sydavex.Models;
 using Sydavex.services;
-using Sydavex.Utilities;
 using Sydavex.ViewModels.HealthProfile;
 using System;
 using Xamarin.Forms;

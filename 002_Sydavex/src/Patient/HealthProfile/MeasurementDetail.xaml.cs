@@ -4,7 +4,6 @@ using Sydavex.ViewModels.HealthProfile;
 using Sydavex.services;
 using System;
 using Refit;
-using Sydavex.Telemedicine.Models;
 
 namespace Sydavex.Patient.HealthProfile
 {

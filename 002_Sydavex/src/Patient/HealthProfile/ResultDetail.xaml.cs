@@ -1,5 +1,4 @@
 using System;
-using Sydavex.Api;
 using Sydavex.services;
 using Sydavex.ViewModels.HealthProfile;
 using Refit;

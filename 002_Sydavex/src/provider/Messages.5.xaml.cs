@@ -1,9 +1,0 @@
-using Xamarin.Forms.Xaml;
-
-namespace Sydavex.provider
-{
-    public partial class Messages : BasePage
-    {
-
-    }
-}
