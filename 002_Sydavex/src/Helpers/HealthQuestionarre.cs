@@ -16,7 +16,7 @@ namespace Sydavex.Helpers
         Nutrition = 4,
         [System.ComponentModel.Description("Tobacco & Alcohol")]
         TobaccoAndAlcohol = 5,
-        [System.ComponentModel.Description("Excecise")]
+        [System.ComponentModel.Description("Exercise")]
         Exercice = 6,
         [System.ComponentModel.Description("Emotional Health")]
         EmotionalHealth = 7

@@ -121,8 +121,6 @@ namespace Sydavex.Models
                     {
                         byte[] data = Convert.FromBase64String(FileData);
                         Datareturn = Encoding.ASCII.GetString(data);
-                        // Removes all whitespace, including newlines and spaces between words.
-                        Datareturn = Regex.Replace(Datareturn, @"\s+", "");
                     }
                     else if (FileExtension == "xml")
                     {
