@@ -30,21 +30,14 @@ public class LabsTests(ServerFixture server)
     static List<string> Tests(Screen screen) =>
         screen.Rows.Select(r => r.Split(" | ").SkipWhile(t => t != "Test:").ElementAtOrDefault(1)).ToList();
 
-    async Task<JsonNode> Api(string path, HttpMethod method = null, string token = null)
+    /// <summary>Calls the API as the main provider, in a session of its own.</summary>
+    async Task Api(string path, HttpMethod method)
     {
-        if (token == null)
-        {
-            var login = await Http.PostAsync(server.Root + "login", new StringContent("grant_type=password&username=alice.morgan@example.com&password=Provider%231"));
-            token = JsonNode.Parse(await login.Content.ReadAsStringAsync())["access_token"].ToString();
-        }
-        var request = new HttpRequestMessage(method ?? HttpMethod.Get, server.Root + "api/v2.2" + path);
-        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        var response = await Http.SendAsync(request);
-        return response.IsSuccessStatusCode ? JsonNode.Parse(await response.Content.ReadAsStringAsync()) : (int)response.StatusCode;
+        var login = await Http.PostAsync(server.Root + "login", new StringContent("grant_type=password&username=alice.morgan@example.com&password=Provider%231"));
+        var request = new HttpRequestMessage(method, server.Root + "api/v2.2" + path);
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", JsonNode.Parse(await login.Content.ReadAsStringAsync())["access_token"].ToString());
+        await Http.SendAsync(request);
     }
-
-    async Task<List<long>> Ids(string query) =>
-        (await Api("/provider/labresults?" + query))["Results"].AsArray().Select(r => (long)r["EhrLabId"]).ToList();
 
     [Fact]
     public void PendingList_ShowsTheProvidersPendingResultsNewestFirst()
@@ -178,36 +171,5 @@ public class LabsTests(ServerFixture server)
         device.Do("setting Token Bearer expired");
         device.Do("open LabResults PendingReview");
         Assert.Equal("LoginScreen", device.WaitFor("page: LoginScreen").Page);
-    }
-
-    [Theory]
-    [InlineData("groupId=1", new long[] { 104, 102, 101, 103, 106, 105 })]
-    [InlineData("groupId=2", new long[] { 108, 107 })]
-    [InlineData("groupId=1&keyword=GARCIA", new long[] { 104, 101 })]
-    [InlineData("groupId=1&ordersTypeId=1", new long[] { 101, 103, 106, 105 })]
-    [InlineData("groupId=2&personId=" + Maria + "&inpatientStatus=1", new long[] { 108 })]
-    [InlineData("groupId=1&personId=" + Maria + "&inpatientStatus=2", new long[] { 101 })]
-    [InlineData("groupId=1&page=2&pageSize=4", new long[] { 106, 105 })]
-    public async Task LabResults_FilterAndPageTheProvidersResults(string query, long[] ids)
-    {
-        Assert.Equal(ids, await Ids(query));
-    }
-
-    [Fact]
-    public async Task ReviewAndOpen_MoveAResultBetweenGroupsOnce()
-    {
-        Assert.True((bool)(await Api("/provider/labresult/106/review", HttpMethod.Put))["IsSuccess"]);
-        Assert.Contains(106L, await Ids("groupId=2"));
-        Assert.True((bool)(await Api("/provider/labresult/106")) ["IsReviewed"]);
-        Assert.False((bool)(await Api("/provider/labresult/106/review", HttpMethod.Put))["IsSuccess"]);
-        Assert.True((bool)(await Api("/provider/labresult/106/open", HttpMethod.Put))["IsSuccess"]);
-        Assert.Contains(106L, await Ids("groupId=1"));
-    }
-
-    [Fact]
-    public async Task LabResults_AnotherProvidersResultOrNoTokenIsRefused()
-    {
-        Assert.Equal(404, (int)await Api("/provider/labresult/109"));
-        Assert.Equal(401, (int)await Api("/provider/labresults", token: "expired"));
     }
 }

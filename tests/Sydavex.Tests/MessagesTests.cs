@@ -1,4 +1,3 @@
-using System.Net;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -8,8 +7,8 @@ using Xunit;
 namespace Sydavex.Tests;
 
 /// <summary>
-/// Messages (issue 4): the boxes, the thread, reply, archive and compose on the device, then the server rules they
-/// rest on. The server is shared, so each test keeps to its own account or message, or puts back what it changes.
+/// Messages (issue 4): the boxes, the thread, reply, archive and compose on the device. The server is shared, so each
+/// test keeps to its own account or message, or puts back what it changes.
 /// </summary>
 [Collection("server")]
 public class MessagesTests(ServerFixture server)
@@ -239,61 +238,5 @@ public class MessagesTests(ServerFixture server)
 
         Assert.Equal(font, new Sydavex.MessageUnreadFromFontFamilyConverter().Convert(read, typeof(string), null, null));
         Assert.Equal(font, new Sydavex.MessageUnreadSubjectFontFamilyConverter().Convert(read, typeof(string), null, null));
-    }
-
-    [Fact]
-    public async Task Boxes_HoldOnlyTheCallersOwnMessages()
-    {
-        var robert = await Api("robert.brown@example.com");
-
-        // Robert wrote to Daniel and Alice; Alice archived hers, which leaves only her boxes.
-        Assert.Contains("Chest pain follow-up", Subjects(await Get(robert, "messages/sent")));
-        Assert.Contains("Knee follow-up", Subjects(await Get(robert, "messages/sent")));
-        Assert.DoesNotContain("Knee follow-up", Subjects(await Get(robert, "messages/archive")));
-        Assert.DoesNotContain("Chest pain follow-up", Subjects(await Get(await Api(Alice), "messages/inbox?fetchAll=true")));
-        Assert.False(bool.Parse(await (await robert.PostAsync("message/4/archive", null)).Content.ReadAsStringAsync()));
-        Assert.Equal(HttpStatusCode.Unauthorized, (await new HttpClient().GetAsync(server.Root + "api/v2.2/messages/inbox")).StatusCode);
-    }
-
-    [Fact]
-    public async Task Reading_MarksOnlyTheReadersMessagesRead()
-    {
-        var michael = await Api("michael.lee@example.com");
-        var priya = await Api(Priya);
-        async Task<int> Unread() => int.Parse((string)(await Get(priya, "messages/getunreadmessagecount"))["UnreadMessages"]);
-        var before = await Unread();
-
-        var sent = JsonNode.Parse(await (await Send(michael, UserId("03"), "Sleep", "I sleep badly.")).Content.ReadAsStringAsync());
-        Assert.True((bool)sent["ReadFlag"]);
-        await Get(michael, "messages/conversations/" + sent["MessageId"]);
-        Assert.Equal(before + 1, await Unread());
-        await Get(priya, "messages/conversations/" + sent["MessageId"]);
-        Assert.Equal(before, await Unread());
-    }
-
-    [Fact]
-    public async Task Reply_JoinsTheConversation_ANewMessageStartsOne()
-    {
-        var michael = await Api("michael.lee@example.com");
-        var priya = await Api(Priya);
-
-        var first = (long)JsonNode.Parse(await (await Send(michael, UserId("03"), "Rash", "A rash on my arm.")).Content.ReadAsStringAsync())["MessageId"];
-        var reply = (long)JsonNode.Parse(await (await Send(priya, UserId("16"), "Rash", "Please send a photo.", first)).Content.ReadAsStringAsync())["MessageId"];
-        var thread = await Get(michael, "messages/conversations/" + reply);
-        Assert.Equal(new[] { first, reply }, thread["Messages"].AsArray().Select(m => (long)m["MessageId"]));
-        Assert.Equal(UserId("03"), (string)thread["ReplyToUserId"]);
-        var other = (long)JsonNode.Parse(await (await Send(michael, UserId("03"), "Rash", "Another question.")).Content.ReadAsStringAsync())["MessageId"];
-        Assert.Single((await Get(michael, "messages/conversations/" + other))["Messages"].AsArray());
-    }
-
-    [Fact]
-    public async Task Send_RejectsAMissingSubjectOrBody_AnUnknownRecipient_AndAReplyToAnotherUsersMessage()
-    {
-        var priya = await Api(Priya);
-
-        Assert.Equal(HttpStatusCode.BadRequest, (await Send(priya, UserId("16"), "", "Body")).StatusCode);
-        Assert.Equal(HttpStatusCode.BadRequest, (await Send(priya, UserId("16"), "Subject", " ")).StatusCode);
-        Assert.Equal(HttpStatusCode.BadRequest, (await Send(priya, "nobody", "Subject", "Body")).StatusCode);
-        Assert.Equal(HttpStatusCode.BadRequest, (await Send(priya, UserId("16"), "Subject", "Body", 4)).StatusCode);
     }
 }

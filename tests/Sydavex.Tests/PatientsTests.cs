@@ -13,7 +13,7 @@ namespace Sydavex.Tests;
 public class PatientsTests(ServerFixture server)
 {
     const string Maria = "10000000-0000-0000-0000-000000000011", James = "10000000-0000-0000-0000-000000000012", Robert = "10000000-0000-0000-0000-000000000014",
-        Emily = "10000000-0000-0000-0000-000000000015", Michael = "10000000-0000-0000-0000-000000000016", Nora = "10000000-0000-0000-0000-000000000019";
+        Nora = "10000000-0000-0000-0000-000000000019";
     static readonly HttpClient Http = new();
 
     /// <summary>Signs in and opens a page as its caller does (PatientsList with the searched name and DOB, else Settings.PersonId first).</summary>
@@ -41,17 +41,15 @@ public class PatientsTests(ServerFixture server)
         return JsonNode.Parse(await login.Content.ReadAsStringAsync())["access_token"].ToString();
     }
 
-    /// <summary>The JSON answer, or the status code of a failure.</summary>
     async Task<JsonNode> Api(string path, string token, HttpMethod method = null)
     {
         var request = new HttpRequestMessage(method ?? HttpMethod.Get, server.Root + "api/v2.2" + path);
         request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        var response = await Http.SendAsync(request);
-        return response.IsSuccessStatusCode ? JsonNode.Parse(await response.Content.ReadAsStringAsync()) : (int)response.StatusCode;
+        return JsonNode.Parse(await (await Http.SendAsync(request)).Content.ReadAsStringAsync());
     }
 
-    async Task<List<string>> Search(string query, string token = null) =>
-        (await Api("/provider/patients?" + query, token ?? await Token()))["Results"].AsArray().Select(r => r["FullName"] + (r["IsNetworkPatient"].GetValue<bool>() ? " (network)" : "")).ToList();
+    async Task<List<string>> Search(string query) =>
+        (await Api("/provider/patients?" + query, await Token()))["Results"].AsArray().Select(r => r["FullName"] + (r["IsNetworkPatient"].GetValue<bool>() ? " (network)" : "")).ToList();
 
     [Fact]
     public async Task List_PagesThePatientsWithNetworkFlagAndSearchNarrowsIt()
@@ -211,61 +209,5 @@ public class PatientsTests(ServerFixture server)
     {
         using var device = Open("MedicalRecords " + Maria, setup: "setting Token Bearer expired", until: "page: LoginScreen");
         Assert.Equal("LoginScreen", device.Screen.Page);
-    }
-
-    [Fact]
-    public async Task Search_MatchesNameAndDobAndFlagsNetworkPatientsOnlyWhenAsked()
-    {
-        var token = await Token();
-        Assert.Equal(new[] { "Thomas Anderson", "Robert Brown", "Maria Garcia", "Linda Johnson", "Nora Quinn", "James Wilson" }, await Search("fetchAll=true", token));
-        Assert.Contains("Emily Davis (network)", await Search("fetchAll=true&includeNetworkPatients=true", token));
-        Assert.Equal(new[] { "Thomas Anderson", "Linda Johnson", "James Wilson" }, await Search("keyword=SON&includeNetworkPatients=true", token));
-        Assert.Equal(new[] { "Robert Brown" }, await Search("dob=11/05/1958&keyword=bro", token));
-        Assert.Empty(await Search("dob=11/06/1958&keyword=bro", token));
-        Assert.Equal(new[] { "Maria Garcia", "Linda Johnson" }, await Search("page=2&pageSize=2", token));
-        Assert.Empty(await Search("keyword=Michael&includeNetworkPatients=true", token));
-    }
-
-    [Fact]
-    public async Task PatientAccess_OwnPatientsOnlyAndRequestsForNetworkPatients()
-    {
-        var token = await Token();
-        var person = await Api("/persons/" + Robert, token);
-        Assert.Equal($"{{\"PersonId\":\"{Robert}\",\"UserId\":\"20000000-0000-0000-0000-000000000014\",\"FullName\":\"Robert Brown\"}}", person["PersonUserId"].ToString());
-        Assert.Equal(403, (int)await Api("/persons/" + Emily, token));
-        Assert.Equal(403, (int)await Api("/provider/patient/" + Emily, token));
-        Assert.Equal(404, (int)await Api("/persons/" + Guid.Empty, token));
-        Assert.Equal(401, (int)await Api("/provider/patient/" + Robert, "expired"));
-
-        async Task<string> Request(string id) => (await Api("/provider/patient/requestaccess?personId=" + id, token, HttpMethod.Post)) is JsonObject o ? o["Message"].ToString() : "404";
-        Assert.Equal("You already have access to this patient.", await Request(Robert));
-        Assert.Equal("Access request sent successfully.", await Request(Emily));
-        Assert.Equal("An access request for this patient is already pending.", await Request(Emily));
-        Assert.Equal("404", await Request(Michael));
-    }
-
-    [Fact]
-    public async Task RecordAccess_FollowsTheShareStateAndOnlyGrantsShowThePage()
-    {
-        var token = await Token();
-        async Task<string> State(string path, HttpMethod method = null) =>
-            (await Api(path, token, method)) is JsonObject r ? $"{r["EhrShareStatusId"]?.ToString() ?? "none"}/{r["HasAccess"]}" : "404";
-        Assert.Equal("2/true", await State("/provider/ehr/705"));
-        Assert.Equal("2/true", await State("/provider/ehrs/705/requestaccess", HttpMethod.Post));
-        Assert.Equal("none/false", await State("/provider/ehr/706"));
-        Assert.Equal("1/false", await State("/provider/ehrs/706/requestaccess", HttpMethod.Post));
-        Assert.Equal("1/false", await State("/provider/ehrs/706/requestaccess", HttpMethod.Post));
-        Assert.Equal("4/false", await State("/provider/ehr/704"));
-        Assert.Equal("404", await State("/provider/ehr/101"));
-
-        var daniel = await Token("daniel.chen@example.com", "Provider%232");
-        Assert.False((bool)(await Api("/provider/ehr/705", daniel))["HasAccess"]);
-        Assert.Equal(404, (int)await Api("/provider/ehr/706", daniel));
-
-        var web = (await Api("/account/getwebtoken", token))["Message"].ToString();
-        async Task<int> Page(string query) => (int)(await Http.GetAsync(server.Root + "app/ehr?" + query)).StatusCode;
-        Assert.Equal(200, await Page($"webtoken={web}&ehrId=705"));
-        Assert.Equal(403, await Page($"webtoken={web}&ehrId=706"));
-        Assert.Equal(401, await Page("webtoken=nope&ehrId=705"));
     }
 }

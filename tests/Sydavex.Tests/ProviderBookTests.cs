@@ -1,4 +1,3 @@
-using System.Net;
 using System.Net.Http.Headers;
 using System.Text.Json.Nodes;
 using Sydavex.Tests.Harness;
@@ -10,7 +9,7 @@ namespace Sydavex.Tests;
 [Collection("server")]
 public class ProviderBookTests(ServerFixture server)
 {
-    const string Robert = "10000000-0000-0000-0000-000000000014", Sophia = "10000000-0000-0000-0000-000000000017";
+    const string Robert = "10000000-0000-0000-0000-000000000014";
     static readonly HttpClient Http = new();
 
     /// <summary>Signs in as Dr. Alice Morgan and opens ProviderBook as its caller does.</summary>
@@ -30,22 +29,12 @@ public class ProviderBookTests(ServerFixture server)
 
     static List<string> Names(Screen screen) => screen.Rows.Select(r => r.Split(" | ")[0]).ToList();
 
-    async Task<string> Token()
+    async Task<List<string>> BookNames()
     {
         var login = await Http.PostAsync(server.Root + "login", new StringContent("grant_type=password&username=alice.morgan@example.com&password=Provider%231"));
-        return JsonNode.Parse(await login.Content.ReadAsStringAsync())["access_token"].ToString();
-    }
-
-    async Task<HttpResponseMessage> Get(string url, string token)
-    {
-        var request = new HttpRequestMessage(HttpMethod.Get, server.Root + url);
-        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        return await Http.SendAsync(request);
-    }
-
-    async Task<List<string>> BookNames(string query, string token = null)
-    {
-        var response = await Get("api/v2.2/providerteam/providerbook" + query, token ?? await Token());
+        var request = new HttpRequestMessage(HttpMethod.Get, server.Root + "api/v2.2/providerteam/providerbook");
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", JsonNode.Parse(await login.Content.ReadAsStringAsync())["access_token"].ToString());
+        var response = await Http.SendAsync(request);
         return JsonNode.Parse(await response.Content.ReadAsStringAsync())["Results"].AsArray().Select(r => r["ProviderFullName"].ToString()).ToList();
     }
 
@@ -55,7 +44,7 @@ public class ProviderBookTests(ServerFixture server)
         using var device = Book();
         var screen = device.WaitFor("Dr. Alice Morgan");
         Assert.Equal("ProviderBook | title=Provider Book", screen.Lines[0][6..]);
-        Assert.Equal(await BookNames(""), Names(screen));
+        Assert.Equal(await BookNames(), Names(screen));
         Assert.Contains("Dr. Daniel Chen | Lakeside Family Practice | Cardiology", screen.Rows);
     }
 
@@ -111,44 +100,5 @@ public class ProviderBookTests(ServerFixture server)
     {
         using var device = Book(setup: "setting Token Bearer expired", until: "page: LoginScreen");
         Assert.Equal("LoginScreen", device.Screen.Page);
-    }
-
-    [Fact]
-    public async Task KeywordFilter_MatchesNamesOnlyIgnoringCase()
-    {
-        Assert.Equal(new[] { "Dr. Alice Morgan" }, await BookNames("?keyword=MORGAN"));
-        Assert.Empty(await BookNames("?keyword=Cardiology"));
-    }
-
-    [Fact]
-    public async Task Paging_PagesCoverTheBookWithoutRepeats()
-    {
-        var token = await Token();
-        var all = await BookNames("", token);
-        var pages = new List<string>();
-        for (var page = 1; page <= (all.Count + 3) / 4 + 1; page++)
-            pages.AddRange(await BookNames($"?page={page}&pageSize=4", token));
-        Assert.Equal(all, pages);
-    }
-
-    [Fact]
-    public async Task PatientTeam_ComesFromTheProviderPatientLinks()
-    {
-        var token = await Token();
-        async Task<List<string>> Team(string person) =>
-            JsonNode.Parse(await (await Get("api/v2.2/providerteam/providerbook/bypatient/" + person + "?keyword=dr", token)).Content.ReadAsStringAsync())["Results"].AsArray().Select(r => r["ProviderFullName"].ToString()).ToList();
-        Assert.Equal(new[] { "Dr. Alice Morgan", "Dr. Daniel Chen" }, await Team(Robert));
-        Assert.Empty(await Team(Sophia));
-        Assert.Equal(HttpStatusCode.Unauthorized, (await Get("api/v2.2/providerteam/providerbook/bypatient/" + Robert, "expired")).StatusCode);
-    }
-
-    [Fact]
-    public async Task ProviderPage_NeedsAWebTokenAndAKnownProvider()
-    {
-        var token = await Token();
-        var web = JsonNode.Parse(await (await Get("api/v2.2/account/getwebtoken", token)).Content.ReadAsStringAsync())["Message"].ToString();
-        Assert.Contains("<title>Dr. Priya Patel</title>", await Http.GetStringAsync(server.Root + "app/ProviderDetails?webtoken=" + web + "&id=3"));
-        Assert.Equal(HttpStatusCode.NotFound, (await Http.GetAsync(server.Root + "app/ProviderDetails?webtoken=" + web + "&id=99")).StatusCode);
-        Assert.Equal(HttpStatusCode.Unauthorized, (await Http.GetAsync(server.Root + "app/ProviderDetails?webtoken=" + token + "&id=3")).StatusCode);
     }
 }

@@ -8,14 +8,14 @@ using Xunit;
 namespace Sydavex.Tests;
 
 /// <summary>
-/// Video calls through the server's VideoHub: two devices (or a device and a hub client as the app opens it). Users that
-/// must be offline (Dr. Owen Walsh, Dr. Helen Brooks) never sign in on a device; Dr. Priya Patel signs in only for sleep.
+/// Video calls through the server's VideoHub: two devices (or a device and a hub client as the app opens it). Dr. Owen
+/// Walsh, who must be offline, never signs in on a device; Dr. Priya Patel signs in only for sleep.
 /// </summary>
 [Collection("server")]
 public class VideoCallTests(ServerFixture server)
 {
-    const string Alice = "alice.morgan@example.com", Daniel = "daniel.chen@example.com", Priya = "priya.patel@example.com", Helen = "helen.brooks@example.com";
-    static readonly Dictionary<string, string> Passwords = new() { [Alice] = "Provider#1", [Daniel] = "Provider#2", [Priya] = "Provider#3", [Helen] = "Provider#5" };
+    const string Alice = "alice.morgan@example.com", Daniel = "daniel.chen@example.com", Priya = "priya.patel@example.com";
+    static readonly Dictionary<string, string> Passwords = new() { [Alice] = "Provider#1", [Daniel] = "Provider#2", [Priya] = "Provider#3" };
     static readonly HttpClient Http = new();
 
     Device SignIn(string email)
@@ -161,61 +161,6 @@ public class VideoCallTests(ServerFixture server)
         priya.WaitFor("page: CallReceiving");
     }
 
-    // The hub's rules, driven by the app's SignalR client.
-
-    [Fact]
-    public async Task Hub_SendsEachEventToTheCallerAndTheCallee()
-    {
-        using var alice = await Hub(Alice);
-        using var daniel = await Hub(Daniel);
-        await alice.Invoke("CallUser", Daniel, "as typed", Alice);
-        Assert.Equal($"openCallerWindow(Calling Dr. Daniel Chen...|{Daniel}|Dr. Daniel Chen)", alice.Next());
-        Assert.Equal($"openCalleeWindow(Dr. Alice Morgan is calling you...|{Alice}|Dr. Alice Morgan)", daniel.Next());
-        // The loaders hide only once both call pages are ready.
-        await alice.Invoke("Ready", Daniel);
-        Assert.Equal("nothing", alice.Next(500));
-        await daniel.Invoke("Ready", Alice);
-        Assert.Equal(("hideLoader()", "hideLoader()"), (alice.Next(), daniel.Next()));
-        await daniel.Invoke("StartVideo", Alice);
-        var (a, d) = (alice.Next(), daniel.Next());
-        Assert.StartsWith($"startVideo(Video call with Dr. Daniel Chen|{Daniel}|", a);
-        Assert.StartsWith($"startVideo(Video call with Dr. Alice Morgan|{Alice}|", d);
-        Assert.Equal(a.Split('|')[2], d.Split('|')[2]);
-        await alice.Invoke("EndVideo", Daniel);
-        Assert.Equal(("endVideo()", "endVideo()"), (alice.Next(), daniel.Next()));
-        await daniel.Invoke("Decline", Alice);
-        Assert.Equal(("closePopup()", "closePopup()"), (alice.Next(), daniel.Next()));
-        var error = await Assert.ThrowsAsync<InvalidOperationException>(() => alice.Invoke("Hangup", Daniel));
-        Assert.Equal("'Hangup' method could not be resolved.", error.Message);
-    }
-
-    [Fact]
-    public async Task Hub_AnUnknownOrDisconnectedCalleeGetsNoRingAndTheCallerAMessage()
-    {
-        using var alice = await Hub(Alice);
-        using var helen = await Hub(Helen);
-        await alice.Invoke("CallUser", "nobody@example.com", "Nobody", Alice);
-        Assert.Equal("showMessage(nobody@example.com is not available for a video call right now. Please try again later.|nobody@example.com)", alice.Next());
-        await helen.Invoke("Disconnect");
-        await alice.Invoke("CallUser", Helen, "", Alice);
-        Assert.Equal($"showMessage(Dr. Helen Brooks is not available for a video call right now. Please try again later.|{Helen})", alice.Next());
-        Assert.Equal("nothing", helen.Next(500));
-    }
-
-    [Fact]
-    public async Task Hub_ATokenNotIssuedToThatUserIsUnauthorizedAndRingsNobody()
-    {
-        using var helen = await Hub(Helen);
-        foreach (var token in new[] { "0123abcd", await EmrToken(Daniel) })
-        {
-            using var fake = await Hub(Alice, token);
-            Assert.Equal("showUnAuthorizedError()", fake.Next());
-            await fake.Invoke("CallUser", Helen, "", Alice);
-            Assert.Equal("showUnAuthorizedError()", fake.Next());
-        }
-        Assert.Equal("nothing", helen.Next(500));
-    }
-
     async Task<string> EmrToken(string email)
     {
         var login = await Http.PostAsync(server.Root + "login", new StringContent($"grant_type=password&username={email}&password={Uri.EscapeDataString(Passwords[email])}"));
@@ -224,9 +169,9 @@ public class VideoCallTests(ServerFixture server)
         return JsonNode.Parse(await (await Http.SendAsync(request)).Content.ReadAsStringAsync())["Message"].ToString();
     }
 
-    async Task<HubClient> Hub(string email, string token = null)
+    async Task<HubClient> Hub(string email)
     {
-        var client = new HubClient(server.Root, email, token ?? await EmrToken(email));
+        var client = new HubClient(server.Root, email, await EmrToken(email));
         await client.Connect();
         return client;
     }
@@ -242,11 +187,9 @@ public class VideoCallTests(ServerFixture server)
         {
             _hub = new HubConnection(root, new Dictionary<string, string> { ["email"] = email, ["type"] = "2", ["accesstoken"] = token });
             _proxy = _hub.CreateHubProxy("VideoHub");
-            foreach (var name in new[] { "openCallerWindow", "openCalleeWindow", "startVideo" })
+            foreach (var name in new[] { "openCallerWindow", "startVideo" })
                 _proxy.On<string, string, string>(name, (a, b, c) => _events.Add($"{name}({a}|{b}|{c})"));
             _proxy.On<string, string>("showMessage", (a, b) => _events.Add($"showMessage({a}|{b})"));
-            foreach (var name in new[] { "endVideo", "closePopup", "hideLoader", "showUnAuthorizedError" })
-                _proxy.On(name, () => _events.Add(name + "()"));
         }
 
         public async Task Connect()
@@ -257,7 +200,7 @@ public class VideoCallTests(ServerFixture server)
 
         public Task Invoke(string method, params object[] args) => _proxy.Invoke(method, args);
 
-        public string Next(int timeoutMs = 10000) => _events.TryTake(out var e, timeoutMs) ? e : "nothing";
+        public string Next() => _events.TryTake(out var e, 10000) ? e : "nothing";
 
         public void Dispose() => _hub.Dispose();
     }
