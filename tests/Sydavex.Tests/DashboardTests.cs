@@ -135,7 +135,7 @@ public class DashboardTests(ServerFixture server)
     }
 
     [Fact]
-    public async Task Push_OpensItsItemWhenSignedInAndTheLoginWithTheMissedCallWhenSignedOut()
+    public async Task Push_OpensItsItemOrSaysItIsGoneWhenSignedInAndTheLoginWithTheMissedCallWhenSignedOut()
     {
         using var device = new Device(server);
         device.Do("push {\"notificationTypeId\":10,\"calleeUserFullName\":\"Maria Garcia\"}");
@@ -147,6 +147,13 @@ public class DashboardTests(ServerFixture server)
         Assert.True(await IsRead(9));
         device.Do("back");
         device.Do("push {\"EhrFileId\":1}");
+        device.WaitFor("page: Notifications");
+        device.Do("back");
+        // A record the server does not have: the alert, and no loader left to block the next tap.
+        device.Do("push {\"EhrId\":9999}");
+        Assert.Equal("SydaVex | The resource you are looking for does not exist. | buttons=Ok", device.WaitFor("alert: ").Alert);
+        Assert.False(device.Do("answer Ok").Loader);
+        device.Do("tap Create");
         device.WaitFor("page: Notifications");
     }
 

@@ -173,6 +173,7 @@ namespace Sydavex.provider
                 }
                 catch (Refit.ApiException ex)
                 {
+                    HideLoader();
                     int statusCode = (int)ex.StatusCode;
                     if (statusCode == 401)
                     {
@@ -185,6 +186,7 @@ namespace Sydavex.provider
                 }
                 catch (Exception ex)
                 {
+                    HideLoader();
                     DependencyService.Get<IProgressService>().ShowToast("An error has occured.Please try again later.");
                     var attributes = new Dictionary<string, string>
                         {
