@@ -18,9 +18,9 @@ public class VideoCallTests(ServerFixture server)
     static readonly Dictionary<string, string> Passwords = new() { [Alice] = "Provider#1", [Daniel] = "Provider#2", [Priya] = "Provider#3" };
     static readonly HttpClient Http = new();
 
-    Device SignIn(string email)
+    Device SignIn(string email, Device device = null)
     {
-        var device = new Device(server);
+        device ??= new Device(server);
         device.Do("type txtemail " + email);
         device.Do("type txtpassword " + Passwords[email]);
         device.Do("tap Sign In");
@@ -159,6 +159,24 @@ public class VideoCallTests(ServerFixture server)
         await alice.Invoke("CallUser", Priya, "", Alice);
         Assert.StartsWith("openCallerWindow(", alice.Next());
         priya.WaitFor("page: CallReceiving");
+    }
+
+    [Fact]
+    public async Task SignOut_LeavesTheLoginScreenQuietAndAfterSigningInAgainTheUserCanBeRung()
+    {
+        using var alice = SignIn(Alice);
+        alice.Do("menu");
+        alice.Do("tap Sign out");
+        alice.Do("answer Yes");
+        alice.WaitFor("page: LoginScreen");
+        alice.Do("tap Forgot password?");
+        alice.Do("back");
+        // The login screen ends the connection that the sign-out already stopped: nothing to show.
+        Assert.Null(alice.Do("wait 1000").Alert);
+        SignIn(Alice, alice);
+        using var daniel = await Hub(Daniel);
+        await daniel.Invoke("CallUser", Alice, "", Daniel);
+        alice.WaitFor("page: CallReceiving");
     }
 
     async Task<string> EmrToken(string email)

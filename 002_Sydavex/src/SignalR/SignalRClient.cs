@@ -204,6 +204,8 @@ namespace Sydavex.SignalR
 
         public void EndConnection()
         {
+            if (hubConnection.State == ConnectionState.Disconnected)
+                return;
             Task.Run(async () =>
             {
                 try
