@@ -9,9 +9,9 @@ namespace Sydavex
     public interface ISydavexWeb
     {
         /// <summary>
-        /// The route hard-codes videoId=1, and Refit also appends the videoId argument.
+        /// Refit appends the videoId argument to the route as its query.
         /// </summary>
-        [Post("/App/Vimeo?videoId=1")]
+        [Post("/App/Vimeo")]
         Task<string> GetVideoResponse([Query]int videoId);
     }
 }

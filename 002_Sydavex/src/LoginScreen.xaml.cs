@@ -99,6 +99,8 @@ namespace Sydavex
             if (!string.IsNullOrEmpty(_message))
             {
                 await DisplayAlert(Settings.CompanyName, _message, "Ok");
+                // Shown once: returning from a modal page does not show it again.
+                _message = null;
             }
 
             try
@@ -231,7 +233,14 @@ namespace Sydavex
 
                     // Refit puts the raw error body in Content; if it is not JSON with
                     // error_description, the generic message is shown instead.
-                    var errorInfo = JsonConvert.DeserializeObject<Error>(ex.Content ?? string.Empty);
+                    Error errorInfo = null;
+                    try
+                    {
+                        errorInfo = JsonConvert.DeserializeObject<Error>(ex.Content ?? string.Empty);
+                    }
+                    catch (JsonException)
+                    {
+                    }
                     await this.DisplayAlert(Settings.DisplayAlertTitle, errorInfo?.error_description ?? "An error has occured.Please try again later.", "Ok");
 
                 }

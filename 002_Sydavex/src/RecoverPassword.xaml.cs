@@ -139,11 +139,18 @@ namespace Sydavex
                 HideLoader();
 
                 // Content is the error response body from the server, parsed into the shared Error
-                // model.
-                var apiError = JsonConvert.DeserializeObject<Error>(ex.Content);
+                // model; a body that is empty or not JSON gives the generic message.
+                Error apiError = null;
+                try
+                {
+                    apiError = JsonConvert.DeserializeObject<Error>(ex.Content ?? string.Empty);
+                }
+                catch (JsonException)
+                {
+                }
 
                 // A non-empty model error list takes priority over error_description.
-                if (apiError.modelErrors != null && apiError.modelErrors.FirstOrDefault() != null)
+                if (apiError?.modelErrors != null && apiError.modelErrors.FirstOrDefault() != null)
                 {
                     var exception = Format(apiError.modelErrors);
 
@@ -151,7 +158,7 @@ namespace Sydavex
                 }
                 else
                 {
-                    await DisplayAlert(Settings.DisplayAlertTitle, apiError.error_description, "Continue");
+                    await DisplayAlert(Settings.DisplayAlertTitle, apiError?.error_description ?? "An error has occured.Please try again later.", "Continue");
                 }
             }
             catch (Exception ex)

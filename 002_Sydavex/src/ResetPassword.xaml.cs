@@ -62,10 +62,11 @@ namespace Sydavex
                 // The loader is hidden on every path before any alert is shown.
                 HideLoader();
 
-                await DisplayAlert(Settings.CompanyName, response.Message, "Ok");
-                // Replacing MainPage drops the whole navigation stack, so the user cannot go back
-                // to this page.
-                Application.Current.MainPage = new LoginScreen();
+                await DisplayAlert(Settings.CompanyName, response.Message ?? response.error_description, "Ok");
+                // Only a reset the server reports as done leaves this page. Replacing MainPage
+                // drops the whole navigation stack, so the user cannot go back to this page.
+                if (response.IsSuccess is true)
+                    Application.Current.MainPage = new LoginScreen();
                 return;
             }                  
             catch (ApiException apiEx)
@@ -74,16 +75,24 @@ namespace Sydavex
 
                 var statusCode = apiEx.StatusCode;
                 
-                var errors = JsonConvert.DeserializeObject<Error>(apiEx.Content);
+                Error errors = null;
+                try
+                {
+                    errors = JsonConvert.DeserializeObject<Error>(apiEx.Content ?? string.Empty);
+                }
+                catch (JsonException)
+                {
+                }
 
-                // Only a body with at least one model error raises an alert; those errors are
-                // joined by Format.
+                // Model errors are joined by Format; a body without them shows its
+                // error_description, or the generic message.
                 if(errors != null && errors.modelErrors != null && errors.modelErrors.FirstOrDefault() != null)
                 {
                     var errormsg = Format(errors.modelErrors);
                     await DisplayAlert(Settings.DisplayAlertTitle, errormsg, "Continue");
                     return;
                 }
+                await DisplayAlert(Settings.DisplayAlertTitle, errors?.error_description ?? "An error has occured.Please try again later.", "Continue");
             }                            
             catch (Exception ex)
             {

@@ -86,7 +86,9 @@ namespace Sydavex.Droid.Renderers
                 base.OnPageStarted(view, url, favicon);
 
                 var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url);
-                _renderer.ElementController.SendNavigating(args);
+                // A renderer whose element is detached has no one to tell.
+                if (_renderer.Element != null)
+                    _renderer.ElementController.SendNavigating(args);
             }
 
             /// <summary>
@@ -101,7 +103,7 @@ namespace Sydavex.Droid.Renderers
                 }
                 // Both download kinds raise Navigating so the shared app can intercept them;
                 // loading still continues via the base call.
-                if (url.Contains("DownloadEhrAsPDF?") || url.Contains("DownloadReport?"))
+                if (_renderer.Element != null && (url.Contains("DownloadEhrAsPDF?") || url.Contains("DownloadReport?")))
                 {
                     var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url);
                     _renderer.ElementController.SendNavigating(args);

@@ -113,19 +113,20 @@ namespace Sydavex.Models
         {
             get
             {
-                // Stays empty for any extension that is not txt or xml.
+                // Stays empty for any extension that is not txt or xml, and while the content is
+                // not loaded.
                 string Datareturn = string.Empty;
-                if (IsTextViewVisible)
+                if (IsTextViewVisible && FileData != null)
                 {
                     if (FileExtension == "txt")
                     {
                         byte[] data = Convert.FromBase64String(FileData);
-                        Datareturn = Encoding.ASCII.GetString(data);
+                        Datareturn = Encoding.UTF8.GetString(data);
                     }
                     else if (FileExtension == "xml")
                     {
                         byte[] data = Convert.FromBase64String(FileData);
-                        string decodedString = Encoding.ASCII.GetString(data);
+                        string decodedString = Encoding.UTF8.GetString(data);
                         XmlDocument doc = new XmlDocument();
                         // No resolver is set, so external entities and DTDs referenced in the XML
                         // are not fetched.

@@ -127,7 +127,9 @@ namespace Sydavex.SignalR
             {
                 if (isLoaderVisible)
                 {
-                    videoHubProxy.Invoke("Ready", calleeUsername).Wait();
+                    // Not waited for, so the UI thread never blocks on the network; a failed
+                    // invoke is reported and the next tick tries again.
+                    videoHubProxy.Invoke("Ready", calleeUsername).ContinueWith(task => Crashes.TrackError(task.Exception), TaskContinuationOptions.OnlyOnFaulted);
                     return true;
                 }
                 else
@@ -155,8 +157,16 @@ namespace Sydavex.SignalR
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                ShowLoader();
-                await videoHubProxy.Invoke("Decline", calleeUsername);
+                try
+                {
+                    ShowLoader();
+                    await videoHubProxy.Invoke("Decline", calleeUsername);
+                }
+                catch (Exception ex)
+                {
+                    HideLoader();
+                    await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
+                }
             });
         }
 
@@ -164,8 +174,16 @@ namespace Sydavex.SignalR
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                ShowLoader();
-                await videoHubProxy.Invoke("EndVideo", calleeUsername);
+                try
+                {
+                    ShowLoader();
+                    await videoHubProxy.Invoke("EndVideo", calleeUsername);
+                }
+                catch (Exception ex)
+                {
+                    HideLoader();
+                    await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
+                }
             });
         }
 
@@ -173,8 +191,16 @@ namespace Sydavex.SignalR
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                ShowLoader();
-                await videoHubProxy.Invoke("StartVideo", calleeUsername);
+                try
+                {
+                    ShowLoader();
+                    await videoHubProxy.Invoke("StartVideo", calleeUsername);
+                }
+                catch (Exception ex)
+                {
+                    HideLoader();
+                    await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
+                }
             });
         }
 
@@ -182,10 +208,18 @@ namespace Sydavex.SignalR
         {
             Device.BeginInvokeOnMainThread(async () =>
             {
-                ShowLoader();
-                App.TelemedicineAppSupport.GoToVideo(new CallReceiving(message, calleeUsername), true);
-                await videoHubProxy.Invoke("Ready", calleeUsername);
-                HideLoader();
+                try
+                {
+                    ShowLoader();
+                    App.TelemedicineAppSupport.GoToVideo(new CallReceiving(message, calleeUsername), true);
+                    await videoHubProxy.Invoke("Ready", calleeUsername);
+                    HideLoader();
+                }
+                catch (Exception ex)
+                {
+                    HideLoader();
+                    await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
+                }
             });
         }
 
@@ -215,7 +249,8 @@ namespace Sydavex.SignalR
                 }
                 catch (Exception ex)
                 {
-                    await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
+                    // This runs on a pool thread; the alert is shown on the main thread.
+                    Device.BeginInvokeOnMainThread(async () => await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK"));
                 }
             });
         }

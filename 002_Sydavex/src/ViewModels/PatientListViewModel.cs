@@ -294,8 +294,10 @@ namespace Sydavex.ViewModels
                         PersonList = LocalPersonList;
                     });
                 }
-                else if (response.Results.Count == 0 && (PersonList == null || PersonList.Count == 0))
+                else if (response.Results.Count == 0 && (page == 1 || PersonList == null || PersonList.Count == 0))
                 {
+                    // An empty first page also clears the rows of an earlier search.
+                    Device.BeginInvokeOnMainThread(() => PersonList = LocalPersonList);
                     this.IsDataEmpty = true;
                 }
             }

@@ -344,11 +344,12 @@ namespace Sydavex.ViewModels
                         ProviderBookListPageNumber = 1;
                         await GetProviderBookList(ProviderBookListPageNumber, ProviderBookListPageSize, SearchText);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+                        DependencyService.Get<IProgressService>().ShowToast("An error has occured.Please try again later.");
                     }
-                    // This runs on success and after any swallowed exception, so the refresh
+                    // This runs on success and after any reported exception, so the refresh
                     // indicator always clears.
                     this.IsProviderBookListRefreshing = false;
                 });
@@ -370,8 +371,10 @@ namespace Sydavex.ViewModels
                          ProviderBookListPageNumber = 1;
                          await GetProviderBookList(ProviderBookListPageNumber, ProviderBookListPageSize, text);
                      }
-                     catch (Exception)
+                     catch (Exception ex)
                      {
+                         Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+                         DependencyService.Get<IProgressService>().ShowToast("An error has occured.Please try again later.");
                      }
                      this.IsProviderBookListRefreshing = false;
                  }));

@@ -27,6 +27,7 @@ namespace Sydavex.provider
     public partial class Dashboard : BasePage
     {
         private PatientLookUpViewModel _vm;
+        private Task _signalRClientCreated;
 
         public Dashboard()
         {
@@ -104,9 +105,9 @@ namespace Sydavex.provider
                             {
                                 DependencyService.Get<IProgressService>().Show("Loading");
                                 var labResult = await norrorioApi.GetLabResultById(Settings.Token, notificationDetail.EhrLabId.Value);
+                                DependencyService.Get<IProgressService>().Hide();
                                 if (labResult != null)
                                 {
-                                    DependencyService.Get<IProgressService>().Hide();
                                     if (labResult.IsReviewed)
                                         await Navigation.PushAsync(new LabResultDetail(Convert.ToInt64(notificationDetail.EhrLabId.Value), LabResultStatus.Reviewed.ToString()));
                                     else
@@ -117,9 +118,9 @@ namespace Sydavex.provider
                             {
                                 DependencyService.Get<IProgressService>().Show("Loading");
                                 var ehr = await norrorioApi.GetEhrById(Settings.Token, notificationDetail.EhrId.Value);
+                                DependencyService.Get<IProgressService>().Hide();
                                 if (ehr != null)
                                 {
-                                    DependencyService.Get<IProgressService>().Hide();
                                     if (ehr.HasAccess)
                                     {
                                         await Navigation.PushAsync(new Sydavex.provider.MedicalRecordDetail(Convert.ToInt64(notificationDetail.EhrId), ehr.EhrName));
@@ -139,10 +140,10 @@ namespace Sydavex.provider
                                         {
                                             DependencyService.Get<IProgressService>().Show("Loading");
                                             var emrAccessResult = await norrorioApi.RequestEhrAccess(Settings.Token, notificationDetail.EhrId.Value);
+                                            DependencyService.Get<IProgressService>().Hide();
 
                                             if (emrAccessResult != null)
                                             {
-                                                DependencyService.Get<IProgressService>().Hide();
                                                 await DisplayAlert(Settings.DisplayAlertTitle, "Access request sent successfully", "Continue");
                                             }
                                         }
@@ -182,6 +183,11 @@ namespace Sydavex.provider
                     else if (statusCode == 404)
                     {
                         await DisplayAlert(Settings.CompanyName, Settings.NotFoundMessage, "Ok");
+                    }
+                    else
+                    {
+                        LogException(ex, "patient dashboard", "OpenNotification event");
+                        ShowToast();
                     }
                 }
                 catch (Exception ex)
@@ -254,9 +260,13 @@ namespace Sydavex.provider
                 }
             });
 
-            var response = App.SydavexApi.GetEmrAccessToken(Settings.Token).Result;
-            if (response.IsSuccess)
-                App.SignalRClient = new SignalRClient(response.Message);
+            // Fetched without blocking the UI thread; OnAppearing waits for it before connecting.
+            _signalRClientCreated = App.SydavexApi.GetEmrAccessToken(Settings.Token).ContinueWith(task =>
+            {
+                var response = task.GetAwaiter().GetResult();
+                if (response.IsSuccess)
+                    App.SignalRClient = new SignalRClient(response.Message);
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         protected override async void OnAppearing()
@@ -264,6 +274,7 @@ namespace Sydavex.provider
             App.TelemedicineAppSupport.SetNavigation(Navigation);
             try
             {
+                await _signalRClientCreated;
                 await App.SignalRClient.StartConnection();
                 if (this.LeftToolbarItems.Count == 0)
                 {
@@ -296,28 +307,28 @@ namespace Sydavex.provider
                 }
 
                 string notificationCountText = _vm.TotalUnreadNotificationsText;
-                Task.Run(async () => {
+                // Awaited, so a failed load reaches the catch blocks below and the loader is
+                // hidden only once the summary has loaded.
+                await Task.Run(async () => {
                     await _vm.GetProviderHomeSummaryInfo();
-                }).ContinueWith((_) =>
+                });
+                Device.BeginInvokeOnMainThread(() =>
                 {
-                    Device.BeginInvokeOnMainThread(() =>
+                    if (Device.RuntimePlatform == "Android")
                     {
-                        if (Device.RuntimePlatform == "Android")
+                        DependencyService.Get<IToolbarItemBadgeService>().SetBadge(this, this.ToolbarItems.First(), _vm.TotalUnreadNotificationsText, Color.Red, Color.White);
+                        MessagingCenter.Send<App, string>(((App)Application.Current), "UpdateUnreadMessageBadgeText", _vm.TotalUnreadMessagesCount);
+                    }
+                    else
+                    {
+                        if (!string.Equals(notificationCountText, _vm.TotalUnreadNotificationsText, StringComparison.OrdinalIgnoreCase))
                         {
-                            DependencyService.Get<IToolbarItemBadgeService>().SetBadge(this, this.ToolbarItems.First(), _vm.TotalUnreadNotificationsText, Color.Red, Color.White);
-                            MessagingCenter.Send<App, string>(((App)Application.Current), "UpdateUnreadMessageBadgeText", _vm.TotalUnreadMessagesCount);
+                            DependencyService.Get<IToolbarItemBadgeService>().SetBadge(this, LeftToolbarItems.First(), _vm.TotalUnreadNotificationsText, Color.Red, Color.White);
                         }
-                        else
-                        {
-                            if (!string.Equals(notificationCountText, _vm.TotalUnreadNotificationsText, StringComparison.OrdinalIgnoreCase))
-                            {
-                                DependencyService.Get<IToolbarItemBadgeService>().SetBadge(this, this.ToolbarItems.First(), _vm.TotalUnreadNotificationsText, Color.Red, Color.White);
-                            }
 
-                            MessagingCenter.Send<App, string>(((App)Application.Current), "MessageBadgeCount", _vm.TotalUnreadMessagesCount);
-                            MessagingCenter.Send<App, long>(((App)Application.Current), "UpdateApplicationBadgeCount", _vm.IconBadgeValue);
-                        }
-                    });
+                        MessagingCenter.Send<App, string>(((App)Application.Current), "MessageBadgeCount", _vm.TotalUnreadMessagesCount);
+                        MessagingCenter.Send<App, long>(((App)Application.Current), "UpdateApplicationBadgeCount", _vm.IconBadgeValue);
+                    }
                 });
 
                 HideLoader();

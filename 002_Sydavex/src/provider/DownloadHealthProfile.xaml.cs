@@ -77,12 +77,12 @@ namespace Sydavex.provider
                                 var file = manager.CreateDownloadFile(url);
                                 file.Headers.Add("name", Settings.PersonId + ".pdf");
                                 manager.Start(file, true);
-                                _list = manager.Queue.ToList();
+                                _list = new List<IDownloadFile> { file };
                                 // The target path is taken after Start, and later opens skip the
                                 // download while that file still exists on disk.
                                 _path = manager.PathNameForDownloadedFile.Invoke(file);
-                                // The handler is added on each new download and never removed, so
-                                // one queue change can run OpenFile once for every subscription.
+                                // One handler at a time; OpenFile removes it once the file opens.
+                                manager.CollectionChanged -= OpenFile;
                                 manager.CollectionChanged += OpenFile;
                             }
                             else
@@ -91,12 +91,14 @@ namespace Sydavex.provider
                                 HideLoader();
                             }
                             // Android pops the page right after starting or opening the download,
-                            // so the page stays subscribed to queue changes after it leaves.
+                            // so the page stays subscribed to queue changes until the file opens.
                             await Navigation.PopAsync();
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        this.HideLoader();
+                        await this.HandleAsyncException(ex, "Ehr record detail", "download health profile report");
                     }
                 }
             }
@@ -152,8 +154,9 @@ namespace Sydavex.provider
                         var file = manager.CreateDownloadFile(e.Url);
                         file.Headers.Add("name", web.PageTitle + ".pdf");
                         manager.Start(file, true);
-                        _list = manager.Queue.ToList();
+                        _list = new List<IDownloadFile> { file };
                         _path = manager.PathNameForDownloadedFile.Invoke(file);
+                        manager.CollectionChanged -= OpenFile;
                         manager.CollectionChanged += OpenFile;
                     }
                     else
@@ -163,8 +166,11 @@ namespace Sydavex.provider
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                HideLoader();
+                LogAPIException(ex, "Ehr record detail", "download health profile report");
+                ShowToast();
             }
         }
 
@@ -175,11 +181,12 @@ namespace Sydavex.provider
 
         private void OpenFile(object sender, EventArgs e)
 		{
-			// Only the first queued entry as captured at start is checked, so a later download in
-			// the same queue is not what gets opened here.
+			// Only the file this page started is checked, so another download in the same queue
+			// is not what gets opened here.
 			var file = _list.FirstOrDefault();
 			if (file != null && file.Status == DownloadFileStatus.COMPLETED)
 			{
+                    CrossDownloadManager.Current.CollectionChanged -= OpenFile;
                     ShowLoader();
 		        if (!string.IsNullOrEmpty(_path))
 		        {  
@@ -191,11 +198,11 @@ namespace Sydavex.provider
 		            HideLoader();
 		            DisplayAlert(Settings.DisplayAlertTitle, "Something went wrong please try again later.", "OK");
 		        }
+				// Cleared only once the file has opened, so a queue change before completion
+				// keeps it for the completion event.
+				_list = new List<IDownloadFile>();
+				count = 0;
 			} 
-			// The snapshot is cleared on every queue change, even before completion, so a later
-			// change finds no file and opens nothing.
-			_list = new List<IDownloadFile>();
-			count = 0;
 		}
     }  
 }

@@ -24,6 +24,8 @@ namespace Sydavex.provider
 
         private int count;
         private string _path = "";
+        // The report link that _path was downloaded from.
+        private string _pathUrl;
         private List<IDownloadFile> list = new List<IDownloadFile>();
         
         #endregion
@@ -149,10 +151,11 @@ namespace Sydavex.provider
                         ShowLoader();
 
                         // _path keeps the local path of the last report download. If that file is
-                        // still on disk, it is opened directly instead of being downloaded again.
+                        // still on disk and came from the same link, it is opened directly
+                        // instead of being downloaded again.
                         if (!string.IsNullOrEmpty(_path))
                         {
-                            if (File.Exists(_path))
+                            if (File.Exists(_path) && _pathUrl == e.Url)
                             {
                                 Device.OpenUri(new Uri(_path));
                                 HideLoader();
@@ -165,15 +168,17 @@ namespace Sydavex.provider
                                 // as its file name.
                                 file.Headers.Add("name", web.PageTitle + ".pdf");
                                 downloadManager.Start(file, true);
-                                // A snapshot of the download queue is taken right after starting.
-                                // OpenFile only inspects the first entry of this snapshot.
-                                list = downloadManager.Queue.ToList();
+                                // This download is kept so OpenFile checks its status, whatever
+                                // else is queued.
+                                list = new List<IDownloadFile> { file };
                                 // The path is taken before the download finishes, so File.Exists
                                 // can be false until the download completes.
                                 _path = downloadManager.PathNameForDownloadedFile(file);
+                                _pathUrl = e.Url;
                                 // OpenFile is attached to the queue's CollectionChanged event, so
-                                // it runs on every queue change, not only when this file
-                                // completes.
+                                // it runs on every queue change until this file completes; one
+                                // handler at a time.
+                                downloadManager.CollectionChanged -= OpenFile;
                                 downloadManager.CollectionChanged += OpenFile;
                             }
                         }
@@ -183,8 +188,10 @@ namespace Sydavex.provider
                             var file = downloadManager.CreateDownloadFile(e.Url);
                             file.Headers.Add("name", web.PageTitle + ".pdf");
                             downloadManager.Start(file, true);
-                            list = downloadManager.Queue.ToList();
+                            list = new List<IDownloadFile> { file };
                             _path = downloadManager.PathNameForDownloadedFile(file);
+                            _pathUrl = e.Url;
+                            downloadManager.CollectionChanged -= OpenFile;
                             downloadManager.CollectionChanged += OpenFile;
                         }
                     }
@@ -192,6 +199,9 @@ namespace Sydavex.provider
             }
             catch (Exception exception)
             {
+                HideLoader();
+                LogAPIException(exception, "Lab result detail", "report download");
+                ShowToast();
             }
         }
 
@@ -410,13 +420,14 @@ namespace Sydavex.provider
         {
             try
             {
-                // Only the first file in the snapshot is checked. The loader is shown and hidden
+                // Only the file this page started is checked. The loader is shown and hidden
                 // around the open, so it is not left spinning.
                 var file = list.FirstOrDefault();
 
                 if (file != null)
                     if (file.Status == DownloadFileStatus.COMPLETED)
                     {
+                        CrossDownloadManager.Current.CollectionChanged -= OpenFile;
                         ShowLoader();
                         // An empty path means no download location was recorded, so the user gets
                         // a retry message instead of an open attempt.
@@ -431,15 +442,18 @@ namespace Sydavex.provider
                             DisplayAlert(Settings.DisplayAlertTitle, "Something went wrong please try again later.",
                                 "OK");
                         }
-                    }
 
-                // The snapshot and counter are cleared after every queue event, whether or not the
-                // file was opened.
-                list = new List<IDownloadFile>();
-                count = 0;
+                        // The snapshot and counter are cleared once the file has opened, so a
+                        // queue change before completion keeps it for the completion event.
+                        list = new List<IDownloadFile>();
+                        count = 0;
+                    }
             }
             catch (Exception exception)
             {
+                HideLoader();
+                LogAPIException(exception, "Lab result detail", "open downloaded report");
+                ShowToast();
             }
         }
 

@@ -105,9 +105,8 @@ namespace Sydavex.provider
             InitializeComponent();
             SelectedTab = selectedTab;
             GetLabs();
-            // This cast follows GetLabs. On Android, GetLabs returns at once and sets _vm later.
-            // On other platforms it awaits before touching _vm, so _vm is assigned by then in
-            // either case.
+            // This cast follows GetLabs. GetLabs awaits the server before touching _vm, so _vm
+            // is assigned by then.
             _vm = (EhrLabResultViewModel)BindingContext;
             _vm.PersonId = null;
             _vm.OrderTypeId = null;
@@ -319,9 +318,9 @@ namespace Sydavex.provider
                     _vm.HasReviewedScreenLoaded = false;
                     _vm.IsRedirectingBack = false;
                 }
-                // The render message is sent from a background thread and is not awaited. The tab
+                // The render message is posted to the main thread and is not awaited. The tab
                 // visibility below is therefore set before the fetch finishes.
-                Task.Run(() =>
+                Device.BeginInvokeOnMainThread(() =>
                 {
                     App app = (App)App.Current;
                     // PersonId is checked before the tab flag, so a person-scoped page always uses
@@ -492,51 +491,75 @@ namespace Sydavex.provider
             SelectedTab = LabResultStatus.PendingReview;
             // A tab fetches only if its flag was cleared by appearing, filtering or searching.
             // Otherwise switching tabs just toggles visibility and keeps the loaded pages.
-            if (!_vm.HasPendingScreenLoaded)
+            try
             {
-                ShowLoader();
-                _vm.PendingItemPageNumber = 1;
-                await GetPendingLabResults();
-                _vm.HasPendingScreenLoaded = true;
-                HideLoader();
+                if (!_vm.HasPendingScreenLoaded)
+                {
+                    ShowLoader();
+                    _vm.PendingItemPageNumber = 1;
+                    await GetPendingLabResults();
+                    _vm.HasPendingScreenLoaded = true;
+                    HideLoader();
+                }
+                _vm.IsPendingTabVisible = true;
+                _vm.IsReviewedTabVisible = false;
             }
-            _vm.IsPendingTabVisible = true;
-            _vm.IsReviewedTabVisible = false;
+            catch (Exception ex)
+            {
+                HideLoader();
+                await HandleAsyncException(ex, "Lab result", "pending tab clicked");
+            }
         }
 
         private async void BtnTabReviewed_Clicked(object sender, EventArgs e)
         {
             SelectedTab = LabResultStatus.Reviewed;
-            if (!_vm.HasReviewedScreenLoaded)
+            try
             {
-                ShowLoader();
-                _vm.ReviewedItemPageNumber = 1;
-                await GetReviewedLabResults();
-                _vm.HasReviewedScreenLoaded = true;
-                HideLoader();
+                if (!_vm.HasReviewedScreenLoaded)
+                {
+                    ShowLoader();
+                    _vm.ReviewedItemPageNumber = 1;
+                    await GetReviewedLabResults();
+                    _vm.HasReviewedScreenLoaded = true;
+                    HideLoader();
+                }
+                _vm.IsReviewedTabVisible = true;
+                _vm.IsPendingTabVisible = false;
             }
-            _vm.IsReviewedTabVisible = true;
-            _vm.IsPendingTabVisible = false;
+            catch (Exception ex)
+            {
+                HideLoader();
+                await HandleAsyncException(ex, "Lab result", "reviewed tab clicked");
+            }
         }
 
         private async void SearchPatientName_SearchButtonPressed(object sender, EventArgs e)
         {
-            ShowLoader();
-            // The search applies to the current tab. The other tab is marked stale so it refetches
-            // with the same name when it is opened.
-            if (SelectedTab == LabResultStatus.PendingReview)
+            try
             {
-                _vm.PendingItemPageNumber = 1;
-                await GetPendingLabResults();
-                _vm.HasReviewedScreenLoaded = false;
+                ShowLoader();
+                // The search applies to the current tab. The other tab is marked stale so it
+                // refetches with the same name when it is opened.
+                if (SelectedTab == LabResultStatus.PendingReview)
+                {
+                    _vm.PendingItemPageNumber = 1;
+                    await GetPendingLabResults();
+                    _vm.HasReviewedScreenLoaded = false;
+                }
+                else if (SelectedTab == LabResultStatus.Reviewed)
+                {
+                    _vm.ReviewedItemPageNumber = 1;
+                    await GetReviewedLabResults();
+                    _vm.HasPendingScreenLoaded = false;
+                }
+                HideLoader();
             }
-            else if (SelectedTab == LabResultStatus.Reviewed)
+            catch (Exception ex)
             {
-                _vm.ReviewedItemPageNumber = 1;
-                await GetReviewedLabResults();
-                _vm.HasPendingScreenLoaded = false;
+                HideLoader();
+                await HandleAsyncException(ex, "Lab result", "search button pressed");
             }
-            HideLoader();
         }
         /// <summary>
         /// Builds the order-type picker list with "All" (id 0) first, followed by the server types.
@@ -551,22 +574,20 @@ namespace Sydavex.provider
                 ISydavexApi api = App.SydavexApi;
                 List<OrderType> response = null;
 
-                // On Android the call runs on a background task, and the method returns without
-                // waiting. Exceptions from that task are never observed by the catch blocks below,
-                // and the continuation assigns _vm.OrderTypes off the UI thread.
+                // On Android the call runs on a background task. It is awaited, so its exceptions
+                // reach the catch blocks below, and _vm.OrderTypes is assigned back on the UI
+                // thread.
                 if (Device.RuntimePlatform == "Android")
                 {
-                    _ = Task.Run(async () =>
+                    await Task.Run(async () =>
                     {
                         response = await api.GetLabTypes(Settings.Token);
-                    }).ContinueWith(_ =>
-                    {
-                        if (response != null)
-                        {
-                            orderTypeList.AddRange(response);
-                            _vm.OrderTypes = orderTypeList;
-                        }
                     });
+                    if (response != null)
+                    {
+                        orderTypeList.AddRange(response);
+                        _vm.OrderTypes = orderTypeList;
+                    }
                     return;
                 }
                 response = await api.GetLabTypes(Settings.Token);

@@ -53,12 +53,16 @@ namespace Sydavex.provider
             {
                 ShowLoader();
                 // The record page is opened with a short-lived web token fetched each time the
-                // page appears; a null response leaves the view blank with the loader still shown.
+                // page appears; a null response leaves the view blank and hides the loader.
                 MessageResponse res = await App.SydavexApi.GetWebToken(Settings.Token);
                 if (res != null)
                 {
                     var webToken = res.Message;
                     Browser.Source = Settings.WebURL + $"app/ehr?webtoken={webToken}&ehrId={_vm.EhrId}";
+                }
+                else
+                {
+                    HideLoader();
                 }
             }
             catch (Refit.ApiException ex)
@@ -119,19 +123,23 @@ namespace Sydavex.provider
                         file.Headers.Add("name", webView.PageTitle + ".pdf");
                         manager.Start(file, true);
 
-                        // The queue is captured right after Start so OpenFile checks this
-                        // download's status; FirstOrDefault there takes the first queued file,
-                        // which is this one only when nothing else was queued.
-                        _list = manager.Queue.ToList();
+                        // This download is kept so OpenFile checks its status, whatever else is
+                        // queued.
+                        _list = new List<IDownloadFile> { file };
                         _path = manager.PathNameForDownloadedFile(file);
 
-                        // A handler is added on every uncached PDF link and none is removed, so
-                        // repeat taps add further OpenFile calls per queue change.
+                        // One handler at a time; OpenFile removes it once the file opens.
+                        manager.CollectionChanged -= OpenFile;
                         manager.CollectionChanged += OpenFile;
                     }
                 }
             }
-            catch (Exception) {}
+            catch (Exception ex)
+            {
+                HideLoader();
+                LogAPIException(ex, "Ehr record detail", "download medical record");
+                ShowToast();
+            }
         }
 
         void webOnEndNavigating(object sender, WebNavigatedEventArgs e)
@@ -144,6 +152,7 @@ namespace Sydavex.provider
             IDownloadFile file = _list.FirstOrDefault();
             if (file != null && file.Status == DownloadFileStatus.COMPLETED)
             {
+                CrossDownloadManager.Current.CollectionChanged -= OpenFile;
                 ShowLoader();
                 if (!string.IsNullOrEmpty(_path))
                 {
@@ -155,12 +164,12 @@ namespace Sydavex.provider
                     HideLoader();
                     DisplayAlert(Settings.DisplayAlertTitle, "Something went wrong please try again later.", "OK");
                 }
-            }
 
-            // The snapshot is cleared after any queue change, even when the file was not yet
-            // COMPLETED, so a later change finds an empty list and opens nothing.
-            _list = new List<IDownloadFile>();
-            count = 0;
+                // Cleared only once the file has opened, so a queue change before completion
+                // keeps it for the completion event.
+                _list = new List<IDownloadFile>();
+                count = 0;
+            }
         }
     }
 }

@@ -49,10 +49,10 @@ namespace Sydavex.provider
                     HideLoader();
                     if (!response.HasAccess)
                     {
-                        // The pending message needs status 1 both on the row as listed and from
-                        // the server. Any other combination falls through to the access request
+                        // The pending message follows the server's status 1, even when the row as
+                        // listed is older. Any other status falls through to the access request
                         // offer.
-                        if (item.EhrShareStatusId == response.EhrShareStatusId && response.EhrShareStatusId == 1)
+                        if (response.EhrShareStatusId == 1)
                         {
                             await DisplayAlert(Settings.DisplayAlertTitle, "Access to this Medical Record is \npending, waiting for Patient's approval.", "Continue");
                         }
@@ -64,6 +64,7 @@ namespace Sydavex.provider
                                 ShowLoader();
                                 var id = Convert.ToInt64(item.EhrId);
                                 var data = await api.RequestEhrAccess(Settings.Token, id);
+                                HideLoader();
                                 if (data != null)
                                 {
                                     // Rows are matched by EhrShareId. Writing the server's record
@@ -75,7 +76,6 @@ namespace Sydavex.provider
                                         var index = _vm.SharedMedicalRecordsList.IndexOf(oldItem);
                                         _vm.SharedMedicalRecordsList[index] = data;
                                     }
-                                    HideLoader();
                                     await DisplayAlert(Settings.DisplayAlertTitle, "Access request sent successfully", "Continue");
                                 }
                             }
@@ -178,11 +178,11 @@ namespace Sydavex.provider
                 if (_vm.SharedMedicalRecordsList.Count >= (_vm.Page * _vm.PageSize)
                     && (e.Item as Models.MedicalRecord).EhrShareId == _vm.SharedMedicalRecordsList[_vm.SharedMedicalRecordsList.Count - 1].EhrShareId)
                 {
-                    // Page is advanced before the fetch, so the request asks for the page after
-                    // the ones already loaded.
-                    _vm.Page++;
+                    // The request asks for the page after the ones already loaded; Page is
+                    // advanced only once it has loaded, so a failed fetch is tried again.
                     ShowLoader();
-                    await _vm.GetSharedMedicalRecords(_vm.PersonId, _vm.Page, _vm.PageSize);
+                    await _vm.GetSharedMedicalRecords(_vm.PersonId, _vm.Page + 1, _vm.PageSize);
+                    _vm.Page++;
                     HideLoader();
                 }
             }

@@ -55,10 +55,9 @@ namespace Sydavex.provider
                 {
                     try
                     {
-                        // The handler does not await this task, so exceptions thrown inside it,
-                        // including ApiException, never reach the catch blocks below; the
-                        // continuation hides the loader whether the load succeeded or failed.
-                        Task.Run(async () => 
+                        // The task is awaited, so its exceptions, including ApiException, reach
+                        // the catch blocks below, which hide the loader on failure.
+                        await Task.Run(async () => 
                         {
                             ShowLoader();
                             if (_vm.SelectedTab == MessagesType.Inbox)
@@ -73,10 +72,8 @@ namespace Sydavex.provider
                             {
                                 await GetArchiveMessages();
                             }
-                        }).ContinueWith((_) => 
-                        {
-                            HideLoader();
                         });
+                        HideLoader();
                     }
                     catch (ApiException aex)
                     {
@@ -439,13 +436,35 @@ namespace Sydavex.provider
             _vm.IsArchiveTabVisible = false;
             // A tab is fetched from page 1 only the first time it is shown; later clicks just
             // switch visibility and keep the loaded list and page number.
-            if (!_vm.HasInboxScreenLoaded)
+            try
             {
-                ShowLoader();
-                _vm.InboxPageNumber = 1;
-                await _vm.GetInboxMessagesAsync();
-                _vm.HasInboxScreenLoaded = true;
+                if (!_vm.HasInboxScreenLoaded)
+                {
+                    ShowLoader();
+                    _vm.InboxPageNumber = 1;
+                    await _vm.GetInboxMessagesAsync();
+                    _vm.HasInboxScreenLoaded = true;
+                    HideLoader();
+                }
+            }
+            catch (ApiException aex)
+            {
                 HideLoader();
+                int statusCode = (int)aex.StatusCode;
+                if (statusCode == 401) // Unathorized Response from API 
+                {
+                    HandleAPIException(statusCode);
+                }
+                else
+                {
+                    LogException(aex, "message", "inbox tab clicked");
+                    ShowToast();
+                }
+            }
+            catch (Exception ex)
+            {
+                HideLoader();
+                await HandleAsyncException(ex, "message", "inbox tab clicked");
             }
         }
 
@@ -455,13 +474,35 @@ namespace Sydavex.provider
             _vm.IsInboxTabVisible = false;
             _vm.IsSentTabVisible = true;
             _vm.IsArchiveTabVisible = false;
-            if (!_vm.HasSentScreenLoaded)
+            try
             {
-                ShowLoader();
-                _vm.SentPageNumber = 1;
-                await _vm.GetSentMessagesAsync();
-                _vm.HasSentScreenLoaded = true;
+                if (!_vm.HasSentScreenLoaded)
+                {
+                    ShowLoader();
+                    _vm.SentPageNumber = 1;
+                    await _vm.GetSentMessagesAsync();
+                    _vm.HasSentScreenLoaded = true;
+                    HideLoader();
+                }
+            }
+            catch (ApiException aex)
+            {
                 HideLoader();
+                int statusCode = (int)aex.StatusCode;
+                if (statusCode == 401) // Unathorized Response from API 
+                {
+                    HandleAPIException(statusCode);
+                }
+                else
+                {
+                    LogException(aex, "message", "sent tab clicked");
+                    ShowToast();
+                }
+            }
+            catch (Exception ex)
+            {
+                HideLoader();
+                await HandleAsyncException(ex, "message", "sent tab clicked");
             }
 
         }
@@ -472,13 +513,35 @@ namespace Sydavex.provider
             _vm.IsInboxTabVisible = false;
             _vm.IsSentTabVisible = false;
             _vm.IsArchiveTabVisible = true;
-            if (!_vm.HasArchiveScreenLoaded)
+            try
             {
-                ShowLoader();
-                _vm.ArchivePageNumber = 1;
-                await _vm.GetArchiveMessagesAsync();
-                _vm.HasArchiveScreenLoaded = true;
+                if (!_vm.HasArchiveScreenLoaded)
+                {
+                    ShowLoader();
+                    _vm.ArchivePageNumber = 1;
+                    await _vm.GetArchiveMessagesAsync();
+                    _vm.HasArchiveScreenLoaded = true;
+                    HideLoader();
+                }
+            }
+            catch (ApiException aex)
+            {
                 HideLoader();
+                int statusCode = (int)aex.StatusCode;
+                if (statusCode == 401) // Unathorized Response from API 
+                {
+                    HandleAPIException(statusCode);
+                }
+                else
+                {
+                    LogException(aex, "message", "archive tab clicked");
+                    ShowToast();
+                }
+            }
+            catch (Exception ex)
+            {
+                HideLoader();
+                await HandleAsyncException(ex, "message", "archive tab clicked");
             }
 
         }
@@ -501,6 +564,9 @@ namespace Sydavex.provider
                     // archive leaves the current list as it is.
                     if (isSucess)
                     {
+                        // The archive tab now holds this message too, so it is fetched again
+                        // when it is next shown.
+                        _vm.HasArchiveScreenLoaded = false;
                         MessagingCenter.Send<App>((App)Xamarin.Forms.Application.Current, "RenderMessages");
                     }
                 }
@@ -543,6 +609,9 @@ namespace Sydavex.provider
                     // unarchive leaves the current list as it is.
                     if (isSucess)
                     {
+                        // The inbox now holds this message again, so it is fetched again when it
+                        // is next shown.
+                        _vm.HasInboxScreenLoaded = false;
                         MessagingCenter.Send<App>((App)Xamarin.Forms.Application.Current, "RenderMessages");
                     }
 

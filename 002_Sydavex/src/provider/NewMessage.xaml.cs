@@ -212,8 +212,7 @@ namespace Sydavex.provider
                 request.Body = _vm.Message;
                 request.ReplyMessageId = _vm.ReplyMessageId;
                 // The page closes only when the response is not null. Any exception here is
-                // swallowed after hiding the loader, so the caller's ApiException branch never
-                // sees it.
+                // passed on after hiding the loader, so the caller's handlers report it.
                 var response = await App.SydavexApi.SendMessage(services.Settings.Token, request);
                 HideLoader();
                 if (response != null)
@@ -224,6 +223,7 @@ namespace Sydavex.provider
             catch (Exception)
             {
                 HideLoader();
+                throw;
             }
         }
     }

@@ -152,10 +152,10 @@ namespace Sydavex.provider
                     if (comingDataObj.EhrLabId.HasValue)
                     {
                         EhrLabResult ehrLabResult = await App.SydavexApi.GetLabResultById(Settings.Token, comingDataObj.EhrLabId.Value);
+                        HideLoader();
 
                         if (ehrLabResult != null)
                         {
-                            HideLoader();
 
                             if (ehrLabResult.IsReviewed)
                             {
@@ -172,10 +172,10 @@ namespace Sydavex.provider
                     else if (comingDataObj.EhrId.HasValue)
                     {
                         MedicalRecord record = await App.SydavexApi.GetEhrById(Settings.Token, comingDataObj.EhrId.Value);
+                        HideLoader();
 
                         if (record != null)
                         {
-                            HideLoader();
 
                             // Without access, the clinician may send an access request instead of
                             // opening the record.
@@ -188,10 +188,10 @@ namespace Sydavex.provider
                                     ShowLoader();
 
                                     var accessResponse = await App.SydavexApi.RequestEhrAccess(Settings.Token, comingDataObj.EhrId.Value);
+                                    HideLoader();
 
                                     if (accessResponse != null)
                                     {
-                                        HideLoader();
 
                                         await DisplayAlert(Settings.DisplayAlertTitle, "Access request sent successfully", "Continue");
                                     }
@@ -269,13 +269,13 @@ namespace Sydavex.provider
                 // page 3, while 35 items mean the last page came back short and paging stops.
                 if ((_vm.NotificationList.Count >= (_vm.PageNumber * _vm.PageSize)) && ((Notification)e.Item).NotificationId == _vm.NotificationList[(_vm.NotificationList.Count - 1)].NotificationId)
                 {
-                    // PageNumber is raised before the request, so a failed fetch leaves it one
-                    // ahead of the loaded data until the next reload sets it back to 1.
-                    _vm.PageNumber++;
-
+                    // PageNumber is raised only after the next page has loaded, so a failed fetch
+                    // is tried again when the last row next appears.
                     ShowLoader();
 
-                    await _vm.GetNotifications(_vm.PageNumber, _vm.PageSize);
+                    await _vm.GetNotifications(_vm.PageNumber + 1, _vm.PageSize);
+
+                    _vm.PageNumber++;
 
                     HideLoader();
                 }

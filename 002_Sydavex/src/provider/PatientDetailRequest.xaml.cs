@@ -2,6 +2,7 @@ using Sydavex.services;
 using Sydavex.ViewModels;
 using Microsoft.AppCenter.Crashes;
 using System;
+using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -89,7 +90,8 @@ namespace Sydavex.provider
             }
             catch (Exception ex)
             {
-                LogAPIException(ex, "Patient detail consent", "agree button event");
+                HideLoader();
+                await HandleAsyncException(ex, "Patient detail consent", "agree button event");
             }
         }
 
@@ -112,7 +114,10 @@ namespace Sydavex.provider
             {
                 base.OnDisappearing();
                 MessagingCenter.Send<App>((App)Application.Current, "ResetStatusBarColor");
-                await Navigation.PopModalAsync();
+                // Cancel, Back and Request pop the page themselves; only a page still on top of
+                // the modal stack is popped here.
+                if (Navigation.ModalStack.LastOrDefault() == this)
+                    await Navigation.PopModalAsync();
             }
             catch (Exception ex)
             {

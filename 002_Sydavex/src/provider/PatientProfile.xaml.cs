@@ -244,8 +244,9 @@ namespace Sydavex.provider
             {
                 await this.DisplayAlert(Settings.DisplayAlertTitle, "Your device not support this feature", "OK");
             }
-            catch (Exception )
+            catch (Exception ex)
             {
+                await HandleAsyncException(ex, "patient profile", "call patient");
             }
         }
     }

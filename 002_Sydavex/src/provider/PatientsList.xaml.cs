@@ -143,9 +143,8 @@ namespace Sydavex.provider
                 await Task.Run(async () => {
                     ShowLoader();
                     await _vm.SearchPatients(_vm.PatientName, _vm.PatientDob, _vm.Page, _vm.PageSize);
-                }).ContinueWith(x => {
-                    HideLoader();
                 });
+                HideLoader();
             }
 			catch (ApiException aex)
 			{
@@ -164,8 +163,10 @@ namespace Sydavex.provider
                     ShowToast();
                 }
 			}
-			catch (System.Exception)
+			catch (System.Exception ex)
 			{
+				HideLoader();
+				await HandleAsyncException(ex, "patient list", "SearchPatients api call");
             }
         }
 	}

@@ -211,10 +211,18 @@ namespace Sydavex.provider
 
         async void SearchPatientName_SearchButtonPressed(object sender, EventArgs e)
         {
-            ShowLoader();
-            _vm.ProviderBookListPageNumber = 1;
-            await GetProviderBookList();
-            HideLoader();
+            try
+            {
+                ShowLoader();
+                _vm.ProviderBookListPageNumber = 1;
+                await GetProviderBookList();
+                HideLoader();
+            }
+            catch (Exception ex)
+            {
+                HideLoader();
+                await HandleAsyncException(ex, "Provider Book list", "ProviderBookList search button pressed");
+            }
         }
         /// <summary>
         /// Shows and hides the loader around the fetch. A 401 goes to HandleAPIException; other API

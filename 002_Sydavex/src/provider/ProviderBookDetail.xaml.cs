@@ -95,6 +95,9 @@ namespace Sydavex.provider
 
         private string _path = "";
 
+        // The link that _path was downloaded from.
+        private string _pathUrl;
+
         List<IDownloadFile> _list = new List<IDownloadFile>();
 
         private void webOnNavigating(object sender, WebNavigatingEventArgs e)
@@ -114,9 +117,9 @@ namespace Sydavex.provider
                 {
                     ShowLoader();
 
-                    // Once a file has been downloaded, later taps reopen the saved path instead of
-                    // downloading again.
-                    if (!string.IsNullOrEmpty(_path) && System.IO.File.Exists(_path))
+                    // Once a file has been downloaded, later taps on the same link reopen the saved
+                    // path instead of downloading again.
+                    if (!string.IsNullOrEmpty(_path) && System.IO.File.Exists(_path) && _pathUrl == e.Url)
                     {
                         Device.OpenUri(new Uri(_path));
                         HideLoader();
@@ -131,22 +134,26 @@ namespace Sydavex.provider
 
                         downloader.Start(file, true);
 
-                        // The queue snapshot taken here is what OpenFile inspects; only its first
-                        // entry is checked for completion.
-                        _list = downloader.Queue.ToList();
+                        // This download is what OpenFile checks for completion, whatever else is
+                        // queued.
+                        _list = new List<IDownloadFile> { file };
 
                         // The path is read before the download completes, so OpenFile can open it
                         // once the status is COMPLETED.
                         _path = downloader.PathNameForDownloadedFile(file);
+                        _pathUrl = e.Url;
 
-                        // A handler is added on every new download, so OpenFile may run more than
-                        // once per queue change.
+                        // One handler at a time; OpenFile removes it once the file opens.
+                        downloader.CollectionChanged -= OpenFile;
                         downloader.CollectionChanged += new System.Collections.Specialized.NotifyCollectionChangedEventHandler(OpenFile);
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                HideLoader();
+                LogAPIException(ex, "Provider book detail", "download file");
+                ShowToast();
             }
         }
 
@@ -164,6 +171,7 @@ namespace Sydavex.provider
             {
                 if (file.Status == DownloadFileStatus.COMPLETED)
                 {
+                    CrossDownloadManager.Current.CollectionChanged -= OpenFile;
                     ShowLoader();
 
                     if (!string.IsNullOrEmpty(_path))
@@ -176,12 +184,13 @@ namespace Sydavex.provider
                         HideLoader();
                         DisplayAlert(Settings.DisplayAlertTitle, "Something went wrong please try again later.", "OK");
                     }
+
+                    // The snapshot is cleared once the file has opened, so a change that arrives
+                    // before completion keeps it for the completion event.
+                    _list = new List<IDownloadFile>();
+                    count = 0;
                 }
             }
-            // The snapshot is cleared after every queue change, so a change that arrives before
-            // completion leaves nothing to open later.
-            _list = new List<IDownloadFile>();
-            count = 0;
         }
 
         #endregion

@@ -91,7 +91,8 @@ namespace Sydavex.provider
 				// terms or privacy page) never reloads the data.
 				this.isDataLoaded = true;
 			}
-			HideLoader();
+			else
+				HideLoader();
 			// Guards against adding a second Cancel item each time the page reappears.
 			if (LeftToolbarItems.Count == 0)
 			{
@@ -192,15 +193,23 @@ namespace Sydavex.provider
 				HideLoader();
 				// The error body is parsed as an Error; field-level model errors take priority,
 				// and only when none exist is error_description shown.
-				Error response = JsonConvert.DeserializeObject<Error>(apiException.Content);
-				if (response.modelErrors != null && response.modelErrors.FirstOrDefault() != null)
+				// A body that is empty or not JSON gives the generic message.
+				Error response = null;
+				try
+				{
+					response = JsonConvert.DeserializeObject<Error>(apiException.Content ?? string.Empty);
+				}
+				catch (JsonException)
+				{
+				}
+				if (response?.modelErrors != null && response.modelErrors.FirstOrDefault() != null)
 				{
 					var errors = Format(response.modelErrors);
 					await DisplayAlert(Sydavex.services.Settings.DisplayAlertTitle, errors, "Continue");
 				}
 				else
 				{
-					await DisplayAlert(Sydavex.services.Settings.DisplayAlertTitle, response.error_description, "Continue");
+					await DisplayAlert(Sydavex.services.Settings.DisplayAlertTitle, response?.error_description ?? "An error has occured.Please try again later.", "Continue");
 				}
 
 			}

@@ -184,7 +184,6 @@ public static class Account
 
         app.MapPost("/App/Vimeo", (HttpRequest req, Store db) => db.Locked(() =>
         {
-            // The app sends videoId twice (in its route and as its argument); the first one counts.
             var video = db.Find("videos", "VideoId", req.Query["videoId"].FirstOrDefault());
             return video == null ? Results.NotFound() : Results.Text($"{req.Scheme}://{req.Host}/{Store.Str(video["Path"])}");
         }));

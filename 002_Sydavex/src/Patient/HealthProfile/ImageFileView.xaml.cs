@@ -56,7 +56,8 @@ namespace Sydavex.Patient.HealthProfile
 					VerticalOptions = LayoutOptions.CenterAndExpand,
 
 					TextColor=Color.White,
-					FontSize = (content.Length > 2000) ? Convert.ToDouble( 12- ((content.Length- 2000)/500m)):12};
+					// The size shrinks by one per 500 characters past 2000, down to 2.
+					FontSize = (content.Length > 2000) ? Math.Max(2, Convert.ToDouble( 12- ((content.Length- 2000)/500m))):12};
 				
 				content_.sendGesture(imageContainer);
 				imageContainer.Content = content_;
@@ -65,6 +66,9 @@ namespace Sydavex.Patient.HealthProfile
 			TapGestureRecognizer tap = new TapGestureRecognizer ();
 			tap.Tapped += OnTapped;
 			imageContainer.GestureRecognizers.Add (tap);
+
+			panGesture = new PanGestureRecognizer ();
+			panGesture.PanUpdated += OnPanUpdated;
 
 			absoluteLayout = new AbsoluteLayout {
 				BackgroundColor = Color.Black,
