@@ -65,6 +65,17 @@ public class DashboardTests(ServerFixture server)
     }
 
     [Fact]
+    public void ExpiredSession_OnReturningToTheDashboard_GoesToLogin()
+    {
+        using var device = SignIn();
+        device.Do("tap Create");
+        device.WaitFor("page: Notifications");
+        device.Do("setting Token Bearer expired");
+        device.Do("back");
+        device.WaitFor("page: LoginScreen");
+    }
+
+    [Fact]
     public void PatientSearch_OpensTheProfileOrTheListOrSaysWhyNot()
     {
         using var device = SignIn();

@@ -180,6 +180,12 @@ public class HealthProfileTests(ServerFixture server)
     }
 
     [Fact]
+    public void TextFile_ListedWithoutItsContent_ShowsNoText()
+    {
+        Assert.Equal("", new EhrFile { FileName = "notes.txt" }.FileText);
+    }
+
+    [Fact]
     public void Measurements_GroupByTypeInTypeOrderNewestFirst()
     {
         static Measurement M(byte type, int day) => new() { VitalSignTypeId = type, VitalSignDateTime = new DateTime(2024, 1, day) };

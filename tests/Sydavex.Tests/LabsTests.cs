@@ -13,9 +13,9 @@ public class LabsTests(ServerFixture server)
     static readonly HttpClient Http = new();
 
     /// <summary>Signs in as the main provider and opens LabResults as its caller does.</summary>
-    Device Labs(string open = "LabResults PendingReview", string setup = null)
+    Device Labs(string open = "LabResults PendingReview", string setup = null, ServerFixture own = null)
     {
-        var device = new Device(server);
+        var device = new Device(own ?? server);
         device.Do("type txtemail alice.morgan@example.com");
         device.Do("type txtpassword Provider#1");
         device.Do("tap Sign In");
@@ -47,6 +47,25 @@ public class LabsTests(ServerFixture server)
         Assert.Equal("title=Lab and Reports", screen.Lines[0].Split(" | ")[1]);
         Assert.Equal(new[] { "Chest X-Ray", "Urinalysis", "Complete Blood Count", "Lipid Panel", "Basic Metabolic Panel", "Hemoglobin A1c" }, Tests(screen));
         Assert.Equal("Patient: | Maria Garcia | DOB: | 04/12/1985 | Status: | Final | Test: | Chest X-Ray | Type: | Imaging | Date of Service: | 03/10/2024 | Facility: | Phoenix Imaging Center | Doctor: | Dr. Alice Morgan", screen.Rows[0]);
+    }
+
+    [Fact]
+    public void SearchAndTabs_WhileOffline_ReportTheError()
+    {
+        Device device;
+        using (var own = new ServerFixture())
+            device = Labs(own: own);
+        using (device)
+        {
+            device.Do("type searchPatientName garcia");
+            foreach (var command in new[] { "enter searchPatientName", "tap btnTabReviewedP" })
+            {
+                var screen = device.Do(command);
+                Assert.DoesNotContain(screen.Log, l => l.StartsWith("!! exception"));
+                Assert.True(screen.Has("toast: An error has occured.Please try again later."), screen.ToString());
+                Assert.False(screen.Loader);
+            }
+        }
     }
 
     [Fact]

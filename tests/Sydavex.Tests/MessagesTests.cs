@@ -24,9 +24,9 @@ public class MessagesTests(ServerFixture server)
     };
 
     /// <summary>Signs in on the device and opens Messages as the Dashboard does.</summary>
-    Device Open(string email)
+    Device Open(string email, ServerFixture own = null)
     {
-        var device = new Device(server);
+        var device = new Device(own ?? server);
         device.Do("type txtemail " + email);
         device.Do("type txtpassword " + Passwords[email]);
         device.Do("tap Sign In");
@@ -147,6 +147,11 @@ public class MessagesTests(ServerFixture server)
     {
         using var device = Open(Daniel);
         var daniel = await Api(Daniel);
+        device.WaitFor("Chest pain follow-up");
+        // Both boxes already loaded: each must show the moved message all the same.
+        device.Do("tap Archive");
+        device.WaitFor("You have no information to show");
+        device.Do("tap Inbox");
 
         device.WaitFor("Chest pain follow-up");
         device.Do("action Archive Chest pain follow-up");
@@ -161,6 +166,51 @@ public class MessagesTests(ServerFixture server)
         device.Do("answer Unarchive");
         Assert.DoesNotContain("Chest pain", device.WaitFor("You have no information to show").ToString());
         Assert.Contains("Chest pain follow-up", Subjects(await Get(daniel, "messages/inbox")));
+        device.Do("tap Inbox");
+        device.WaitFor("Chest pain follow-up");
+    }
+
+    [Fact]
+    public void Tabs_WhileOffline_ReportTheError()
+    {
+        Device device;
+        using (var own = new ServerFixture())
+        {
+            device = Open(Alice, own);
+            device.WaitFor("Prescription refill");
+        }
+        using (device)
+        {
+            foreach (var tab in new[] { "Sent", "Archive" })
+            {
+                var screen = device.Do("tap " + tab);
+                Assert.DoesNotContain(screen.Log, l => l.StartsWith("!! exception"));
+                Assert.True(screen.Has("toast: An error has occured.Please try again later."), screen.ToString());
+                Assert.False(screen.Loader);
+            }
+        }
+    }
+
+    [Fact]
+    public void ExpiredSession_OnReturningToTheBoxOrSending_GoesToLogin()
+    {
+        using var device = Open(Alice);
+        device.WaitFor("Prescription refill");
+        device.Do("row Prescription refill");
+        device.WaitFor("To: Dr. Alice Morgan");
+        device.Do("setting Token Bearer expired");
+        device.Do("back");
+        device.WaitFor("page: LoginScreen");
+
+        using var other = Open(Alice);
+        other.Do("tap " + Compose);
+        other.WaitFor("page: NewMessage");
+        other.Do("pick Select Patient Robert Brown");
+        other.Do("type txtSubject Not sent");
+        other.Do("type txtMessage Expired.");
+        other.Do("setting Token Bearer expired");
+        other.Do("tap Send");
+        other.WaitFor("page: LoginScreen");
     }
 
     [Fact]

@@ -17,9 +17,10 @@ public class PatientsTests(ServerFixture server)
     static readonly HttpClient Http = new();
 
     /// <summary>Signs in and opens a page as its caller does (PatientsList with the searched name and DOB, else Settings.PersonId first).</summary>
-    Device Open(string open, string person = null, string setup = null, string user = "alice.morgan@example.com", string password = "Provider#1", string until = null)
+    Device Open(string open, string person = null, string setup = null, string user = "alice.morgan@example.com", string password = "Provider#1", string until = null,
+        ServerFixture own = null)
     {
-        var device = new Device(server);
+        var device = new Device(own ?? server);
         device.Do("type txtemail " + user);
         device.Do("type txtpassword " + password);
         device.Do("tap Sign In");
@@ -204,10 +205,31 @@ public class PatientsTests(ServerFixture server)
         Assert.Contains("(Allergies: Penicillin, Peanuts)", text);
     }
 
-    [Fact]
-    public void ExpiredToken_GoesToLogin()
+    [Theory]
+    [InlineData("MedicalRecords " + Maria)]
+    [InlineData("PatientsList null null")]
+    public void ExpiredToken_GoesToLogin(string page)
     {
-        using var device = Open("MedicalRecords " + Maria, setup: "setting Token Bearer expired", until: "page: LoginScreen");
+        using var device = Open(page, setup: "setting Token Bearer expired", until: "page: LoginScreen");
         Assert.Equal("LoginScreen", device.Screen.Page);
+    }
+
+    [Fact]
+    public void NetworkPatient_RequestWhileOffline_ReportsTheError()
+    {
+        Device device;
+        using (var own = new ServerFixture())
+        {
+            device = Open("PatientsList null null", user: "daniel.chen@example.com", password: "Provider#2", own: own);
+            device.WaitFor("Linda Johnson");
+            device.Do("row Linda Johnson");
+            device.WaitFor("page: PatientDetailRequest");
+        }
+        using (device)
+        {
+            var screen = device.Do("tap Request Access");
+            Assert.True(screen.Has("toast: An error has occured.Please try again later."), screen.ToString());
+            Assert.False(screen.Loader);
+        }
     }
 }

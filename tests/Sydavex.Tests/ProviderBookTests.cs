@@ -13,9 +13,9 @@ public class ProviderBookTests(ServerFixture server)
     static readonly HttpClient Http = new();
 
     /// <summary>Signs in as Dr. Alice Morgan and opens ProviderBook as its caller does.</summary>
-    Device Book(string open = "ProviderBook", string setup = null, string until = " rows")
+    Device Book(string open = "ProviderBook", string setup = null, string until = " rows", ServerFixture own = null)
     {
-        var device = new Device(server);
+        var device = new Device(own ?? server);
         device.Do("type txtemail alice.morgan@example.com");
         device.Do("type txtpassword Provider#1");
         device.Do("tap Sign In");
@@ -60,6 +60,22 @@ public class ProviderBookTests(ServerFixture server)
         screen = device.Do("type searchPatientName");
         Assert.Equal(all, Names(screen));
         Assert.False(screen.Has("You have no information to show"), screen.ToString());
+    }
+
+    [Fact]
+    public void SearchButton_WhileOffline_ReportsTheError()
+    {
+        Device device;
+        using (var own = new ServerFixture())
+            device = Book(own: own);
+        using (device)
+        {
+            device.Do("type searchPatientName chen");
+            var screen = device.Do("enter searchPatientName");
+            Assert.DoesNotContain(screen.Log, l => l.StartsWith("!! exception"));
+            Assert.True(screen.Has("toast: An error has occured.Please try again later."), screen.ToString());
+            Assert.False(screen.Loader);
+        }
     }
 
     [Fact]

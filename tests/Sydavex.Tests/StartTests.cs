@@ -86,6 +86,42 @@ public class StartTests(ServerFixture server)
     }
 
     [Fact]
+    public void GatewayErrorPage_SignInAndRecoveryShowTheGenericMessage()
+    {
+        // A gateway in front of the server that answers every request with its own HTML error page.
+        var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        port.Start();
+        var root = $"http://127.0.0.1:{((System.Net.IPEndPoint)port.LocalEndpoint).Port}/";
+        port.Stop();
+        using var gateway = new System.Net.HttpListener();
+        gateway.Prefixes.Add(root);
+        gateway.Start();
+        _ = Task.Run(async () =>
+        {
+            while (gateway.IsListening)
+            {
+                var context = await gateway.GetContextAsync();
+                context.Response.StatusCode = 502;
+                context.Response.ContentType = "text/html";
+                await context.Response.OutputStream.WriteAsync("<html><body>Bad Gateway</body></html>"u8.ToArray());
+                context.Response.Close();
+            }
+        });
+        using var device = new Device(root);
+
+        var screen = SignIn(device, "alice.morgan@example.com", "Provider#1");
+        Assert.DoesNotContain(screen.Log, l => l.StartsWith("!! exception"));
+        Assert.Contains("An error has occured.Please try again later.", screen.Alert);
+        device.Do("answer Ok");
+        device.Do("tap Forgot password?");
+        device.Do("type Enter email michael.lee@example.com");
+        screen = device.Do("tap Continue");
+        Assert.DoesNotContain(screen.Log, l => l.StartsWith("!! exception"));
+        Assert.Contains("An error has occured.Please try again later.", screen.Alert);
+        Assert.False(screen.Loader);
+    }
+
+    [Fact]
     public void ForgotPassword_ThenResetByCode()
     {
         using var device = new Device(server);

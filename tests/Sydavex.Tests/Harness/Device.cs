@@ -21,13 +21,18 @@ public sealed class Device : IDisposable
     /// <summary>The device's data folder (settings file, downloads); it outlives the run when given.</summary>
     public string DataDir { get; }
 
-    public Device(ServerFixture server, string dataDir = null)
+    public Device(ServerFixture server, string dataDir = null) : this(server.Root, dataDir)
+    {
+    }
+
+    /// <summary>A device whose API and web hosts are at root.</summary>
+    public Device(string root, string dataDir = null)
     {
         DataDir = dataDir ?? (_ownDataDir = Directory.CreateTempSubdirectory("sydavex-device-").FullName);
         var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
         start.ArgumentList.Add(ServerFixture.Built("DeviceDll"));
-        start.Environment["SYDAVEX_API_URL"] = server.Root;
-        start.Environment["SYDAVEX_WEB_URL"] = server.Root;
+        start.Environment["SYDAVEX_API_URL"] = root;
+        start.Environment["SYDAVEX_WEB_URL"] = root;
         start.Environment["SYDAVEX_DATA_DIR"] = DataDir;
         start.StandardOutputEncoding = Encoding.UTF8;
         _process = Process.Start(start);
