@@ -49,10 +49,10 @@ namespace Sydavex.provider
                     HideLoader();
                     if (!response.HasAccess)
                     {
-                        // The pending message follows the server's status 1, even when the row as
-                        // listed is older. Any other status falls through to the access request
+                        // The pending message needs status 1 both on the row as listed and from
+                        // the server. Any other combination falls through to the access request
                         // offer.
-                        if (response.EhrShareStatusId == 1)
+                        if (item.EhrShareStatusId == response.EhrShareStatusId && response.EhrShareStatusId == 1)
                         {
                             await DisplayAlert(Settings.DisplayAlertTitle, "Access to this Medical Record is \npending, waiting for Patient's approval.", "Continue");
                         }
