@@ -18,9 +18,9 @@ public class VideoCallTests(ServerFixture server)
     static readonly Dictionary<string, string> Passwords = new() { [Alice] = "Provider#1", [Daniel] = "Provider#2", [Priya] = "Provider#3" };
     static readonly HttpClient Http = new();
 
-    Device SignIn(string email, Device device = null)
+    Device SignIn(string email, Device device = null, ServerFixture own = null)
     {
-        device ??= new Device(server);
+        device ??= new Device(own ?? server);
         device.Do("type txtemail " + email);
         device.Do("type txtpassword " + Passwords[email]);
         device.Do("tap Sign In");
@@ -29,9 +29,9 @@ public class VideoCallTests(ServerFixture server)
     }
 
     /// <summary>Dr. Alice Morgan on a provider's page, where "Call Provider" is.</summary>
-    Device OnProviderPage(string provider = "Dr. Daniel Chen")
+    Device OnProviderPage(string provider = "Dr. Daniel Chen", ServerFixture own = null)
     {
-        var device = SignIn(Alice);
+        var device = SignIn(Alice, own: own);
         device.Do("tap Go to Provider book");
         device.WaitFor(provider);
         device.Do("row " + provider);
@@ -93,6 +93,46 @@ public class VideoCallTests(ServerFixture server)
         Assert.True(alice.Screen.Has("Label: Video call with Dr. Daniel Chen"), alice.Screen.ToString());
         Assert.Equal(session.Replace("front", "back"), alice.Do("tap switch_black").Value("video"));
         Assert.Equal(session, alice.Do("tap switch_black").Value("video"));
+    }
+
+    [Fact]
+    public void ServerGoneWhileRinging_TheCallPagesKeepWaiting()
+    {
+        Device alice, daniel;
+        using (var own = new ServerFixture())
+        {
+            alice = OnProviderPage(own: own);
+            daniel = SignIn(Daniel, own: own);
+            alice.Do("tap Call Provider");
+            daniel.WaitFor("page: CallReceiving");
+        }
+        using (alice)
+        using (daniel)
+        {
+            // Each side says Ready every two seconds while its loader shows.
+            Assert.DoesNotContain(daniel.Do("wait 2500").Log, l => l.StartsWith("!! exception"));
+            Assert.DoesNotContain(alice.Do("wait 100").Log, l => l.StartsWith("!! exception"));
+        }
+    }
+
+    [Fact]
+    public void DeclineAfterTheServerHasGone_SaysSoAndHidesTheLoader()
+    {
+        Device alice, daniel;
+        using (var own = new ServerFixture())
+        {
+            alice = OnProviderPage(own: own);
+            daniel = SignIn(Daniel, own: own);
+            Ring(alice, daniel);
+        }
+        using (alice)
+        using (daniel)
+        {
+            var screen = daniel.Do("tap btnDeclineCall");
+            Assert.DoesNotContain(screen.Log, l => l.StartsWith("!! exception"));
+            Assert.StartsWith("Error | ", daniel.WaitFor("alert: ").Alert);
+            Assert.False(daniel.Screen.Loader);
+        }
     }
 
     [Fact]
