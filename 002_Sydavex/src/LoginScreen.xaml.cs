@@ -233,14 +233,7 @@ namespace Sydavex
 
                     // Refit puts the raw error body in Content; if it is not JSON with
                     // error_description, the generic message is shown instead.
-                    Error errorInfo = null;
-                    try
-                    {
-                        errorInfo = JsonConvert.DeserializeObject<Error>(ex.Content ?? string.Empty);
-                    }
-                    catch (JsonException)
-                    {
-                    }
+                    var errorInfo = Error.Parse(ex.Content);
                     await this.DisplayAlert(Settings.DisplayAlertTitle, errorInfo?.error_description ?? "An error has occured.Please try again later.", "Ok");
 
                 }

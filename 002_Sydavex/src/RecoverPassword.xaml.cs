@@ -140,14 +140,7 @@ namespace Sydavex
 
                 // Content is the error response body from the server, parsed into the shared Error
                 // model; a body that is empty or not JSON gives the generic message.
-                Error apiError = null;
-                try
-                {
-                    apiError = JsonConvert.DeserializeObject<Error>(ex.Content ?? string.Empty);
-                }
-                catch (JsonException)
-                {
-                }
+                var apiError = Error.Parse(ex.Content);
 
                 // A non-empty model error list takes priority over error_description.
                 if (apiError?.modelErrors != null && apiError.modelErrors.FirstOrDefault() != null)

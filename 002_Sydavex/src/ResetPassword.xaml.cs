@@ -75,14 +75,7 @@ namespace Sydavex
 
                 var statusCode = apiEx.StatusCode;
                 
-                Error errors = null;
-                try
-                {
-                    errors = JsonConvert.DeserializeObject<Error>(apiEx.Content ?? string.Empty);
-                }
-                catch (JsonException)
-                {
-                }
+                var errors = Error.Parse(apiEx.Content);
 
                 // Model errors are joined by Format; a body without them shows its
                 // error_description, or the generic message.

@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 namespace Sydavex.Models
 {
 /// <summary>
@@ -39,6 +40,22 @@ public class Error
     /// </summary>
     public Modelerror[] modelErrors { get; set; }
     public object referenceKey { get; set; }
+
+    /// <summary>
+    /// The error in a response body; null when the body is empty or not JSON, such as a
+    /// gateway's HTML page.
+    /// </summary>
+    public static Error Parse(string content)
+    {
+        try
+        {
+            return JsonConvert.DeserializeObject<Error>(content ?? string.Empty);
+        }
+        catch (JsonException)
+        {
+            return null;
+        }
+    }
 }
 
 public class Modelerror

@@ -583,14 +583,11 @@ namespace Sydavex.provider
                     {
                         response = await api.GetLabTypes(Settings.Token);
                     });
-                    if (response != null)
-                    {
-                        orderTypeList.AddRange(response);
-                        _vm.OrderTypes = orderTypeList;
-                    }
-                    return;
                 }
-                response = await api.GetLabTypes(Settings.Token);
+                else
+                {
+                    response = await api.GetLabTypes(Settings.Token);
+                }
                 if (response != null)
                 {
                     orderTypeList.AddRange(response);

@@ -194,14 +194,7 @@ namespace Sydavex.provider
 				// The error body is parsed as an Error; field-level model errors take priority,
 				// and only when none exist is error_description shown.
 				// A body that is empty or not JSON gives the generic message.
-				Error response = null;
-				try
-				{
-					response = JsonConvert.DeserializeObject<Error>(apiException.Content ?? string.Empty);
-				}
-				catch (JsonException)
-				{
-				}
+				Error response = Error.Parse(apiException.Content);
 				if (response?.modelErrors != null && response.modelErrors.FirstOrDefault() != null)
 				{
 					var errors = Format(response.modelErrors);
