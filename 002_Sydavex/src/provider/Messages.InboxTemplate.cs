@@ -3,7 +3,7 @@ using Xamarin.Forms;
 
 namespace Sydavex.provider {
     public partial class Messages : BasePage {
-        private sealed partial class kx {
+        private sealed partial class InboxMessageTemplate {
             // The field half of the compiled template: the page's resources and the page itself.
             internal object[] parentValues;
             internal Messages root;
