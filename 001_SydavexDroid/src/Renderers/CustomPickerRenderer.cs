@@ -3,7 +3,6 @@ using Android.Graphics.Drawables;
 using Android.Text;
 using Android.Util;
 using Android.Views;
-using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
@@ -32,7 +31,7 @@ namespace Sydavex.Droid.Renderers
                 // Width 0 gives no visible border, so only the fill and rounded corners show.
                 gd.SetStroke(CorrectCornerWithDensity(0), ((Color)Application.Current.Resources["placeholderColor"]).ToAndroid());
                 // The corner radius is 10 dp converted to pixels, e.g. 30 px at density 3.0.
-                gd.SetCornerRadius(DpToPixels(this.Context, Convert.ToSingle(10)));
+                gd.SetCornerRadius(DpToPixels(this.Context, 10));
 
 
                 Control.SetBackground(gd);

@@ -3,7 +3,6 @@ using Android.Graphics.Drawables;
 using Android.Text;
 using Android.Util;
 using Android.Views;
-using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
@@ -30,7 +29,7 @@ namespace Sydavex.Droid.Renderers
                 // Zero stroke width means the placeholder colour border is not drawn.
                 gd.SetStroke(CorrectCornerWithDensity(0), ((Color)Application.Current.Resources["placeholderColor"]).ToAndroid());
                 // A 10 dp radius, e.g. 20 px at density 2.0.
-                gd.SetCornerRadius(DpToPixels(this.Context, Convert.ToSingle(10)));
+                gd.SetCornerRadius(DpToPixels(this.Context, 10));
 
                 Control.SetBackground(gd);
                 Control.SetTextColor(((Color)Application.Current.Resources["secondary"]).ToAndroid());

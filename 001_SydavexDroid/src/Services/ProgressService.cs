@@ -40,7 +40,7 @@ namespace Sydavex.Droid.Services
                     AndHUD.Shared.Show(Forms.Context, title, -1, AndroidHUD.MaskType.Clear);
                 });
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 App app = (App)Xamarin.Forms.Application.Current;
                 MessagingCenter.Send(app, "LogException", ex);
@@ -56,8 +56,8 @@ namespace Sydavex.Droid.Services
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    // The notice hides itself after two seconds; false means a tap does not
-                    // dismiss it early.
+                    // The notice hides itself after two seconds; false shows it off-centre rather
+                    // than in the middle of the screen.
                     AndHUD.Shared.ShowToast(Forms.Context, title, AndroidHUD.MaskType.Clear, TimeSpan.FromSeconds(2), false);
                 });
             }
