@@ -1,6 +1,4 @@
 using System;
-using System.CodeDom.Compiler;
-using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using Refit;
 using Sydavex.Helpers;
@@ -557,8 +555,8 @@ namespace Sydavex.provider
                     ShowLoader();
                     // The menu item's CommandParameter must hold a boxed long; any other type
                     // fails the unbox cast and lands in the general exception handler.
-                    var _selectedMessageId = (long)((MenuItem)sender).CommandParameter;
-                    bool isSucess = await _vm.ArchiveMessageAsync(_selectedMessageId);
+                    var selectedMessageId = (long)((MenuItem)sender).CommandParameter;
+                    bool isSucess = await _vm.ArchiveMessageAsync(selectedMessageId);
                     HideLoader();
                     // The list is reloaded only when the server reports success, so a failed
                     // archive leaves the current list as it is.
@@ -602,8 +600,8 @@ namespace Sydavex.provider
                     ShowLoader();
                     // The menu item's CommandParameter must hold a boxed long; any other type
                     // fails the unbox cast and lands in the general exception handler.
-                    var _selectedMessageId = (long)((MenuItem)sender).CommandParameter;
-                    bool isSucess = await _vm.UnArchiveMessageAsync(_selectedMessageId);
+                    var selectedMessageId = (long)((MenuItem)sender).CommandParameter;
+                    bool isSucess = await _vm.UnArchiveMessageAsync(selectedMessageId);
                     HideLoader();
                     // The list is reloaded only when the server reports success, so a failed
                     // unarchive leaves the current list as it is.

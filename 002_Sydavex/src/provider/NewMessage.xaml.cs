@@ -104,7 +104,7 @@ namespace Sydavex.provider
                     })
                 };
 
-                if (Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     LeftToolbarItems.Add(customBackButton);
                 }

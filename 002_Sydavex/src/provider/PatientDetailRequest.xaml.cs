@@ -53,7 +53,7 @@ namespace Sydavex.provider
                     });
                     // On iOS, Cancel goes into LeftToolbarItems. Other platforms use the standard
                     // toolbar, and only when it is empty.
-                    if (Device.RuntimePlatform == "iOS")
+                    if (Device.RuntimePlatform == Device.iOS)
                     {
                         LeftToolbarItems.Add(leftToolbarItem);
                     }

@@ -77,8 +77,7 @@ namespace Sydavex.provider
 
         private async Task GetPatientDetails(string personId)
         {
-            var data = await App.SydavexApi.GetPatientProfileDetails(Settings.Token, personId);
-            PatientProfileDetails response = data;
+            PatientProfileDetails response = await App.SydavexApi.GetPatientProfileDetails(Settings.Token, personId);
 
             // A null response leaves the binding context unset and patientInfo untouched.
             if (response != null)

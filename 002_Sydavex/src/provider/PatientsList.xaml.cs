@@ -45,9 +45,9 @@ namespace Sydavex.provider
 					}
 				});
 			}
-			catch (Exception exx)
+			catch (Exception ex)
 			{
-                LogException(exx, "patient list", "constructor");
+                LogException(ex, "patient list", "constructor");
                 // display toast to the user
                 ShowToast();
 			}
@@ -113,7 +113,7 @@ namespace Sydavex.provider
 				Settings.PersonId = person.PersonId;
 				if (person.IsNetworkPatient)
 				{
-					if (Device.RuntimePlatform == (string)Device.Android)
+					if (Device.RuntimePlatform == Device.Android)
 					{
 						MessagingCenter.Send<App>((App)Xamarin.Forms.Application.Current, "ChangeStatusBarColor");
 						await Navigation.PushModalAsync(new PatientDetailRequest(person.FullName, person.DobText, person.GenderText));

@@ -23,7 +23,7 @@ namespace Sydavex.provider
             // InitializeComponent.
             _vm = (ProviderBookListViewModel)BindingContext;
             // Android gets a fixed search bar height taken from Settings.
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 searchPatientName.HeightRequest = Settings.SearchBarHeight;
             }
@@ -73,7 +73,7 @@ namespace Sydavex.provider
         {
             InitializeComponent();
             _vm = (ProviderBookListViewModel)BindingContext;
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 searchPatientName.HeightRequest = Settings.SearchBarHeight;
             }
@@ -156,10 +156,10 @@ namespace Sydavex.provider
                     return;
                 }
                 ((ListView)sender).SelectedItem = null;
-                var Item = e.Item as ProviderBookListResponse;
-                // ProviderId is converted to a long for the detail page; a null Item here lands in
+                var item = e.Item as ProviderBookListResponse;
+                // ProviderId is converted to a long for the detail page; a null item here lands in
                 // the catch below.
-                await Navigation.PushAsync(new ProviderBookDetail(Convert.ToInt64(Item.ProviderId), Item.Email, Item.ProviderFullName), true);
+                await Navigation.PushAsync(new ProviderBookDetail(Convert.ToInt64(item.ProviderId), item.Email, item.ProviderFullName), true);
             }
             catch (Exception ex)
             {

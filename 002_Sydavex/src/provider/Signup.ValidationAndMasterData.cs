@@ -26,13 +26,13 @@ namespace Sydavex.provider
         {
             // Every field is checked on each call, so labels for fields that are now valid get
             // hidden again.
-            var a = _vm.ValidationErrors;
+            var errors = _vm.ValidationErrors;
 
             // Targets are matched by their ToString text, so these strings must equal the property
             // names the validator registers.
-            if (a.Where(x => x.Target.ToString() == "ProviderFullName").FirstOrDefault() != null)
+            if (errors.Where(x => x.Target.ToString() == "ProviderFullName").FirstOrDefault() != null)
             {
-                ProviderFullName.Text = a.Where(x => x.Target.ToString() == "ProviderFullName")
+                ProviderFullName.Text = errors.Where(x => x.Target.ToString() == "ProviderFullName")
                     .FirstOrDefault().ErrorText;
                 ProviderFullName.IsVisible = true;
             }
@@ -41,9 +41,9 @@ namespace Sydavex.provider
                 ProviderFullName.IsVisible = false;
             }
 
-            if (a.Where(x => x.Target.ToString() == "FirstName").FirstOrDefault() != null)
+            if (errors.Where(x => x.Target.ToString() == "FirstName").FirstOrDefault() != null)
             {
-                FirstName.Text = a.Where(x => x.Target.ToString() == "FirstName")
+                FirstName.Text = errors.Where(x => x.Target.ToString() == "FirstName")
                     .FirstOrDefault().ErrorText;
                 FirstName.IsVisible = true;
             }
@@ -52,9 +52,9 @@ namespace Sydavex.provider
                 FirstName.IsVisible = false;
             }
 
-            if (a.Where(x => x.Target.ToString() == "LastName").FirstOrDefault() != null)
+            if (errors.Where(x => x.Target.ToString() == "LastName").FirstOrDefault() != null)
             {
-                LastName.Text = a.Where(x => x.Target.ToString() == "LastName")
+                LastName.Text = errors.Where(x => x.Target.ToString() == "LastName")
                     .FirstOrDefault().ErrorText;
                 LastName.IsVisible = true;
             }
@@ -63,9 +63,9 @@ namespace Sydavex.provider
                 LastName.IsVisible = false;
             }
 
-            if (a.Where(x => x.Target.ToString() == "Specialty").FirstOrDefault() != null)
+            if (errors.Where(x => x.Target.ToString() == "Specialty").FirstOrDefault() != null)
             {
-                Specialty.Text = a.Where(x => x.Target.ToString() == "Specialty")
+                Specialty.Text = errors.Where(x => x.Target.ToString() == "Specialty")
                     .FirstOrDefault().ErrorText;
                 Specialty.IsVisible = true;
             }
@@ -73,9 +73,9 @@ namespace Sydavex.provider
             {
                 Specialty.IsVisible = false;
             }
-            if (a.Where(x => x.Target.ToString() == "Email").FirstOrDefault() != null)
+            if (errors.Where(x => x.Target.ToString() == "Email").FirstOrDefault() != null)
             {
-                Email.Text = a.Where(x => x.Target.ToString() == "Email")
+                Email.Text = errors.Where(x => x.Target.ToString() == "Email")
                     .FirstOrDefault().ErrorText;
                 Email.IsVisible = true;
             }
@@ -83,9 +83,9 @@ namespace Sydavex.provider
             {
                 Email.IsVisible = false;
             }
-            if (a.Where(x => x.Target.ToString() == "Password").FirstOrDefault() != null)
+            if (errors.Where(x => x.Target.ToString() == "Password").FirstOrDefault() != null)
             {
-                Password.Text = a.Where(x => x.Target.ToString() == "Password")
+                Password.Text = errors.Where(x => x.Target.ToString() == "Password")
                     .FirstOrDefault().ErrorText;
                 Password.IsVisible = true;
             }
@@ -93,9 +93,9 @@ namespace Sydavex.provider
             {
                 Password.IsVisible = false;
             }
-            if (a.Where(x => x.Target.ToString() == "ConfirmPassword").FirstOrDefault() != null)
+            if (errors.Where(x => x.Target.ToString() == "ConfirmPassword").FirstOrDefault() != null)
             {
-                ConfirmPassword.Text = a.Where(x => x.Target.ToString() == "ConfirmPassword")
+                ConfirmPassword.Text = errors.Where(x => x.Target.ToString() == "ConfirmPassword")
                     .FirstOrDefault().ErrorText;
                 ConfirmPassword.IsVisible = true;
             }
@@ -103,9 +103,9 @@ namespace Sydavex.provider
             {
                 ConfirmPassword.IsVisible = false;
             }
-            if (a.Where(x => x.Target.ToString() == "StreetAddress").FirstOrDefault() != null)
+            if (errors.Where(x => x.Target.ToString() == "StreetAddress").FirstOrDefault() != null)
             {
-                StreetAddress.Text = a.Where(x => x.Target.ToString() == "StreetAddress")
+                StreetAddress.Text = errors.Where(x => x.Target.ToString() == "StreetAddress")
                     .FirstOrDefault().ErrorText;
                 StreetAddress.IsVisible = true;
             }
@@ -113,9 +113,9 @@ namespace Sydavex.provider
             {
                 StreetAddress.IsVisible = false;
             }
-            if (a.Where(x => x.Target.ToString() == "City").FirstOrDefault() != null)
+            if (errors.Where(x => x.Target.ToString() == "City").FirstOrDefault() != null)
             {
-                City.Text = a.Where(x => x.Target.ToString() == "City")
+                City.Text = errors.Where(x => x.Target.ToString() == "City")
                     .FirstOrDefault().ErrorText;
                 City.IsVisible = true;
             }
@@ -125,9 +125,9 @@ namespace Sydavex.provider
             }
             // The validator target is "States" while the label is named State. Keep the two names
             // apart if either is renamed.
-            if (a.Where(x => x.Target.ToString() == "States").FirstOrDefault() != null)
+            if (errors.Where(x => x.Target.ToString() == "States").FirstOrDefault() != null)
             {
-                State.Text = a.Where(x => x.Target.ToString() == "States")
+                State.Text = errors.Where(x => x.Target.ToString() == "States")
                     .FirstOrDefault().ErrorText;
                 State.IsVisible = true;
             }
@@ -135,9 +135,9 @@ namespace Sydavex.provider
             {
                 State.IsVisible = false;
             }
-            if (a.Where(x => x.Target.ToString() == "Zip").FirstOrDefault() != null)
+            if (errors.Where(x => x.Target.ToString() == "Zip").FirstOrDefault() != null)
             {
-                Zip.Text = a.Where(x => x.Target.ToString() == "Zip")
+                Zip.Text = errors.Where(x => x.Target.ToString() == "Zip")
                     .FirstOrDefault().ErrorText;
                 Zip.IsVisible = true;
             }
@@ -145,9 +145,9 @@ namespace Sydavex.provider
             {
                 Zip.IsVisible = false;
             }
-            if (a.Where(x => x.Target.ToString() == "Phone").FirstOrDefault() != null)
+            if (errors.Where(x => x.Target.ToString() == "Phone").FirstOrDefault() != null)
             {
-                Phone.Text = a.Where(x => x.Target.ToString() == "Phone")
+                Phone.Text = errors.Where(x => x.Target.ToString() == "Phone")
                     .FirstOrDefault().ErrorText;
                 Phone.IsVisible = true;
             }
@@ -155,9 +155,9 @@ namespace Sydavex.provider
             {
                 Phone.IsVisible = false;
             }
-            if (a.Where(x => x.Target.ToString() == "NPI").FirstOrDefault() != null)
+            if (errors.Where(x => x.Target.ToString() == "NPI").FirstOrDefault() != null)
             {
-                NPI.Text = a.Where(x => x.Target.ToString() == "NPI")
+                NPI.Text = errors.Where(x => x.Target.ToString() == "NPI")
                     .FirstOrDefault().ErrorText;
                 NPI.IsVisible = true;
             }
@@ -165,9 +165,9 @@ namespace Sydavex.provider
             {
                 NPI.IsVisible = false;
             }
-            if (a.Where(x => x.Target.ToString() == "VerificationType").FirstOrDefault() != null)
+            if (errors.Where(x => x.Target.ToString() == "VerificationType").FirstOrDefault() != null)
             {
-                VerificationType.Text = a.Where(x => x.Target.ToString() == "VerificationType")
+                VerificationType.Text = errors.Where(x => x.Target.ToString() == "VerificationType")
                     .FirstOrDefault().ErrorText;
                 VerificationType.IsVisible = true;
             }
@@ -175,9 +175,9 @@ namespace Sydavex.provider
             {
                 VerificationType.IsVisible = false;
             }
-            if (a.Where(x => x.Target.ToString() == "VerificationValue").FirstOrDefault() != null)
+            if (errors.Where(x => x.Target.ToString() == "VerificationValue").FirstOrDefault() != null)
             {
-                VerificationValue.Text = a.Where(x => x.Target.ToString() == "VerificationValue")
+                VerificationValue.Text = errors.Where(x => x.Target.ToString() == "VerificationValue")
                     .FirstOrDefault().ErrorText;
                 VerificationValue.IsVisible = true;
             }
@@ -214,7 +214,7 @@ namespace Sydavex.provider
                         HandleAPIException(code);
                         break;
                     default:
-                        LogException(exe, $"sign up", "GetSpecialityTypes event");
+                        LogException(exe, "sign up", "GetSpecialityTypes event");
                         ShowToast();
                         break;
                 }
@@ -223,7 +223,7 @@ namespace Sydavex.provider
             {
                 // Non-HTTP failures, such as connectivity or deserialization errors, land here
                 // rather than in the ApiException branch above.
-                await HandleAsyncException(ex, $"sign up", "GetSpecialityTypes event");
+                await HandleAsyncException(ex, "sign up", "GetSpecialityTypes event");
             }
         }
         public async Task GetVerificationType()
@@ -246,14 +246,14 @@ namespace Sydavex.provider
                         HandleAPIException(code);
                         break;
                     default:
-                        LogException(exe, $"sign up", "GetVerificationType event");
+                        LogException(exe, "sign up", "GetVerificationType event");
                         ShowToast();
                         break;
                 }
             }
             catch (Exception ex)
             {
-                await HandleAsyncException(ex, $"sign up", "GetVerificationType call");
+                await HandleAsyncException(ex, "sign up", "GetVerificationType call");
             }
         }
 
@@ -277,14 +277,14 @@ namespace Sydavex.provider
                         HandleAPIException(code);
                         break;
                     default:
-                        LogException(exe, $"sign up", "GetStates event");
+                        LogException(exe, "sign up", "GetStates event");
                         ShowToast();
                         break;
                 }
             }
             catch (Exception ex)
             {
-                await HandleAsyncException(ex, $"sign up", "GetStates call");
+                await HandleAsyncException(ex, "sign up", "GetStates call");
             }
         }
         /// <summary>
@@ -317,14 +317,14 @@ namespace Sydavex.provider
                         HandleAPIException(code);
                         break;
                     default:
-                        LogException(exe, $"sign up", "GetStates event");
+                        LogException(exe, "sign up", "GetStates event");
                         ShowToast();
                         break;
                 }
             }
             catch (Exception ex)
             {
-                await HandleAsyncException(ex, $"sign up", "GetStates call");
+                await HandleAsyncException(ex, "sign up", "GetStates call");
             }
         }
 

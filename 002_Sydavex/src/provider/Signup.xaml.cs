@@ -16,7 +16,6 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CurrentPlugin = Plugin.Permissions.CrossPermissions;
 
 namespace Sydavex.provider
 {
@@ -46,20 +45,20 @@ namespace Sydavex.provider
 				// Setting the binding context
 				this.BindingContext = _vm;
 
-				TapGestureRecognizer gesture1 = new TapGestureRecognizer() { };
-				gesture1.Tapped += (s, e) =>
+				TapGestureRecognizer termsGesture = new TapGestureRecognizer() { };
+				termsGesture.Tapped += (s, e) =>
 				{
 					TermsAndConditions_Tabbed();
 				};
-				lblTermsAndConditions.GestureRecognizers.Add(gesture1);
+				lblTermsAndConditions.GestureRecognizers.Add(termsGesture);
 
 
-				TapGestureRecognizer gesture2 = new TapGestureRecognizer() { };
-				gesture2.Tapped += (s, e) =>
+				TapGestureRecognizer privacyGesture = new TapGestureRecognizer() { };
+				privacyGesture.Tapped += (s, e) =>
 				{
 					PrivacyPolicy_Tabbed();
 				};
-				lblPrivacyPolicy.GestureRecognizers.Add(gesture2);
+				lblPrivacyPolicy.GestureRecognizers.Add(privacyGesture);
 			}
 			catch (Exception ex)
 			{
