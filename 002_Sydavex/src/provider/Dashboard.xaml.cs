@@ -109,9 +109,9 @@ namespace Sydavex.provider
                                 if (labResult != null)
                                 {
                                     if (labResult.IsReviewed)
-                                        await Navigation.PushAsync(new LabResultDetail(Convert.ToInt64(notificationDetail.EhrLabId.Value), LabResultStatus.Reviewed.ToString()));
+                                        await Navigation.PushAsync(new LabResultDetail(notificationDetail.EhrLabId.Value, LabResultStatus.Reviewed.ToString()));
                                     else
-                                        await Navigation.PushAsync(new LabResultDetail(Convert.ToInt64(notificationDetail.EhrLabId.Value), LabResultStatus.PendingReview.ToString()));
+                                        await Navigation.PushAsync(new LabResultDetail(notificationDetail.EhrLabId.Value, LabResultStatus.PendingReview.ToString()));
                                 }
                             }
                             else if (notificationDetail.EhrId != null)
@@ -123,11 +123,11 @@ namespace Sydavex.provider
                                 {
                                     if (ehr.HasAccess)
                                     {
-                                        await Navigation.PushAsync(new Sydavex.provider.MedicalRecordDetail(Convert.ToInt64(notificationDetail.EhrId), ehr.EhrName));
+                                        await Navigation.PushAsync(new MedicalRecordDetail(Convert.ToInt64(notificationDetail.EhrId), ehr.EhrName));
                                     }
                                     else
                                     {
-                                        var emrAccessGranted =
+                                        var requestAccess =
                                             await DisplayAlert
                                             (
                                                  Settings.DisplayAlertTitle,
@@ -136,7 +136,7 @@ namespace Sydavex.provider
                                                  "Cancel"
                                              );
 
-                                        if (emrAccessGranted)
+                                        if (requestAccess)
                                         {
                                             DependencyService.Get<IProgressService>().Show("Loading");
                                             var emrAccessResult = await norrorioApi.RequestEhrAccess(Settings.Token, notificationDetail.EhrId.Value);
@@ -209,8 +209,8 @@ namespace Sydavex.provider
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        var messageDetailPage = Application.Current.MainPage as TabPage;
-                        if (!(messageDetailPage is null)) messageDetailPage.BadgeText = value;
+                        var tabPage = Application.Current.MainPage as TabPage;
+                        if (!(tabPage is null)) tabPage.BadgeText = value;
                     });
                 }
                 catch (Exception ex)
@@ -454,7 +454,7 @@ namespace Sydavex.provider
 
         private async Task<SearchPersonReponseViewModel> SearchPatient(string selectedDate, bool fetchAll = false)
         {
-            var patients = await App.SydavexApi.GetAssociatedPerson
+            return await App.SydavexApi.GetAssociatedPerson
                 (
                     Settings.Token,
                     fetchAll,
@@ -463,8 +463,6 @@ namespace Sydavex.provider
                     string.IsNullOrEmpty(selectedDate) ? null : selectedDate,
                     true
                 );
-
-            return patients;
         }
 
         private void lstDashboard_ItemTapped(object sender, ItemTappedEventArgs e)

@@ -18,10 +18,9 @@ namespace Sydavex.provider
     [XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class DownloadHealthProfile : TabDetailPage
 	{
-        int count;
 		DownloadHealthProfileViewModel _vm;
         string _path = "";
-        List<Plugin.DownloadManager.Abstractions.IDownloadFile> _list = new List<IDownloadFile>();
+        List<IDownloadFile> _downloads = new List<IDownloadFile>();
 		public DownloadHealthProfile()
 		{
 			InitializeComponent ();
@@ -77,10 +76,10 @@ namespace Sydavex.provider
                                 var file = manager.CreateDownloadFile(url);
                                 file.Headers.Add("name", Settings.PersonId + ".pdf");
                                 manager.Start(file, true);
-                                _list = new List<IDownloadFile> { file };
+                                _downloads = new List<IDownloadFile> { file };
                                 // The target path is taken after Start, and later opens skip the
                                 // download while that file still exists on disk.
-                                _path = manager.PathNameForDownloadedFile.Invoke(file);
+                                _path = manager.PathNameForDownloadedFile(file);
                                 // One handler at a time; OpenFile removes it once the file opens.
                                 manager.CollectionChanged -= OpenFile;
                                 manager.CollectionChanged += OpenFile;
@@ -154,8 +153,8 @@ namespace Sydavex.provider
                         var file = manager.CreateDownloadFile(e.Url);
                         file.Headers.Add("name", web.PageTitle + ".pdf");
                         manager.Start(file, true);
-                        _list = new List<IDownloadFile> { file };
-                        _path = manager.PathNameForDownloadedFile.Invoke(file);
+                        _downloads = new List<IDownloadFile> { file };
+                        _path = manager.PathNameForDownloadedFile(file);
                         manager.CollectionChanged -= OpenFile;
                         manager.CollectionChanged += OpenFile;
                     }
@@ -183,7 +182,7 @@ namespace Sydavex.provider
 		{
 			// Only the file this page started is checked, so another download in the same queue
 			// is not what gets opened here.
-			var file = _list.FirstOrDefault();
+			var file = _downloads.FirstOrDefault();
 			if (file != null && file.Status == DownloadFileStatus.COMPLETED)
 			{
                     CrossDownloadManager.Current.CollectionChanged -= OpenFile;
@@ -200,8 +199,7 @@ namespace Sydavex.provider
 		        }
 				// Cleared only once the file has opened, so a queue change before completion
 				// keeps it for the completion event.
-				_list = new List<IDownloadFile>();
-				count = 0;
+				_downloads = new List<IDownloadFile>();
 			} 
 		}
     }  

@@ -22,11 +22,10 @@ namespace Sydavex.provider
 
         #region PRIVATE VARIABLES
 
-        private int count;
         private string _path = "";
         // The report link that _path was downloaded from.
         private string _pathUrl;
-        private List<IDownloadFile> list = new List<IDownloadFile>();
+        private List<IDownloadFile> _downloads = new List<IDownloadFile>();
         
         #endregion
 
@@ -82,14 +81,14 @@ namespace Sydavex.provider
                 // is requested and the web view is reloaded each time.
                 await GetWebView(_ehrLabId);
             }
-            catch (ApiException apiresult)
+            catch (ApiException apiException)
             {
               
                 HideLoader();
 
                 // A 401 goes to the shared handler that sends the user back to login. A 404 shows
                 // a not-found alert. Any other status is logged and a toast is shown.
-                var statuscode = (int)apiresult.StatusCode;
+                var statuscode = (int)apiException.StatusCode;
                 // 401 Unauthrized then handle error with auto redirect to login
                 if (statuscode == 401)
                 {
@@ -102,7 +101,7 @@ namespace Sydavex.provider
                 else
                 {
                     LogAPIException(
-                        apiresult, 
+                        apiException, 
                         "Ehr lab record detail", 
                         "GetWebToken and load web view api call call");
                     
@@ -170,7 +169,7 @@ namespace Sydavex.provider
                                 downloadManager.Start(file, true);
                                 // This download is kept so OpenFile checks its status, whatever
                                 // else is queued.
-                                list = new List<IDownloadFile> { file };
+                                _downloads = new List<IDownloadFile> { file };
                                 // The path is taken before the download finishes, so File.Exists
                                 // can be false until the download completes.
                                 _path = downloadManager.PathNameForDownloadedFile(file);
@@ -188,7 +187,7 @@ namespace Sydavex.provider
                             var file = downloadManager.CreateDownloadFile(e.Url);
                             file.Headers.Add("name", web.PageTitle + ".pdf");
                             downloadManager.Start(file, true);
-                            list = new List<IDownloadFile> { file };
+                            _downloads = new List<IDownloadFile> { file };
                             _path = downloadManager.PathNameForDownloadedFile(file);
                             _pathUrl = e.Url;
                             downloadManager.CollectionChanged -= OpenFile;
@@ -257,12 +256,12 @@ namespace Sydavex.provider
 
                
             }
-            catch (ApiException apiresult)
+            catch (ApiException apiException)
             {
                
                 HideLoader();
 
-                var statuscode = (int)apiresult.StatusCode;
+                var statuscode = (int)apiException.StatusCode;
                 // 401 Unauthrized then handle error with auto redirect to login
                 if (statuscode == 401)
                 {
@@ -271,7 +270,7 @@ namespace Sydavex.provider
                 else
                 {
                     LogAPIException(
-                        apiresult,
+                        apiException,
                         "Ehr lab record detail",
                         "Mark lab result as reviewed api call");
                     
@@ -303,7 +302,7 @@ namespace Sydavex.provider
                 // tab.
                 var ehrLabresultId = ((Button)sender).ClassId;
 
-                var resultMarkedAsReviewed =
+                var resultMarkedAsOpen =
                     await App.SydavexApi.MarkEhrLabResultAsOpenResult(
                         Settings.Token, Convert.ToInt64(ehrLabresultId));
 
@@ -311,7 +310,7 @@ namespace Sydavex.provider
 
                 // This mirrors the reviewed handler. The page pops only on success, and the list
                 // page is flagged so it can refresh.
-                if (resultMarkedAsReviewed != null && resultMarkedAsReviewed.IsSuccess)
+                if (resultMarkedAsOpen != null && resultMarkedAsOpen.IsSuccess)
                 {
                     var previousPage = Navigation.NavigationStack[Navigation.NavigationStack.Count - 2];
                     if (previousPage?.GetType().FullName == typeof(LabResults).FullName)
@@ -322,12 +321,12 @@ namespace Sydavex.provider
 
 
             }
-            catch (ApiException apiresult)
+            catch (ApiException apiException)
             {
 
                 HideLoader();
 
-                var statuscode = (int)apiresult.StatusCode;
+                var statuscode = (int)apiException.StatusCode;
                 // 401 Unauthrized then handle error with auto redirect to login
                 if (statuscode == 401)
                 {
@@ -336,7 +335,7 @@ namespace Sydavex.provider
                 else
                 {
                     LogAPIException(
-                        apiresult,
+                        apiException,
                         "Ehr lab record detail",
                         "Mark lab result as reviewed api call");
                    
@@ -380,13 +379,13 @@ namespace Sydavex.provider
                         Settings.WebURL + string.Format("app/labs?webtoken={0}&ehrlabid={1}", webToken, ehrLabId);
                 }
             }
-            catch (ApiException apiresult)
+            catch (ApiException apiException)
             {
                 // This handles the same status codes as OnAppearing, except 404. GetWebView
                 // catches its own API errors, so the outer handler only sees what escapes here.
                 HideLoader();
 
-                var statuscode = (int) apiresult.StatusCode;
+                var statuscode = (int) apiException.StatusCode;
                 // 401 Unauthrized then handle error with auto redirect to login
                 if (statuscode == 401)
                 {
@@ -395,7 +394,7 @@ namespace Sydavex.provider
                 else
                 {
                     LogAPIException(
-                        apiresult,
+                        apiException,
                         "Ehr lab record detail",
                         "GetWebToken and load web view api call call");
                     
@@ -422,7 +421,7 @@ namespace Sydavex.provider
             {
                 // Only the file this page started is checked. The loader is shown and hidden
                 // around the open, so it is not left spinning.
-                var file = list.FirstOrDefault();
+                var file = _downloads.FirstOrDefault();
 
                 if (file != null)
                     if (file.Status == DownloadFileStatus.COMPLETED)
@@ -443,10 +442,9 @@ namespace Sydavex.provider
                                 "OK");
                         }
 
-                        // The snapshot and counter are cleared once the file has opened, so a
-                        // queue change before completion keeps it for the completion event.
-                        list = new List<IDownloadFile>();
-                        count = 0;
+                        // The snapshot is cleared once the file has opened, so a queue change
+                        // before completion keeps it for the completion event.
+                        _downloads = new List<IDownloadFile>();
                     }
             }
             catch (Exception exception)

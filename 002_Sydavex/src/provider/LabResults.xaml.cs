@@ -43,8 +43,6 @@ namespace Sydavex.provider
             _vm.PendingItemsListHeight = 135;
             _vm.ReviewedItemsListHeight = 135;
             _vm.PendingItemPageNumber = 1;
-            _vm.PendingItemsListHeight = 135;
-            _vm.ReviewedItemsListHeight = 135;
             SelectedTab = LabResultStatus.PendingReview;
 
             // Each constructor subscribes to its own message name, and OnAppearing chooses which
@@ -115,9 +113,6 @@ namespace Sydavex.provider
             _vm.PendingItemsListHeight = 135;
             _vm.ReviewedItemsListHeight = 135;
             _vm.IsSelectedTabConstructorCall = true;
-            SelectedTab = selectedTab;
-            _vm.PendingItemsListHeight = 135;
-            _vm.ReviewedItemsListHeight = 135;
             MessagingCenter.Subscribe<App>(this, "RenderSelectedTabLabResults", async (sender) =>
             {
                 try
@@ -192,8 +187,6 @@ namespace Sydavex.provider
             _vm.ReviewedItemsListHeight = -1;
             _vm.IsPendingResultsSearchBarVisible = false;
             _vm.IsReviewedResultsSearchBarVisible = false;
-            _vm.PendingItemsListHeight = -1;
-            _vm.ReviewedItemsListHeight = -1;
             SelectedTab = LabResultStatus.PendingReview;
             MessagingCenter.Subscribe<App>(this, "RenderPersonDetailLabResults", async (sender) =>
             {
@@ -306,8 +299,8 @@ namespace Sydavex.provider
             {
                 // This is true when this page is on top of the stack, not returning under a popped
                 // page. Both tabs are then marked stale so the current one reloads.
-                var HighestPage = Navigation.NavigationStack[Navigation.NavigationStack.Count - 1];
-                if (HighestPage.Id == Id)
+                var topPage = Navigation.NavigationStack[Navigation.NavigationStack.Count - 1];
+                if (topPage.Id == Id)
                 {
                     _vm.HasPendingScreenLoaded = false;
                     _vm.HasReviewedScreenLoaded = false;
@@ -369,7 +362,7 @@ namespace Sydavex.provider
                 // If the item is not an EhrLabRecordListViewModel, model is null and the next line
                 // throws. The catch then reports it.
                 var model = e.Item as EhrLabRecordListViewModel;
-                await Navigation.PushAsync(new LabResultDetail(Convert.ToInt64(model.EhrLabId), LabResultStatus.PendingReview.ToString()), true);
+                await Navigation.PushAsync(new LabResultDetail(model.EhrLabId, LabResultStatus.PendingReview.ToString()), true);
             }
             catch (Exception ex)
             {
@@ -387,7 +380,7 @@ namespace Sydavex.provider
                 }
                 ((ListView)sender).SelectedItem = null; // de-select the row
                 var model = e.Item as EhrLabRecordListViewModel;
-                await Navigation.PushAsync(new LabResultDetail(Convert.ToInt64(model.EhrLabId), LabResultStatus.Reviewed.ToString()), true);
+                await Navigation.PushAsync(new LabResultDetail(model.EhrLabId, LabResultStatus.Reviewed.ToString()), true);
             }
             catch (Exception ex)
             {
@@ -406,7 +399,7 @@ namespace Sydavex.provider
                 // appearing row is the last loaded item. With a page size of 20 on page 2, 40 or
                 // more items are needed. A short last page never triggers another fetch.
                 if (_vm.PendingLabResults.Count >= _vm.PendingItemPageNumber * _vm.PendingItemPageSize
-            && ((EhrLabRecordListViewModel)e.Item).EhrLabId == ((EhrLabRecordListViewModel)_vm.PendingLabResults[_vm.PendingLabResults.Count - 1]).EhrLabId)
+            && ((EhrLabRecordListViewModel)e.Item).EhrLabId == _vm.PendingLabResults[_vm.PendingLabResults.Count - 1].EhrLabId)
                 {
                     _vm.PendingItemPageNumber++;
                     await GetPendingLabResults();
@@ -425,7 +418,7 @@ namespace Sydavex.provider
                 if (_vm.ReviewedLabResults.Count == 0)
                     return;
                 if (_vm.ReviewedLabResults.Count >= _vm.ReviewedItemPageNumber * _vm.ReviewedItemPageSize
-            && ((EhrLabRecordListViewModel)e.Item).EhrLabId == ((EhrLabRecordListViewModel)_vm.ReviewedLabResults[_vm.ReviewedLabResults.Count - 1]).EhrLabId)
+            && ((EhrLabRecordListViewModel)e.Item).EhrLabId == _vm.ReviewedLabResults[_vm.ReviewedLabResults.Count - 1].EhrLabId)
                 {
                     _vm.ReviewedItemPageNumber++;
                     await GetReviewedLabResults();
@@ -1027,7 +1020,7 @@ namespace Sydavex.provider
                     BackgroundColor = GetResource<Color>("cardViewBackgroundColor")
                 };
 
-                var i = new StackLayout
+                var icon = new StackLayout
                 {
                     WidthRequest = 40,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -1043,9 +1036,9 @@ namespace Sydavex.provider
                 };
                 // The icon covers rows 0 through 9, so it is centred on the upper ten rows and not
                 // on the Doctor rows.
-                Grid.SetRowSpan(i, 10);
-                Grid.SetColumn(i, 0);
-                cView.Children.Add(i);
+                Grid.SetRowSpan(icon, 10);
+                Grid.SetColumn(icon, 0);
+                cView.Children.Add(icon);
 
                 //patient name
                 cView.Children.Add(CreateCaption("Patient:", 0, 1));

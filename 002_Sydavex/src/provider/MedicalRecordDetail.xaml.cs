@@ -15,13 +15,11 @@ namespace Sydavex.provider
 
     public partial class MedicalRecordDetail : TabDetailPage
     {
-        int count;
-
         private Sydavex.ViewModels.MedicalRecordDetailViewModel _vm;
 
         private string _path = "";
 
-        List<IDownloadFile> _list = new List<IDownloadFile>();
+        List<IDownloadFile> _downloads = new List<IDownloadFile>();
 
 
         public MedicalRecordDetail(long ehrId)
@@ -125,7 +123,7 @@ namespace Sydavex.provider
 
                         // This download is kept so OpenFile checks its status, whatever else is
                         // queued.
-                        _list = new List<IDownloadFile> { file };
+                        _downloads = new List<IDownloadFile> { file };
                         _path = manager.PathNameForDownloadedFile(file);
 
                         // One handler at a time; OpenFile removes it once the file opens.
@@ -149,7 +147,7 @@ namespace Sydavex.provider
 
         private void OpenFile(object sender, EventArgs e)
         {
-            IDownloadFile file = _list.FirstOrDefault();
+            IDownloadFile file = _downloads.FirstOrDefault();
             if (file != null && file.Status == DownloadFileStatus.COMPLETED)
             {
                 CrossDownloadManager.Current.CollectionChanged -= OpenFile;
@@ -167,8 +165,7 @@ namespace Sydavex.provider
 
                 // Cleared only once the file has opened, so a queue change before completion
                 // keeps it for the completion event.
-                _list = new List<IDownloadFile>();
-                count = 0;
+                _downloads = new List<IDownloadFile>();
             }
         }
     }

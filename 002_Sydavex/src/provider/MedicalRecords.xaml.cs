@@ -43,7 +43,7 @@ namespace Sydavex.provider
                 ISydavexApi api = App.SydavexApi;
 
                 ShowLoader();
-                var response = await api.GetEhrById(Settings.Token, Convert.ToInt64(item.EhrId));
+                var response = await api.GetEhrById(Settings.Token, item.EhrId);
                 if (response != null)
                 {
                     HideLoader();
@@ -52,7 +52,7 @@ namespace Sydavex.provider
                         // The pending message needs status 1 both on the row as listed and from
                         // the server. Any other combination falls through to the access request
                         // offer.
-                        if (item.EhrShareStatusId == response.EhrShareStatusId && response.EhrShareStatusId == 1)
+                        if (item.EhrShareStatusId == response.EhrShareStatusId && response.EhrShareStatusId == (int)Helpers.EhrShareStatus.PendingAccess)
                         {
                             await DisplayAlert(Settings.DisplayAlertTitle, "Access to this Medical Record is \npending, waiting for Patient's approval.", "Continue");
                         }
@@ -62,8 +62,7 @@ namespace Sydavex.provider
                             if (answer)
                             {
                                 ShowLoader();
-                                var id = Convert.ToInt64(item.EhrId);
-                                var data = await api.RequestEhrAccess(Settings.Token, id);
+                                var data = await api.RequestEhrAccess(Settings.Token, item.EhrId);
                                 HideLoader();
                                 if (data != null)
                                 {
@@ -93,7 +92,7 @@ namespace Sydavex.provider
                         }
                         // Details are keyed by the tapped row's EhrId and labeled with its type
                         // name.
-                        await Navigation.PushAsync(new MedicalRecordDetail(Convert.ToInt64(item.EhrId), item.EhrTypeName));
+                        await Navigation.PushAsync(new MedicalRecordDetail(item.EhrId, item.EhrTypeName));
                     }
                 }
             }catch(ApiException apiException)

@@ -161,11 +161,11 @@ namespace Sydavex.provider
                             {
                                 // The lab detail page opens in Reviewed or PendingReview mode
                                 // based on the fetched result, not on the notification.
-                                await Navigation.PushAsync(new LabResultDetail(Convert.ToInt64(comingDataObj.EhrLabId.Value), LabResultStatus.Reviewed.ToString()));
+                                await Navigation.PushAsync(new LabResultDetail(comingDataObj.EhrLabId.Value, LabResultStatus.Reviewed.ToString()));
                             }
                             else
                             {
-                                await Navigation.PushAsync(new LabResultDetail(Convert.ToInt64(comingDataObj.EhrLabId.Value), LabResultStatus.PendingReview.ToString()));
+                                await Navigation.PushAsync(new LabResultDetail(comingDataObj.EhrLabId.Value, LabResultStatus.PendingReview.ToString()));
                             }
                         }
                     }

@@ -15,8 +15,6 @@ namespace Sydavex.provider
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProviderBookDetail : TabDetailPage
     {
-        int count = 0;
-
         ProviderBookDetailViewModel _vm;
 
         public ProviderBookDetail(long providerId, string email, string fullName)
@@ -98,7 +96,7 @@ namespace Sydavex.provider
         // The link that _path was downloaded from.
         private string _pathUrl;
 
-        List<IDownloadFile> _list = new List<IDownloadFile>();
+        List<IDownloadFile> _downloads = new List<IDownloadFile>();
 
         private void webOnNavigating(object sender, WebNavigatingEventArgs e)
         {
@@ -136,7 +134,7 @@ namespace Sydavex.provider
 
                         // This download is what OpenFile checks for completion, whatever else is
                         // queued.
-                        _list = new List<IDownloadFile> { file };
+                        _downloads = new List<IDownloadFile> { file };
 
                         // The path is read before the download completes, so OpenFile can open it
                         // once the status is COMPLETED.
@@ -165,7 +163,7 @@ namespace Sydavex.provider
         private void OpenFile(object sender, EventArgs e)
         {
             // FirstOrDefault returns null on an empty snapshot, in which case nothing is opened.
-            var file = _list.FirstOrDefault();
+            var file = _downloads.FirstOrDefault();
 
             if (file != null)
             {
@@ -187,8 +185,7 @@ namespace Sydavex.provider
 
                     // The snapshot is cleared once the file has opened, so a change that arrives
                     // before completion keeps it for the completion event.
-                    _list = new List<IDownloadFile>();
-                    count = 0;
+                    _downloads = new List<IDownloadFile>();
                 }
             }
         }
