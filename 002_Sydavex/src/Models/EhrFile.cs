@@ -57,7 +57,7 @@ namespace Sydavex.Models
         /// Text after the last dot, lower-cased, e.g. "Scan.PNG" gives "png". With no dot,
         /// LastIndexOf returns -1, so the whole name is used. Throws when FileName is null.
         /// </summary>
-        public string FileExtension { get { return FileName.ToString().Substring(FileName.ToString().LastIndexOf(".") + 1).ToLower(); } }
+        public string FileExtension { get { return FileName.Substring(FileName.LastIndexOf(".") + 1).ToLower(); } }
 
         /// <summary>
         /// Only jpg, png and bmp are treated as images; "jpeg" does not match.
@@ -115,13 +115,13 @@ namespace Sydavex.Models
             {
                 // Stays empty for any extension that is not txt or xml, and while the content is
                 // not loaded.
-                string Datareturn = string.Empty;
+                string text = string.Empty;
                 if (IsTextViewVisible && FileData != null)
                 {
                     if (FileExtension == "txt")
                     {
                         byte[] data = Convert.FromBase64String(FileData);
-                        Datareturn = Encoding.UTF8.GetString(data);
+                        text = Encoding.UTF8.GetString(data);
                     }
                     else if (FileExtension == "xml")
                     {
@@ -136,11 +136,11 @@ namespace Sydavex.Models
                         // a trailing space.
                         foreach (XmlNode node in doc.DocumentElement.ChildNodes)
                         {
-                            Datareturn = Datareturn + node.InnerText + " ";
+                            text = text + node.InnerText + " ";
                         }
                     }
                 }
-                return Datareturn;
+                return text;
             }
         }
     }

@@ -41,10 +41,10 @@ namespace Sydavex.Models
         {
             get
             {
-                var _jsonData = new CustomDataColumn();
-                _jsonData.Id = this.EhrImmunizationId;
-                _jsonData.UserInd = (this.UserInd != null && this.UserInd.Value) ? true : false;
-                return JsonConvert.SerializeObject(_jsonData);
+                var dataColumn = new CustomDataColumn();
+                dataColumn.Id = this.EhrImmunizationId;
+                dataColumn.UserInd = this.UserInd != null && this.UserInd.Value;
+                return JsonConvert.SerializeObject(dataColumn);
             }
         }
     }

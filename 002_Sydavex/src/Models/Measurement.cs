@@ -1,4 +1,5 @@
 using System;
+using Sydavex.Helpers;
 
 namespace Sydavex.Models
 {
@@ -62,19 +63,19 @@ namespace Sydavex.Models
         public string IconImage {
             get {
                 // Throws when VitalSignTypeId is null. Unknown ids give an empty icon name.
-                switch (this.VitalSignTypeId.Value)
+                switch ((VitalSignTypes)this.VitalSignTypeId.Value)
             {
-                case 1://Weight
+                case VitalSignTypes.Weight:
                     return "weight_icon.png";
-                case 2:
+                case VitalSignTypes.Height:
                     return "height_icon.png";
-                case 3:
+                case VitalSignTypes.BloodPressure:
                     return "blood_pressure_icon.png";
-                case 4:
+                case VitalSignTypes.BloodSugarGlucose:
                     return "blood_sugar_icon.png";
-                case 5:
+                case VitalSignTypes.Pulse:
                     return "biometrics_icon.png";
-                case 6:
+                case VitalSignTypes.Cholesterol:
                     return "cholesterol_icon.png";
                 default:
                     return "";
@@ -90,21 +91,21 @@ namespace Sydavex.Models
         {
             get
             {
-                switch (this.VitalSignTypeId.Value)
+                switch ((VitalSignTypes)this.VitalSignTypeId.Value)
                 {
-                    case 1://Weight
+                    case VitalSignTypes.Weight:
                         return Convert.ToInt32(VitalSignValue1).ToString() + " lbs";
-                    case 2:
+                    case VitalSignTypes.Height:
                         return Convert.ToInt32(VitalSignValue1).ToString() + " inches";//Height
-                    case 3://Blood pressure
+                    case VitalSignTypes.BloodPressure:
                         // Both values are needed here; for example 120 and 80 give "Systolic: 120
                         // | Diastolic: 80".
                         return "Systolic: " + Convert.ToInt32(VitalSignValue1).ToString() + " | Diastolic: " + Convert.ToInt32(VitalSignValue2).ToString();
-                    case 4://Blood Sugar
+                    case VitalSignTypes.BloodSugarGlucose:
                         return Convert.ToInt32(VitalSignValue1).ToString() + " mg/dl";
-                    case 5:
+                    case VitalSignTypes.Pulse:
                         return Convert.ToInt32(VitalSignValue1).ToString() + " bpm";
-                    case 6://Cholesterol
+                    case VitalSignTypes.Cholesterol:
                         return "mg: " + Convert.ToInt32(VitalSignValue1).ToString() + " | dl: " + Convert.ToInt32(VitalSignValue2).ToString();
                     default:
                         return "";
@@ -116,19 +117,19 @@ namespace Sydavex.Models
         {
             get
             {
-                switch (this.VitalSignTypeId.Value)
+                switch ((VitalSignTypes)this.VitalSignTypeId.Value)
                 {
-                    case 1://Weight
+                    case VitalSignTypes.Weight:
                         return "Weight (lbs)";
-                    case 2://Height
+                    case VitalSignTypes.Height:
                         return "Height (inches)";
-                    case 3://Blood pressure
+                    case VitalSignTypes.BloodPressure:
                         return "Systolic";
-                    case 4://Blood Sugar
+                    case VitalSignTypes.BloodSugarGlucose:
                         return "Blood Sugar/Glucose";
-                    case 5:
+                    case VitalSignTypes.Pulse:
                         return "Pulse (bpm)";
-                    case 6://Cholesterol
+                    case VitalSignTypes.Cholesterol:
                         return "Mg";
                     default:
                         return "";
@@ -140,11 +141,11 @@ namespace Sydavex.Models
         {
             get
             {
-                switch (this.VitalSignTypeId.Value)
+                switch ((VitalSignTypes)this.VitalSignTypeId.Value)
                 {
-                    case 3://Blood pressure
+                    case VitalSignTypes.BloodPressure:
                         return "Diastolic";
-                    case 6://Cholesterol
+                    case VitalSignTypes.Cholesterol:
                         return "Dl";
                     default:
                         // Types without a second value show "--" as the label.
@@ -160,10 +161,10 @@ namespace Sydavex.Models
         {
             get
             {
-                switch (this.VitalSignTypeId.Value)
+                switch ((VitalSignTypes)this.VitalSignTypeId.Value)
                 {
-                    case 3://Blood pressure
-                    case 6://Cholesterol
+                    case VitalSignTypes.BloodPressure:
+                    case VitalSignTypes.Cholesterol:
                         return false;
                     default:
                         return true;

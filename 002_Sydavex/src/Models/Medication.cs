@@ -59,9 +59,9 @@ namespace Sydavex.Models
         /// <summary>
         /// Each part falls back on its own, e.g. Dosage "2" with no unit gives "2 --".
         /// </summary>
-        public string DosageText { get { return (!string.IsNullOrEmpty(this.Dosage) ? this.Dosage : "--") + " " + (!string.IsNullOrEmpty(this.DosageUnit?.ToString()) ? this.DosageUnit : "--"); } }
+        public string DosageText { get { return (!string.IsNullOrEmpty(this.Dosage) ? this.Dosage : "--") + " " + (!string.IsNullOrEmpty(this.DosageUnit) ? this.DosageUnit : "--"); } }
 
-        public string StrengthText { get { return (!string.IsNullOrEmpty(this.Strength) ? this.Strength : "--") + " " + (!string.IsNullOrEmpty(this.StrengthUnit?.ToString()) ? this.StrengthUnit : "--"); } }
+        public string StrengthText { get { return (!string.IsNullOrEmpty(this.Strength) ? this.Strength : "--") + " " + (!string.IsNullOrEmpty(this.StrengthUnit) ? this.StrengthUnit : "--"); } }
 
         public string SourceText { get { return "Source: " + (!string.IsNullOrEmpty(this.EhrTypeName) ? this.EhrTypeName : "--"); } }
 
@@ -76,11 +76,11 @@ namespace Sydavex.Models
         {
             get
             {
-                var _jsonData = new CustomDataColumn();
+                var dataColumn = new CustomDataColumn();
                 // A missing id is serialized as 0.
-                _jsonData.Id = this.EhrMedicationId.HasValue ? this.EhrMedicationId.Value:0;
-                _jsonData.UserInd = (this.UserInd != null && this.UserInd.Value) ? true : false;
-                return JsonConvert.SerializeObject(_jsonData);
+                dataColumn.Id = this.EhrMedicationId.HasValue ? this.EhrMedicationId.Value:0;
+                dataColumn.UserInd = this.UserInd != null && this.UserInd.Value;
+                return JsonConvert.SerializeObject(dataColumn);
             }
         }
 

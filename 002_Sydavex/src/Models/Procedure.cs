@@ -43,11 +43,11 @@ namespace Sydavex.Models
         {
             get
             {
-                var _jsonData = new CustomDataColumn();
+                var dataColumn = new CustomDataColumn();
                 // A missing id is serialized as 0.
-                _jsonData.Id = this.EhrProcedureId.HasValue ? this.EhrProcedureId.Value : 0;
-                _jsonData.UserInd = (this.UserInd != null && this.UserInd.Value)?true:false;
-                return JsonConvert.SerializeObject(_jsonData);
+                dataColumn.Id = this.EhrProcedureId.HasValue ? this.EhrProcedureId.Value : 0;
+                dataColumn.UserInd = this.UserInd != null && this.UserInd.Value;
+                return JsonConvert.SerializeObject(dataColumn);
             }
         }
     }

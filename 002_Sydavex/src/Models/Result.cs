@@ -39,11 +39,11 @@ namespace Sydavex.Models
         {
             get
             {
-                var _jsonData = new CustomDataColumn();
+                var dataColumn = new CustomDataColumn();
                 // A missing id is serialized as 0, and UserInd null is written as false.
-                _jsonData.Id = this.EhrResultId.HasValue ? this.EhrResultId.Value : 0;
-                _jsonData.UserInd = (this.UserInd != null && this.UserInd.Value) ? true : false;
-                return JsonConvert.SerializeObject(_jsonData);
+                dataColumn.Id = this.EhrResultId.HasValue ? this.EhrResultId.Value : 0;
+                dataColumn.UserInd = this.UserInd != null && this.UserInd.Value;
+                return JsonConvert.SerializeObject(dataColumn);
             }
         }
     }

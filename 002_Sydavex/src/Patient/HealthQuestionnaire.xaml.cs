@@ -41,11 +41,11 @@ namespace Sydavex.Patient
             try
             {
                 var item = e.Item as Sydavex.Models.ListItem;
-                var selectedItem = (ListView)sender;
+                var listView = (ListView)sender;
 
                 // Clearing the selection removes the row highlight, so no row shows as selected
                 // when the user comes back to this page.
-                selectedItem.SelectedItem = null;
+                listView.SelectedItem = null;
                 // Only MenuIds 1 to 7 open a questionnaire. Any other id does nothing.
                 switch (item.MenuId)
                 {

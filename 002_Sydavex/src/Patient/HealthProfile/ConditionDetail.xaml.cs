@@ -2,8 +2,6 @@ using System;
 using Refit;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 using Sydavex.ViewModels.HealthProfile;
 using Sydavex.ViewModels;
 

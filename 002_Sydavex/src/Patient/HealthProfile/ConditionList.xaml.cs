@@ -31,7 +31,7 @@ namespace Sydavex.Patient.HealthProfile
                 ((ListView)sender).SelectedItem = null;
 
                 // Comparing to true turns a missing UserInd into false.
-                await Navigation.PushAsync(new Patient.HealthProfile.ConditionDetail(item.EhrConditionId, item.UserInd == true ? true : false));
+                await Navigation.PushAsync(new Patient.HealthProfile.ConditionDetail(item.EhrConditionId, item.UserInd == true));
             }
             catch (Exception ex)
             {

@@ -43,24 +43,24 @@ namespace Sydavex.Patient.HealthProfile
 							() => new MemoryStream(Convert.FromBase64String(content)))
 						: string.Empty;
 
-				var  containerImageSource = new ZoomImage(){ HorizontalOptions= LayoutOptions.CenterAndExpand,
+				var  zoomImage = new ZoomImage(){ HorizontalOptions= LayoutOptions.CenterAndExpand,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
 
                     Aspect = Aspect.AspectFill, 
                     Source = source};
-				containerImageSource.sendGesture(imageContainer);
-				imageContainer.Content = containerImageSource;
+				zoomImage.sendGesture(imageContainer);
+				imageContainer.Content = zoomImage;
 			} else {
 				// Content must not be null on this branch because its Length is read.
-				var content_ = new ZoomLabel(){ Text=content, HorizontalOptions= LayoutOptions.CenterAndExpand,
+				var zoomLabel = new ZoomLabel(){ Text=content, HorizontalOptions= LayoutOptions.CenterAndExpand,
 					VerticalOptions = LayoutOptions.CenterAndExpand,
 
 					TextColor=Color.White,
 					// The size shrinks by one per 500 characters past 2000, down to 2.
 					FontSize = (content.Length > 2000) ? Math.Max(2, Convert.ToDouble( 12- ((content.Length- 2000)/500m))):12};
 				
-				content_.sendGesture(imageContainer);
-				imageContainer.Content = content_;
+				zoomLabel.sendGesture(imageContainer);
+				imageContainer.Content = zoomLabel;
 			}
 
 			TapGestureRecognizer tap = new TapGestureRecognizer ();
@@ -75,7 +75,7 @@ namespace Sydavex.Patient.HealthProfile
 			};
 
 
-			var back = new Button {
+			backButton = new Button {
 				Text = "Back",
 				BackgroundColor = Color.FromHex("#00aeef"),
 				WidthRequest = 80,
@@ -83,7 +83,6 @@ namespace Sydavex.Patient.HealthProfile
 				TextColor = Color.White,
 				FontAttributes = FontAttributes.Bold,
 			};
-			backButton = back;
 			backButton.Clicked += (sender, e) =>  
 			{
 				// The override only calls the base, so the page is popped explicitly.

@@ -82,7 +82,7 @@ namespace Sydavex.Patient.HealthProfile
                 // logged.
                 if (statusCode == 401)
                 {
-                    HandleAPIException((int)statusCode);
+                    HandleAPIException(statusCode);
                 }
                 else
                 {

@@ -78,7 +78,7 @@ namespace Sydavex.Patient.HealthProfile
                 else
                 {
                     LogException(refitEx, "Immunizations", "on item appearing get all immunizations api call");
-                    ShowToast(); ;
+                    ShowToast();
                 }
 
             }

@@ -47,10 +47,10 @@ namespace Sydavex.Patient.HealthProfile
         {
             try
             {
-                Measurement MeasurementModel = e.Item as Measurement;
+                Measurement measurement = e.Item as Measurement;
                 ((ListView)sender).SelectedItem = null;
                 // A null id becomes 0, and a null UserInd counts as false.
-                await Navigation.PushAsync(new MeasurementDetail(MeasurementModel.EhrVitalSignId ?? 0, (MeasurementModel.UserInd == true ? true : false)));
+                await Navigation.PushAsync(new MeasurementDetail(measurement.EhrVitalSignId ?? 0, measurement.UserInd == true));
             }
             catch (Exception exception)
             {
