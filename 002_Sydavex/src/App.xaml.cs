@@ -268,7 +268,7 @@ namespace Sydavex
                                 // payload; any other payload, or an empty one, opens a plain login
                                 // screen.
                                 if (payload.notificationTypeId != null &&
-                                    (payload.notificationTypeId == 9 || payload.notificationTypeId == 10))
+                                    (payload.notificationTypeId == (int)NotificationTypes.TelemedicineCall || payload.notificationTypeId == (int)NotificationTypes.TelemedicineMissedCall))
                                 {
                                     Current.MainPage = new LoginScreen("You have missed call from " + payload.calleeUserFullName);
                                     return;

@@ -1,4 +1,5 @@
 using GalaSoft.MvvmLight.Command;
+using Sydavex.Helpers;
 using Sydavex.Interfaces;
 using Sydavex.Models;
 using Sydavex.provider;
@@ -40,14 +41,14 @@ namespace Sydavex
                 // Register forgot password tapped event
                 var lblForgotPasswordGesture = new TapGestureRecognizer();
                 lblForgotPasswordGesture.Tapped += (s, e) => {
-                    OnTabbed();
+                    OnForgotPasswordTapped();
                 };
                 lblForgotPassword.GestureRecognizers.Add(lblForgotPasswordGesture);
 
                 // Register signup tapped event
                 var lblSignUpGestureRecognizer = new TapGestureRecognizer();
                 lblSignUpGestureRecognizer.Tapped += (s, e) => {
-                    OnSignUpTabbed();
+                    OnSignUpTapped();
                 };
                 lblSignUp.GestureRecognizers.Add(lblSignUpGestureRecognizer);
 
@@ -94,7 +95,7 @@ namespace Sydavex
         {
             // The request is started but not awaited, so the alert below can show while permission
             // prompts are pending.
-            var result = CrossPermissions.Current.RequestPermissionsAsync(Permission.Microphone, Permission.Camera);
+            CrossPermissions.Current.RequestPermissionsAsync(Permission.Microphone, Permission.Camera);
 
             if (!string.IsNullOrEmpty(_message))
             {
@@ -163,19 +164,19 @@ namespace Sydavex
                         {
                             await this.DisplayAlert(Settings.DisplayAlertTitle, "This is the " + Settings.CompanyName + " provider App.\nIf you a patient, please download the " + Settings.CompanyName + " App from App Store", "Continue");
                         }
-                        else if (Convert.ToInt32(result.userVerification) == 2)
+                        else if (Convert.ToInt32(result.userVerification) == (int)UserVerificationState.EmailPending)
                         {
                             await this.DisplayAlert(Settings.DisplayAlertTitle, "Please verify your email before you continue", "Continue");
                         }
-                        else if (Convert.ToInt32(result.userVerification) == 6)
+                        else if (Convert.ToInt32(result.userVerification) == (int)UserVerificationState.AccountDisabled)
                         {
                             await this.DisplayAlert(Settings.DisplayAlertTitle, "Your Account has been disabled.\nPlease contact support at " + Settings.SupportEmail + ".", "Continue");
                         }
-                        else if (Convert.ToInt32(result.userVerification) == 4)
+                        else if (Convert.ToInt32(result.userVerification) == (int)UserVerificationState.IdentityPending)
                         {
                             await this.DisplayAlert(Settings.DisplayAlertTitle, "Your account is not approved yet.\nPlease contact " + Settings.SupportEmail + " for more information", "Continue");
                         }
-                        else if (Convert.ToInt32(result.userVerification) == 1)
+                        else if (Convert.ToInt32(result.userVerification) == (int)UserVerificationState.Confirmed)
                         {
                             // Tokens, user name and person id are stored only when
                             // userVerification is 1; every other value, including ones not listed
@@ -315,7 +316,7 @@ namespace Sydavex
             }
         }
 
-        private async void OnTabbed()
+        private async void OnForgotPasswordTapped()
         {
             try
             {
@@ -327,7 +328,7 @@ namespace Sydavex
             }
         }
 
-        private async void OnSignUpTabbed()
+        private async void OnSignUpTapped()
         {
             try
             {

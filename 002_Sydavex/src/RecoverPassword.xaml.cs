@@ -145,9 +145,9 @@ namespace Sydavex
                 // A non-empty model error list takes priority over error_description.
                 if (apiError?.modelErrors != null && apiError.modelErrors.FirstOrDefault() != null)
                 {
-                    var exception = Format(apiError.modelErrors);
+                    var message = Format(apiError.modelErrors);
 
-                    await DisplayAlert(Settings.DisplayAlertTitle, exception, "Continue");
+                    await DisplayAlert(Settings.DisplayAlertTitle, message, "Continue");
                 }
                 else
                 {

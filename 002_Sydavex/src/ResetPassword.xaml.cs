@@ -73,8 +73,6 @@ namespace Sydavex
             {
                 HideLoader();                
 
-                var statusCode = apiEx.StatusCode;
-                
                 var errors = Error.Parse(apiEx.Content);
 
                 // Model errors are joined by Format; a body without them shows its

@@ -169,7 +169,6 @@ namespace Sydavex.Helpers
         {
             try
             {
-                App dummy = (App)Application.Current;
                 var values = new[] { Settings.Token, Settings.DeviceToken };
                 Application.Current.Properties.Clear();
                 Settings.ClearSettings();

@@ -65,7 +65,7 @@ namespace Sydavex.services
         private const string CompanyNameKey = "CompanyNameKey";
         private  static readonly string CompanyNameDefault = "SydaVex";
         private const string TimerIntervalKey = "TimerIntervalKeyKey";
-        private static long TimerIntervalKeyDefault = 60000;
+        private static long TimerIntervalDefault = 60000;
 
         private const string PageSizeKey = "PageSize";
         private static readonly int PageSizeDefault = 50;
@@ -192,7 +192,7 @@ namespace Sydavex.services
 
         public static long TimerInterval
         {
-            get { return AppSettings.GetValueOrDefault(TimerIntervalKey, TimerIntervalKeyDefault); }
+            get { return AppSettings.GetValueOrDefault(TimerIntervalKey, TimerIntervalDefault); }
             set { AppSettings.AddOrUpdateValue(TimerIntervalKey, value); }
         }
 

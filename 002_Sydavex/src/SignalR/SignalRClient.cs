@@ -19,8 +19,7 @@ namespace Sydavex.SignalR
         private bool isLoaderVisible = false;
         public SignalRClient(string emrAccessToken)
         {
-            Dictionary<string, string> queryString;
-            queryString = new Dictionary<string, string> {
+            var queryString = new Dictionary<string, string> {
                 { "email", Settings.UserName },
                 { "type", "2" },
                 { "accesstoken",  WebUtility.UrlEncode(emrAccessToken) }

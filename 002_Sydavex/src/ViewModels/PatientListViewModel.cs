@@ -1,4 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
+using Sydavex.Helpers;
 using Sydavex.Interfaces;
 using Sydavex.Models;
 using Sydavex.services;
@@ -245,9 +246,8 @@ namespace Sydavex.ViewModels
             // while this one runs.
             IsDataEmpty = false;
             // Empty name or date-of-birth text is passed as null rather than as an empty string.
-            var apiResponse = await App.SydavexApi.GetAssociatedPerson(Settings.Token, false, true, !string.IsNullOrEmpty(patientName) ? patientName : null,
+            SearchPersonReponseViewModel response = await App.SydavexApi.GetAssociatedPerson(Settings.Token, false, true, !string.IsNullOrEmpty(patientName) ? patientName : null,
                 !string.IsNullOrEmpty(patientDob) ? patientDob : null, true, page, pageSize);
-            SearchPersonReponseViewModel response = apiResponse;
 
             // Only page 1 starts a new accumulator; any other page number appends to the rows
             // already held.
@@ -275,8 +275,8 @@ namespace Sydavex.ViewModels
                                     string imageFile = string.Empty;
                                     // Gender code 1 and 2 pick their own placeholder image; every
                                     // other code, including 0, gets the neutral one.
-                                    if (item.GenderCode == 1) { imageFile = "Patient_Male.png"; }
-                                    else if (item.GenderCode == 2) { imageFile = "Patient_Female.png"; }
+                                    if (item.GenderCode == (int)GenderType.Male) { imageFile = "Patient_Male.png"; }
+                                    else if (item.GenderCode == (int)GenderType.Female) { imageFile = "Patient_Female.png"; }
                                     else { imageFile = "Patient_Neutral.png"; }
                                     item.Image = imageFile;
                                 }

@@ -1,3 +1,4 @@
+using Sydavex.Helpers;
 using Sydavex.Models;
 using Sydavex.services;
 using Sydavex.Services;
@@ -118,8 +119,7 @@ namespace Sydavex.ViewModels
         /// </summary>
         public async Task GetPatientDetail(string personId)
         {
-            var apiResponse = await App.SydavexApi.GetPersonDetail(Settings.Token, personId);
-            PersonDetail personDetail = apiResponse;
+            PersonDetail personDetail = await App.SydavexApi.GetPersonDetail(Settings.Token, personId);
             if (personDetail != null) {
                 if (string.IsNullOrEmpty(personDetail.ProfileImage))
                 {
@@ -145,11 +145,11 @@ namespace Sydavex.ViewModels
         /// image.
         /// </summary>
         private string GetPatientImage(int genderCode) {
-            if (genderCode == 1)
+            if (genderCode == (int)GenderType.Male)
             {
                 return "Patient_Male";
             }
-            else if (genderCode == 2)
+            else if (genderCode == (int)GenderType.Female)
             {
                 return "Patient_Female";
             }

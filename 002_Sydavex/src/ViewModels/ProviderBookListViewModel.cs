@@ -22,7 +22,7 @@ namespace Sydavex.ViewModels
     public class ProviderBookListViewModel : INotifyPropertyChanged
     {
         #region notifiers
-        private ObservableCollection<ProviderBookListResponse> _ProviderBookListResults;
+        private ObservableCollection<ProviderBookListResponse> _providerBookListResults;
 
         private bool _isProviderBookListRefreshing;
 
@@ -182,11 +182,11 @@ namespace Sydavex.ViewModels
         {
             get
             {
-                return this._ProviderBookListResults;
+                return this._providerBookListResults;
             }
             set
             {
-                this._ProviderBookListResults = value;
+                this._providerBookListResults = value;
                 this.OnPropertyChanged("ProviderBookList");
             }
         }

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Text.RegularExpressions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Sydavex.Helpers;
 using Sydavex.Models;
 using Sydavex.ViewModels;
 using Sydavex.services;
@@ -127,13 +128,13 @@ namespace Sydavex.provider
                     userPlaceholderImage.IsVisible = true;
 
                     //modify placeholder image based on gender
-                    if (response.GenderCode == 1)
+                    if (response.GenderCode == (int)GenderType.Male)
                     {
-                        // Only GenderCode 1 and 2 get gendered placeholders; any other value falls
+                        // Only Male and Female get gendered placeholders; any other value falls
                         // back to the neutral one.
                         _vm.ProfileImage = "Patient_Male";
                     }
-                    else if (response.GenderCode == 2)
+                    else if (response.GenderCode == (int)GenderType.Female)
                     {
                         _vm.ProfileImage = "Patient_Female";
                     }
