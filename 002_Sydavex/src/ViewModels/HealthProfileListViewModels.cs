@@ -101,7 +101,7 @@ namespace Sydavex.ViewModels
                         if (_fetch != null)
                             await Load(Settings.Token, _personId, _fetch);
                     }
-                    catch (Refit.ApiException ex) when ((int)ex.StatusCode == 401)
+                    catch (Refit.ApiException ex) when ((int)ex.StatusCode == (int)HttpStatusCodeEnums.Unauthorized)
                     {
                         // As the pages' HandleAPIException: an expired session goes back to login.
                         MessagingCenter.Send((App)Application.Current, "RedirectToLogin");

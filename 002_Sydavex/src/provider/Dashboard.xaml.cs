@@ -176,11 +176,11 @@ namespace Sydavex.provider
                 {
                     HideLoader();
                     int statusCode = (int)ex.StatusCode;
-                    if (statusCode == 401)
+                    if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                     {
                         HandleAPIException(statusCode);
                     }
-                    else if (statusCode == 404)
+                    else if (statusCode == (int)HttpStatusCodeEnums.NotFound)
                     {
                         await DisplayAlert(Settings.CompanyName, Settings.NotFoundMessage, "Ok");
                     }
@@ -338,7 +338,7 @@ namespace Sydavex.provider
                 HideLoader();
 
                 int statusCode = (int)ex.StatusCode;
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                 }
@@ -403,7 +403,7 @@ namespace Sydavex.provider
                 HideLoader();
 
                 int statusCode = (int)ex.StatusCode;
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                 }
@@ -557,7 +557,7 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 int statusCode = (int)ex.StatusCode;
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                 }

@@ -12,6 +12,7 @@ using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Sydavex.Helpers;
 
 namespace Sydavex.provider
 {
@@ -108,11 +109,11 @@ namespace Sydavex.provider
 
                 // A 401 means the session expired and goes to the shared handler; a 404 means no
                 // record and only shows an alert.
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     this.HandleAPIException(statusCode);
                 }
-                else if (statusCode == 404)
+                else if (statusCode == (int)HttpStatusCodeEnums.NotFound)
                 {
                     await this.DisplayAlert(Settings.CompanyName, Settings.NotFoundMessage, "Ok");
                 }

@@ -90,11 +90,11 @@ namespace Sydavex.provider
                 // a not-found alert. Any other status is logged and a toast is shown.
                 var statuscode = (int)apiException.StatusCode;
                 // 401 Unauthrized then handle error with auto redirect to login
-                if (statuscode == 401)
+                if (statuscode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statuscode);
                 }
-                else if (statuscode == 404)
+                else if (statuscode == (int)HttpStatusCodeEnums.NotFound)
                 {
                     await DisplayAlert(Settings.CompanyName, Settings.NotFoundMessage, "Ok");
                 }
@@ -263,7 +263,7 @@ namespace Sydavex.provider
 
                 var statuscode = (int)apiException.StatusCode;
                 // 401 Unauthrized then handle error with auto redirect to login
-                if (statuscode == 401)
+                if (statuscode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statuscode);
                 }
@@ -328,7 +328,7 @@ namespace Sydavex.provider
 
                 var statuscode = (int)apiException.StatusCode;
                 // 401 Unauthrized then handle error with auto redirect to login
-                if (statuscode == 401)
+                if (statuscode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statuscode);
                 }
@@ -387,7 +387,7 @@ namespace Sydavex.provider
 
                 var statuscode = (int) apiException.StatusCode;
                 // 401 Unauthrized then handle error with auto redirect to login
-                if (statuscode == 401)
+                if (statuscode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statuscode);
                 }

@@ -74,7 +74,7 @@ namespace Sydavex.provider
                     int statusCode = (int)exc.StatusCode;
                     // A 401 goes to HandleAPIException instead of a toast. Other API errors are
                     // logged and surfaced as a toast.
-                    if (statusCode == 401)
+                    if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                     {
                         HandleAPIException(statusCode);
                     }
@@ -135,7 +135,7 @@ namespace Sydavex.provider
                 {
                     HideLoader();
                     int statusCode = (int)exc.StatusCode;
-                    if (statusCode == 401)
+                    if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                     {
                         HandleAPIException(statusCode);
                     }
@@ -210,7 +210,7 @@ namespace Sydavex.provider
                 {
                     HideLoader();
                     int statusCode = (int)exc.StatusCode;
-                    if (statusCode == 401)
+                    if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                     {
                         HandleAPIException(statusCode);
                     }
@@ -592,7 +592,7 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 int statusCode = (int)exc.StatusCode;
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                 }
@@ -625,7 +625,7 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 int statusCode = (int)exc.StatusCode;
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                 }
@@ -652,7 +652,7 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 int statusCode = (int)exc.StatusCode;
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                 }

@@ -65,7 +65,7 @@ namespace Sydavex.provider
                 int statusCode = (int)ex.StatusCode;
                 // Only 401 goes to HandleAPIException; other HTTP errors are logged and shown as a
                 // toast.
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     this.HandleAPIException(statusCode);
                 }

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Sydavex.Helpers;
 
 namespace Sydavex.provider
 {
@@ -67,11 +68,11 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 int statusCode = (int)ex.StatusCode;
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                 }
-                else if (statusCode == 404)
+                else if (statusCode == (int)HttpStatusCodeEnums.NotFound)
                 {
                     await DisplayAlert(Settings.CompanyName, Settings.NotFoundMessage, "Ok");
                 }

@@ -7,6 +7,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Rg.Plugins.Popup.Extensions;
+using Sydavex.Helpers;
 
 namespace Sydavex.provider
 {
@@ -102,10 +103,10 @@ namespace Sydavex.provider
                 // Anything else is logged and shown as a generic toast.
                 switch ((int)apiException.StatusCode)
                 {
-                    case 401:
+                    case (int)HttpStatusCodeEnums.Unauthorized:
                         HandleAPIException((int)apiException.StatusCode);
                         break;
-                    case 404:
+                    case (int)HttpStatusCodeEnums.NotFound:
                         await DisplayAlert(Settings.CompanyName, Settings.NotFoundMessage, "Ok");
                         break;
                     default:
@@ -146,7 +147,7 @@ namespace Sydavex.provider
                 // No 404 case here, so a missing list falls into the logged toast path.
                 switch ((int)apiException.StatusCode)
                 {
-                    case 401:
+                    case (int)HttpStatusCodeEnums.Unauthorized:
                         HandleAPIException((int)apiException.StatusCode);
                         break;
                     default:
@@ -190,7 +191,7 @@ namespace Sydavex.provider
                 HideLoader();
                 switch ((int)apiException.StatusCode)
                 {
-                    case 401:
+                    case (int)HttpStatusCodeEnums.Unauthorized:
                         HandleAPIException((int)apiException.StatusCode);
                         break;
                     default:

@@ -45,7 +45,7 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 int statusCode = (int)aex.StatusCode;
-                if (statusCode == 401) // Unathorized Response from API 
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized) // Unathorized Response from API 
                 {
                     HandleAPIException(statusCode);
                 }

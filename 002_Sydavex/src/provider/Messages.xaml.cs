@@ -79,7 +79,7 @@ namespace Sydavex.provider
                         int statusCode = (int)aex.StatusCode;
                         // A 401 is routed to the shared API handler; other API errors are logged
                         // and shown as a toast.
-                        if (statusCode == 401) // Unathorized Response from API 
+                        if (statusCode == (int)HttpStatusCodeEnums.Unauthorized) // Unathorized Response from API 
                         {
                             HandleAPIException(statusCode);
                         }
@@ -148,7 +148,7 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 int statusCode = (int)aex.StatusCode;
-                if (statusCode == 401) // Unathorized Response from API 
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized) // Unathorized Response from API 
                 {
                     HandleAPIException(statusCode);
                 }
@@ -195,7 +195,7 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 int statusCode = (int)aex.StatusCode;
-                if (statusCode == 401) // Unathorized Response from API 
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized) // Unathorized Response from API 
                 {
                     HandleAPIException(statusCode);
                 }
@@ -236,7 +236,7 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 int statusCode = (int)aex.StatusCode;
-                if (statusCode == 401) // Unathorized Response from API 
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized) // Unathorized Response from API 
                 {
                     HandleAPIException(statusCode);
                 }
@@ -278,7 +278,7 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 int statusCode = (int)aex.StatusCode;
-                if (statusCode == 401) // Unathorized Response from API 
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized) // Unathorized Response from API 
                 {
                     HandleAPIException(statusCode);
                 }
@@ -409,7 +409,7 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 int statusCode = (int)aex.StatusCode;
-                if (statusCode == 401) // Unathorized Response from API 
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized) // Unathorized Response from API 
                 {
                     HandleAPIException(statusCode);
                 }
@@ -449,7 +449,7 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 int statusCode = (int)aex.StatusCode;
-                if (statusCode == 401) // Unathorized Response from API 
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized) // Unathorized Response from API 
                 {
                     HandleAPIException(statusCode);
                 }
@@ -487,7 +487,7 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 int statusCode = (int)aex.StatusCode;
-                if (statusCode == 401) // Unathorized Response from API 
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized) // Unathorized Response from API 
                 {
                     HandleAPIException(statusCode);
                 }
@@ -526,7 +526,7 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 int statusCode = (int)aex.StatusCode;
-                if (statusCode == 401) // Unathorized Response from API 
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized) // Unathorized Response from API 
                 {
                     HandleAPIException(statusCode);
                 }
@@ -573,7 +573,7 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 int statusCode = (int)aex.StatusCode;
-                if (statusCode == 401) // Unathorized Response from API 
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized) // Unathorized Response from API 
                 {
                     HandleAPIException(statusCode);
                 }
@@ -619,7 +619,7 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 int statusCode = (int)aex.StatusCode;
-                if (statusCode == 401) // Unathorized Response from API 
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized) // Unathorized Response from API 
                 {
                     HandleAPIException(statusCode);
                 }

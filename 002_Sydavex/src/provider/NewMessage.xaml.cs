@@ -8,6 +8,7 @@ using Sydavex.Models;
 using Refit;
 using System.Threading.Tasks;
 using Sydavex.services;
+using Sydavex.Helpers;
 
 namespace Sydavex.provider
 {
@@ -147,7 +148,7 @@ namespace Sydavex.provider
                 // A 401 goes to the shared handler, while any other status is logged and reported
                 // with a toast.
                 int code = (int)aex.StatusCode;
-                if (code == 401)
+                if (code == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(code);
                 }

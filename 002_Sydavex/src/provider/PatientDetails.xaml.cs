@@ -60,7 +60,7 @@ namespace Sydavex.provider
                 int statusCode = (int)ex.StatusCode;
                 // 401 means the sign-in has expired. It is handed off to HandleAPIException and
                 // returns early, so it is never logged or toasted as an error.
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                     return;

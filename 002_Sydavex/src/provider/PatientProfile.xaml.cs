@@ -10,6 +10,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using XLabs.Ioc;
 using XLabs.Platform.Device;
+using Sydavex.Helpers;
 
 namespace Sydavex.provider
 {
@@ -69,7 +70,7 @@ namespace Sydavex.provider
                 // logged and shown as a toast.
                 int statusCode = (int)aex.StatusCode;
 
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     this.HandleAPIException(statusCode);
                     return;
@@ -183,7 +184,7 @@ namespace Sydavex.provider
                 this.HideLoader();
                 int statusCode = (int)aex.StatusCode;
 
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     this.HandleAPIException(statusCode);
                     return;

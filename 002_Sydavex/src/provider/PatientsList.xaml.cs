@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Refit;
 using System.Threading.Tasks;
+using Sydavex.Helpers;
 
 namespace Sydavex.provider
 {
@@ -152,7 +153,7 @@ namespace Sydavex.provider
                 var statusCode = (int)aex.StatusCode;
                 // A 401 is passed to HandleAPIException instead of being logged and shown as a
                 // toast.
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                 }

@@ -7,6 +7,7 @@ using Refit;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using XLabs.Ioc;
+using Sydavex.Helpers;
 
 
 namespace Sydavex.provider
@@ -49,7 +50,7 @@ namespace Sydavex.provider
                 {
                     HideLoader();
                     var statusCode = (int)ex.StatusCode;
-                    if (statusCode == 401)
+                    if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                     {
 
                         HandleAPIException(statusCode);
@@ -97,7 +98,7 @@ namespace Sydavex.provider
                 {
                     HideLoader();
                     var statusCode = (int)ex.StatusCode;
-                    if (statusCode == 401)
+                    if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                     {
 
                         HandleAPIException(statusCode);
@@ -240,7 +241,7 @@ namespace Sydavex.provider
             {
                 HideLoader();
                 var statusCode = (int)ex.StatusCode;
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
 
                     HandleAPIException(statusCode);

@@ -9,6 +9,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Sydavex.Helpers;
 
 namespace Sydavex.provider
 {
@@ -66,11 +67,11 @@ namespace Sydavex.provider
             {
                 var errorStatus = (int)apiException.StatusCode;
                 //For session expired
-                if (errorStatus == 401)
+                if (errorStatus == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(errorStatus);
                 }
-                else if (errorStatus == 404)
+                else if (errorStatus == (int)HttpStatusCodeEnums.NotFound)
                 {
                     await DisplayAlert(Settings.CompanyName, Settings.NotFoundMessage, "Ok");
                 }

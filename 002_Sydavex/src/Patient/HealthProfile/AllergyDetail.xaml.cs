@@ -2,6 +2,7 @@ using Sydavex.ViewModels.HealthProfile;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Sydavex.Helpers;
 
 namespace Sydavex.Patient.HealthProfile
 {
@@ -71,7 +72,7 @@ namespace Sydavex.Patient.HealthProfile
                 int statusCode = (int)ex.StatusCode;
                 // A 401 means the login has expired and goes to the shared handler instead of the
                 // generic toast.
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     this.HandleAPIException(statusCode);
                 }

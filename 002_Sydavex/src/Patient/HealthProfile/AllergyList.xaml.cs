@@ -4,6 +4,7 @@ using Sydavex.ViewModels.HealthProfile;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Sydavex.Helpers;
 
 namespace Sydavex.Patient.HealthProfile
 {
@@ -85,7 +86,7 @@ namespace Sydavex.Patient.HealthProfile
                 var   statusCode = (int)ex.StatusCode;
                 // A 401 goes to HandleAPIException; other API errors are logged and shown as a
                 // toast.
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                     HandleAPIException(statusCode);
                 else
                 {

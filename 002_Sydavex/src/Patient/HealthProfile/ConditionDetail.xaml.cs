@@ -4,6 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Sydavex.ViewModels.HealthProfile;
 using Sydavex.ViewModels;
+using Sydavex.Helpers;
 
 
 namespace Sydavex.Patient.HealthProfile
@@ -85,7 +86,7 @@ namespace Sydavex.Patient.HealthProfile
                 HideLoader();
                 // A 401 goes to HandleAPIException instead of being logged; other status codes are
                 // logged and shown as a toast.
-                if (intStatusCode == 401)
+                if (intStatusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(intStatusCode);
                 }

@@ -6,6 +6,7 @@ using Sydavex.ViewModels;
 using Refit;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Sydavex.Helpers;
 
 namespace Sydavex.Patient.HealthProfile
 {
@@ -78,7 +79,7 @@ namespace Sydavex.Patient.HealthProfile
                 HideLoader();
                 // A 401 goes to the shared handler; other API errors are logged and shown as a
                 // toast.
-                if ((int)ex.StatusCode == 401)
+                if ((int)ex.StatusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException((int)ex.StatusCode);
                 }

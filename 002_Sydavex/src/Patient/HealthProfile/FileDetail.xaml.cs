@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Sydavex.Helpers;
 
 namespace Sydavex.Patient.HealthProfile
 {
@@ -73,7 +74,7 @@ namespace Sydavex.Patient.HealthProfile
                 // A 401 means the session has expired; it goes to HandleAPIException without
                 // logging or the generic toast.
                 var statusCode = Convert.ToInt32(apiEx.StatusCode);
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                     return;
@@ -107,7 +108,7 @@ namespace Sydavex.Patient.HealthProfile
             {
                 HideLoader();
                 var statusCode = Convert.ToInt32(apiEx.StatusCode);
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                     return;
@@ -142,7 +143,7 @@ namespace Sydavex.Patient.HealthProfile
             {
                 HideLoader();
                 var statusCode = Convert.ToInt32(apiEx.StatusCode);
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                     return;

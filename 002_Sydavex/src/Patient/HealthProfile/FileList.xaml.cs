@@ -4,6 +4,7 @@ using Sydavex.ViewModels;
 using Refit;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Sydavex.Helpers;
 
 namespace Sydavex.Patient.HealthProfile
 {
@@ -102,7 +103,7 @@ namespace Sydavex.Patient.HealthProfile
                 // shown.
                 switch (code)
                 {
-                    case 401: //Unauthorise
+                    case (int)HttpStatusCodeEnums.Unauthorized: //Unauthorise
                         HandleAPIException(code);
                         break;
 

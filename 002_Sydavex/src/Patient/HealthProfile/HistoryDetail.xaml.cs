@@ -2,6 +2,7 @@ using System;
 using Refit;
 
 using Xamarin.Forms;
+using Sydavex.Helpers;
 
 namespace Sydavex.Patient.HealthProfile
 {
@@ -76,7 +77,7 @@ namespace Sydavex.Patient.HealthProfile
 				int statusCode = (int)ex.StatusCode;
 				// An expired session (401) goes to the shared handler with no toast; every other
 				// status is logged and a toast is shown.
-				if (statusCode == 401)
+				if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
 				{
 					HandleAPIException(statusCode);
 				}else{

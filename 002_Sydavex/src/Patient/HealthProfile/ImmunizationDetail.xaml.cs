@@ -4,6 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Sydavex.ViewModels;
 using Sydavex.ViewModels.HealthProfile;
+using Sydavex.Helpers;
 
 namespace Sydavex.Patient.HealthProfile
 {
@@ -80,7 +81,7 @@ namespace Sydavex.Patient.HealthProfile
                 var statusCode = (int)ae.StatusCode;
                 // A 401 goes to HandleAPIException for the expired session instead of being
                 // logged.
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                 }

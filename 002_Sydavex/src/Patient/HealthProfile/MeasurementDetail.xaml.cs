@@ -4,6 +4,7 @@ using Sydavex.ViewModels.HealthProfile;
 using Sydavex.services;
 using System;
 using Refit;
+using Sydavex.Helpers;
 
 namespace Sydavex.Patient.HealthProfile
 {
@@ -76,7 +77,7 @@ namespace Sydavex.Patient.HealthProfile
                 // A failed load skips the HideLoader in the try block.
                 HideLoader();
                 var statusCode = (int)apiEx.StatusCode;
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
 

@@ -6,6 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Refit;
 using System.Net;
+using Sydavex.Helpers;
 using Settings = Sydavex.services.Settings;
 
 namespace Sydavex.Patient.HealthProfile
@@ -82,7 +83,7 @@ namespace Sydavex.Patient.HealthProfile
                 HttpStatusCode statusCode = httpException.StatusCode;
 
                 // A 401 goes to session handling and is neither logged nor toasted.
-                if (Convert.ToInt32(statusCode) == 401)
+                if (Convert.ToInt32(statusCode) == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     // unauthorized
                     HandleAPIException(Convert.ToInt32(statusCode));

@@ -3,6 +3,7 @@ using Sydavex.services;
 using Sydavex.ViewModels.HealthProfile;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Sydavex.Helpers;
 
 namespace Sydavex.Patient.HealthProfile
 {
@@ -59,7 +60,7 @@ namespace Sydavex.Patient.HealthProfile
                 var statusCode = (int) apiException.StatusCode;
                 
                 // An expired session (401) goes to HandleAPIException and is not logged.
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                 }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Sydavex.Models;
+using Sydavex.Helpers;
 namespace Sydavex.Patient.HealthProfile
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
@@ -70,7 +71,7 @@ namespace Sydavex.Patient.HealthProfile
                 HideLoader();
                 var statusCode = (int)aex.StatusCode;
                 // A 401 goes to the session handler without logging or toast.
-                if (statusCode == 401) { HandleAPIException(statusCode); return; }
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized) { HandleAPIException(statusCode); return; }
                 LogException(aex, "Medications", "on item appearing get all medications api call");
                 ShowToast();
             }

@@ -5,6 +5,7 @@ using Refit;
 using Xamarin.Forms;
 
 using Xamarin.Essentials;
+using Sydavex.Helpers;
 
 namespace Sydavex.Patient.HealthProfile
 {
@@ -84,7 +85,7 @@ namespace Sydavex.Patient.HealthProfile
                 var statusCode = (int)ex.StatusCode;
                 // A 401 means the session has expired; it is passed to HandleAPIException and no
                 // toast is shown.
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                     return;

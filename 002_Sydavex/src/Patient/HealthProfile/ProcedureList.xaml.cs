@@ -5,6 +5,7 @@ using Sydavex.ViewModels;
 using Refit;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Sydavex.Helpers;
 
 namespace Sydavex.Patient.HealthProfile
 {
@@ -69,7 +70,7 @@ namespace Sydavex.Patient.HealthProfile
             {
                 HideLoader();
                 int status = (int)apiEx.StatusCode;
-                if (status == 401)
+                if (status == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(status);
                 }

@@ -4,6 +4,7 @@ using Sydavex.ViewModels.HealthProfile;
 using Refit;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Sydavex.Helpers;
 
 namespace Sydavex.Patient.HealthProfile
 {
@@ -66,7 +67,7 @@ namespace Sydavex.Patient.HealthProfile
                 int statusCode = (int)ex.StatusCode;
                 // A 401 means the session is no longer valid; it goes to the shared handler and is
                 // not logged or toasted.
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                     return;

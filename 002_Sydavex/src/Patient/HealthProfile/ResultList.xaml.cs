@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Sydavex.Helpers;
 
 
 namespace Sydavex.Patient.HealthProfile
@@ -87,7 +88,7 @@ namespace Sydavex.Patient.HealthProfile
                 int statusCode = (int)ex.StatusCode;
                 // Only 401 goes to HandleAPIException; other codes are logged and shown as a
                 // toast.
-                if (statusCode == 401)
+                if (statusCode == (int)HttpStatusCodeEnums.Unauthorized)
                 {
                     HandleAPIException(statusCode);
                 }
