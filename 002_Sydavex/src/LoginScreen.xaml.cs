@@ -115,7 +115,7 @@ namespace Sydavex
 
             // A non-zero bottom safe-area inset marks a notched iPhone; other platforms report
             // zero.
-            App.IsiOSNotchPhone = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(On<iOS>()).Bottom == 0 ? false : true;
+            App.IsiOSNotchPhone = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(On<iOS>()).Bottom != 0;
         }
 
         private async void btnUserLogin_Clicked()

@@ -45,7 +45,7 @@ namespace Sydavex.provider
 				// Setting the binding context
 				this.BindingContext = _vm;
 
-				TapGestureRecognizer termsGesture = new TapGestureRecognizer() { };
+				TapGestureRecognizer termsGesture = new TapGestureRecognizer();
 				termsGesture.Tapped += (s, e) =>
 				{
 					TermsAndConditions_Tabbed();
@@ -53,7 +53,7 @@ namespace Sydavex.provider
 				lblTermsAndConditions.GestureRecognizers.Add(termsGesture);
 
 
-				TapGestureRecognizer privacyGesture = new TapGestureRecognizer() { };
+				TapGestureRecognizer privacyGesture = new TapGestureRecognizer();
 				privacyGesture.Tapped += (s, e) =>
 				{
 					PrivacyPolicy_Tabbed();
