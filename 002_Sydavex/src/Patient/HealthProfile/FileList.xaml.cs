@@ -103,7 +103,7 @@ namespace Sydavex.Patient.HealthProfile
                 // shown.
                 switch (code)
                 {
-                    case (int)HttpStatusCodeEnums.Unauthorized: //Unauthorise
+                    case (int)HttpStatusCodeEnums.Unauthorized:
                         HandleAPIException(code);
                         break;
 
